@@ -1,0 +1,32 @@
+using UnityEngine;
+
+/// <summary>
+/// Base inventory component for VfG. The base inventory helps display the base model in the inventory
+/// </summary>
+public class BaseInventory : MonoBehaviour
+{
+    #region Temp Variables
+    public Transform baseContainer;
+    public Animator baseAnimator;
+
+    private bool initialized;
+    #endregion
+
+    #region Awake/Update
+    private void Awake()
+    {
+        // The object hides itself on Awake unless ShowBase already ran, because ShowBase only sets
+        // the flag.
+        if (!initialized)
+        {
+            gameObject.SetActive(false);
+        }
+    }
+
+    #endregion
+
+    public void ShowBase()
+    {
+        initialized = true;
+    }
+}

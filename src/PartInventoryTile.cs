@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class PartInventoryTile : MenuTile
+{
+	public override void Clicked()
+	{
+		if (master.popups.IsActive(PopupId.mainMenu)) {
+			master.popups.Show (PopupId.partInventory, false);
+		}
+	}
+}
