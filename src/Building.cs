@@ -1081,7 +1081,7 @@ public class Building : FieldEntity
 			map.MarkBuildingOccupy (this, false, true);
 			mapState = MapState.departing;
 			bonusBuildingAnimator.SetTrigger("flyAway");
-			nanoAudio.Play (nanoAudio.fx.bonusBuildingDeparts);
+			nanoAudio.Play (nanoAudio.fx.bonusBuildingDeparts, NanoAudio.ChannelType.Fx);
 			turnsToWait = 5 * GameMap.TURNS_PER_SECOND;
 		} else {
 			// Destroyed type keeps the side the building had.
@@ -1107,7 +1107,7 @@ public class Building : FieldEntity
 	void BlowUpFxs ()
 	{
 		IngameCamera.instance.Shake (2.5f, 0.2f);
-		nanoAudio.Play (nanoAudio.fx.baseDies);
+		nanoAudio.Play (nanoAudio.fx.baseDies, NanoAudio.ChannelType.Fx);
 	}
 
 	public void Heal (int pts)
@@ -1217,7 +1217,7 @@ public class Building : FieldEntity
 
 	public void PlayerHomeLanded ()
 	{
-		nanoAudio.Play (nanoAudio.fx.baseDeploy);
+		nanoAudio.Play (nanoAudio.fx.baseDeploy, NanoAudio.ChannelType.Fx);
 		map.ActivatePlayerBots ();
 	}
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using Boomlagoon.JSON;
-using Nano.Json;
 
 public class EnterEmailWindow : PanelWindow {
 	public InputField emailInputField;

@@ -132,7 +132,7 @@ public class EquipPopup : PanelWindow {
 			for (var i = NanoWorld.lastTrainingMapNo + 1; i < NanoWorld.lastMapNo; i++) {
 				if (partNo == NanoPart.CommonDrop(i) || partNo == NanoPart.RareDrop(i)) {
 					var map = NanoWorld.FindMapByNo(i);
-					mapNodeCollection.GetNewObject<NewMapNode>().Init(map, true);
+					mapNodeCollection.GetNewObject<NewMapNode>().Init(map, true, null);
 					// Starts at -1 and counts open maps that drop the part, so it ends as the
 					// index of the last open such node.
 					if (i <= master.pdata.lastOpenMapNo) focusedNodeIndex++;

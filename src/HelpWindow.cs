@@ -3,7 +3,6 @@ using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using Boomlagoon.JSON;
-using Nano.Json;
 using System;
 
 public class HelpWindow : PanelWindow {

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 using Boomlagoon.JSON;
-using Nano.Json;
 
 public class HighscoreWindow : PanelWindow {
 	public GameObject loadingDataOverlay;

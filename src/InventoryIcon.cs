@@ -129,7 +129,7 @@ public class InventoryIcon : MonoBehaviour, IPointerClickHandler {
 		// color.
 		if (item == null) evolveIndex = 0; else {
 			if (skillIndex > 0) image.InitAsSkill(item, skillIndex);
-			else image.InitAsBot(item, isAttack:isAttack, color:(enemy ? enemyColor : playerColor), enemy:enemy);
+			else image.InitAsBot(item, isAttack:isAttack, color:(enemy ? enemyColor : playerColor), forced:enemy);
 			modelLevelToShow = enemy ? item.enemyLevel : item.level;
 			if (forcedLevel > 0) {
 				Debug.Log("Using forced level " + forcedLevel + " for " + item.Name());
@@ -190,7 +190,7 @@ public class InventoryIcon : MonoBehaviour, IPointerClickHandler {
 	public void OnPointerClick (PointerEventData data) {
 		// Locked slots only play the locked click sound.
 		if (locked) {
-			master.nanoAudio.ButtonClicked(locked:true);
+			master.nanoAudio.ButtonClicked(uselessClick:true);
 		} else if (subParent != null) {
 			subParent.Clicked();
 		} else if (master.popups.IsActive(PopupId.summary)) {
@@ -211,7 +211,7 @@ public class InventoryIcon : MonoBehaviour, IPointerClickHandler {
 				if (LootWindow.instance.awarding) LootWindow.instance.AllDone();
 				Inventory.instance.Activate(returnPopupId, false, item);
 			}
-			master.nanoAudio.ButtonClicked(locked:false);
+			master.nanoAudio.ButtonClicked(uselessClick:false);
 		} else if (master.popups.IsActive(PopupId.gamePlanning) && master.map.InPlanning()) {
 			if (enemy) {
 				SummaryPopup.instance.ActivateForModel(item, item.enemyLevel, true, true, null, gameObject);
@@ -220,14 +220,14 @@ public class InventoryIcon : MonoBehaviour, IPointerClickHandler {
 			} else {
 				PickItemPopup.instance.Activate(item, warp, gameObject);
 			}
-			master.nanoAudio.ButtonClicked(locked:false);
+			master.nanoAudio.ButtonClicked(uselessClick:false);
 		} else if (master.popups.IsActive(PopupId.inventory)) {
 			Inventory.instance.SelectItem(item);
-			master.nanoAudio.ButtonClicked(locked:false);
+			master.nanoAudio.ButtonClicked(uselessClick:false);
 		} else if (master.popups.IsActive(PopupId.loot)) {
 			// Loot clicks are ignored in the tutorial and on the training world's last map.
 			bool tutorial = master.pdata.InTutorial() || master.pdata.lastOpenMapNo == PUtils.Last(NanoWorld.TrainingWorld().maps).no;
-			master.nanoAudio.ButtonClicked(locked:tutorial);
+			master.nanoAudio.ButtonClicked(uselessClick:tutorial);
 			if (!tutorial) {
 				LootWindow.instance.BotClicked(this.item);
 			} else {

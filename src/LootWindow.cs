@@ -347,7 +347,7 @@ public class LootWindow : PanelWindow
 			return;
 
 		AllDone();
-		master.OpenNextMapSelection();
+		master.OpenNextMapSelection(false);
 	}
 
 	public void StarmapClicked()

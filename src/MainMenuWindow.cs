@@ -72,7 +72,7 @@ public class MainMenuWindow : PanelWindow
 		// returns early and leaves firstWindow as it is.
 		if (master.meta.NeedToSetEmail())
 		{
-			EnterEmailWindow.instance.Activate();		//starting email prior to tos, windows were displaying weird)
+			EnterEmailWindow.instance.Activate(null);		//starting email prior to tos, windows were displaying weird)
 		}
 		else if (master.pdata.NeedPlayerLevelCatchup())
 		{

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using UnityEngine.Events;
 
 /// <summary>
 /// Startup message; without a continue button the player cannot get past it.

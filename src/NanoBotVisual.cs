@@ -287,19 +287,19 @@ public class NanoBotVisual : MonoBehaviour
 
 		if (direction == GridDir.none) {
 			pos = 0;
-		} else if (direction == GridDir.upright) {
+		} else if (direction == GridDir.northEast) {
 			pos = 7;
-		} else if (direction == GridDir.right) {
+		} else if (direction == GridDir.east) {
 			pos = 6;
-		} else if (direction == GridDir.downright) {
+		} else if (direction == GridDir.southEast) {
 			pos = 5;
-		} else if (direction == GridDir.down) {
+		} else if (direction == GridDir.south) {
 			pos = 4;
-		} else if (direction == GridDir.downleft) {
+		} else if (direction == GridDir.southWest) {
 			pos = 3;
-		} else if (direction == GridDir.left) {
+		} else if (direction == GridDir.west) {
 			pos = 2;
-		} else if (direction == GridDir.upleft) {
+		} else if (direction == GridDir.northWest) {
 			pos = 1;
 		}
 
@@ -344,25 +344,25 @@ public class NanoBotVisual : MonoBehaviour
 		if (dir == GridDir.none) {
 			angle = 0;
 		}
-		if (dir == GridDir.upright) {
+		if (dir == GridDir.northEast) {
 			angle = 45;
 		}
-		if (dir == GridDir.right) {
+		if (dir == GridDir.east) {
 			angle = 90;
 		}
-		if (dir == GridDir.downright) { 
+		if (dir == GridDir.southEast) { 
 			angle = 135;
 		} 
-		if (dir == GridDir.down) {
+		if (dir == GridDir.south) {
 			angle = 180;
 		}
-		if (dir == GridDir.downleft) {
+		if (dir == GridDir.southWest) {
 			angle = 225;
 		}
-		if (dir == GridDir.left) {
+		if (dir == GridDir.west) {
 			angle = 270;
 		}
-		if (dir == GridDir.upleft) {
+		if (dir == GridDir.northWest) {
 			angle = 315;
 		}
 

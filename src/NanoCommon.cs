@@ -8,11 +8,6 @@ public enum GridDir {
 	none = -1, north, northEast, east, southEast, south, southWest, west, northWest
 }
 
-// slash effect directions
-public enum SlashDir {
-	leftward, rightward
-}
-
 public struct Occupier {
 	public Entity type;
 	public int no;

@@ -4,7 +4,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using NanoTiling2;
 
 /// <summary>
 /// In-battle HUD: timer, stars, hero buttons, building icons and replay controls.

@@ -306,7 +306,7 @@ public class NanoMainLoop : MonoBehaviour {
 			// abort from warp can't be called.
 			popups.Show(PopupId.warpEntry);
 		} else if (map.activeDefense != null) {	// defend reward ends defense -> back to my map
-			popups.Show(map.activeDefense.IsRevenge() ? PopupId.revengeResults : PopupId.defendResults);
+			popups.Show(map.activeDefense.IsRevenge() ? PopupId.defenseHistory : PopupId.pvpArena);
 		} else {
 			if (!asAbort) {
 				map.ResetActiveMap();
@@ -347,7 +347,7 @@ public class NanoMainLoop : MonoBehaviour {
 			if (id != PopupId.shop && pdata.freshMerchandise) {
 				return true;
 			}
-			if (id != PopupId.shop && pdata.TicketsToGet(serverTimeNow)) {	// needs server tick
+			if (id != PopupId.shop && pdata.TicketsToGet(serverTimeNow, true)) {	// needs server tick
 				return true;	// tickets available
 			}
 			if (id != PopupId.inventory && pdata.InventoryHiliteNeeded()) {

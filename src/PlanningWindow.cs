@@ -161,7 +161,7 @@ public class PlanningWindow : PanelWindow
         } else
         {
 			mapName.text = LS.ToMyUpper(m.Name());
-			mapNode.Init(m, false);
+			mapNode.Init(m, false, null);
 
 			int metalFromDrop = 0;
 
@@ -181,7 +181,7 @@ public class PlanningWindow : PanelWindow
 				warpRewardByStars.text = Config.MetaBalance.WarpShardsFromWin(master.pdata.warpMapsWonThisTime, 1).ToString();
 			}
 
-			int metalOnMapWin = Config.MetaBalance.CashFromMapPlay(m.RewardTier(), 1);
+			int metalOnMapWin = Config.MetaBalance.CashFromMapPlay(m.RewardTier(), 1, false);
 
 			// Icons are the win cash, then the common drop, and a rare drop only if a common drop
 			// exists.

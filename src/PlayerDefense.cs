@@ -261,7 +261,7 @@ public class PlayerDefense {
 
     public void InitEnemyHeroDeploysForNewMap(EnemyHeroDeploy[] heroDeploys, NanoBotModel[] heroesInUse) {
         // If only one hero is in use, the first two unlocked elites are used in its place.
-        if (heroesInUse[1].btype == NanoBotModel.Type.notUsed) { // Only one?
+        if (heroesInUse[1].btype == NanoBotModel.Type.none) { // Only one?
             heroesInUse = PUtils.SubArray(NanoBotModel.UnlockedElitesArray(), 0, 2);
         }
         if (heroDeploys.Length == 1) {

@@ -94,6 +94,6 @@ public class PremiumItem : MonoBehaviour {
     // Info clicked.
     
     public void InfoClicked() {
-        NanoMainLoop.instance.infoOverlay.InitForSimpleTip(this.gameObject, 30);
+        NanoMainLoop.instance.infoOverlay.InitForSimpleTip(this.gameObject, 30, true);
     }
 }

@@ -6,6 +6,12 @@ public class RateThisAppPopup : PanelWindow
 	{
 	}
 
+	public override void Prepare()
+	{
+		instance = this;
+		base.Prepare();
+	}
+
 	public static bool Supported()
 	{
 		return true;

@@ -142,8 +142,8 @@ public class TargetMap {
         if (okOrder) {
           
           TargetLevel tlev;
-          if (match == Entity.frozen || match == Entity.goAround) { // only move to empty in this case
-            tlev = sq.occupier.type == EntityType.empty ? TargetLevel.ok : TargetLevel.invalid;
+          if (match == Entity.none || match == Entity.goAround) { // only move to empty in this case
+            tlev = sq.occupier.type == Entity.none ? TargetLevel.ok : TargetLevel.invalid;
           } else {
             tlev = CheckOkTarget(sq, match, turn);
             // A frozen own bot counts only if it can be pushed into that square.
@@ -188,9 +188,9 @@ public class TargetMap {
     if (chosenIdx < 0) {
       return Pos.outOfField;
     }
-    // Only frozen and goAround moves record direction; 99 makes every later index pass the
+    // Only open moves (none and goAround) record direction; 99 makes every later index pass the
     // goAround gate.
-    if (match == Entity.frozen || match == Entity.goAround) {
+    if (match == Entity.none || match == Entity.goAround) {
       lastOpenMoveIndex = chosenIdx;
     } else {
       lastOpenMoveIndex = 99;

@@ -182,7 +182,7 @@ public class TitanMissionCombatWindow : PanelWindow
         attacked[index] = true;
 
         TitanMissionShot shot = PUtils.CleanInstantiate<TitanMissionShot>(shotPrefab, transform.parent, false);
-        shot.Init(root.positions[index], index);
+        shot.Init(root.positions[index], index, true);
     }
 
     public void TargetHit(int index)

@@ -1,6 +1,5 @@
 using System;
 using GooglePlayGames.BasicApi;
-using GooglePlayGames.OurUtils;
 using UnityEngine;
 
 namespace GooglePlayGames

@@ -1,0 +1,62 @@
+// Stand-in for the Prime31 Google Play billing plug-in (Prime31.GoogleIABManager): the store's events,
+// raised by the GoogleIAB stand-in.
+using System;
+using System.Collections.Generic;
+
+namespace Prime31
+{
+	public static class GoogleIABManager
+	{
+		public static event Action billingSupportedEvent;
+		public static event Action<string> billingNotSupportedEvent;
+		public static event Action<List<GooglePurchase>, List<GoogleSkuInfo>> queryInventorySucceededEvent;
+		public static event Action<string> queryInventoryFailedEvent;
+		public static event Action<string, string> purchaseCompleteAwaitingVerificationEvent;
+		public static event Action<GooglePurchase> purchaseSucceededEvent;
+		public static event Action<string, int> purchaseFailedEvent;
+		public static event Action<GooglePurchase> consumePurchaseSucceededEvent;
+		public static event Action<string> consumePurchaseFailedEvent;
+
+		internal static void RaiseBillingSupported()
+		{
+			if (billingSupportedEvent != null)
+				billingSupportedEvent();
+		}
+
+		internal static void RaiseQueryInventorySucceeded(List<GooglePurchase> purchases, List<GoogleSkuInfo> skuInfos)
+		{
+			if (queryInventorySucceededEvent != null)
+				queryInventorySucceededEvent(purchases, skuInfos);
+		}
+
+		internal static void RaisePurchaseCompleteAwaitingVerification(string originalJson, string signature)
+		{
+			if (purchaseCompleteAwaitingVerificationEvent != null)
+				purchaseCompleteAwaitingVerificationEvent(originalJson, signature);
+		}
+
+		internal static void RaisePurchaseSucceeded(GooglePurchase purchase)
+		{
+			if (purchaseSucceededEvent != null)
+				purchaseSucceededEvent(purchase);
+		}
+
+		internal static void RaisePurchaseFailed(string error, int response)
+		{
+			if (purchaseFailedEvent != null)
+				purchaseFailedEvent(error, response);
+		}
+
+		internal static void RaiseConsumePurchaseSucceeded(GooglePurchase purchase)
+		{
+			if (consumePurchaseSucceededEvent != null)
+				consumePurchaseSucceededEvent(purchase);
+		}
+
+		internal static void RaiseConsumePurchaseFailed(string error)
+		{
+			if (consumePurchaseFailedEvent != null)
+				consumePurchaseFailedEvent(error);
+		}
+	}
+}

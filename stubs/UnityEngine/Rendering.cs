@@ -1,0 +1,199 @@
+// Stand-in for the Unity engine (UnityEngine): renderers, camera, lights, particles, physics and animation.
+// Nothing is drawn or simulated; the components keep the values the scripts give them.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Renderer : Component
+	{
+		bool m_Enabled = true;
+		Material m_Material;
+		string m_SortingLayerName = "Default";
+		int m_SortingOrder;
+
+		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
+		public Material material { get { return m_Material ?? (m_Material = new Material()); } set { m_Material = value; } }
+		public string sortingLayerName { get { return m_SortingLayerName; } set { m_SortingLayerName = value; } }
+		public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
+	}
+
+	public sealed class MeshRenderer : Renderer
+	{
+	}
+
+	public sealed class SpriteRenderer : Renderer
+	{
+		Color m_Color = Color.white;
+		Sprite m_Sprite;
+
+		public Color color { get { return m_Color; } set { m_Color = value; } }
+		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
+	}
+
+	public sealed class LineRenderer : Renderer
+	{
+		Vector3[] m_Positions = new Vector3[2];
+
+		public void SetPosition(int index, Vector3 position)
+		{
+			if (index >= m_Positions.Length) System.Array.Resize(ref m_Positions, index + 1);
+			m_Positions[index] = position;
+		}
+	}
+
+	public sealed class Camera : Behaviour
+	{
+		float m_OrthographicSize = 5f;
+		RenderTexture m_TargetTexture;
+
+		public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
+		public RenderTexture targetTexture { get { return m_TargetTexture; } set { m_TargetTexture = value; } }
+
+		public Vector3 WorldToScreenPoint(Vector3 position) { return position; }
+	}
+
+	public sealed class Canvas : Behaviour
+	{
+	}
+
+	public sealed class CanvasGroup : Behaviour
+	{
+		float m_Alpha = 1f;
+		bool m_BlocksRaycasts = true;
+		bool m_Interactable = true;
+
+		public float alpha { get { return m_Alpha; } set { m_Alpha = Mathf.Clamp01(value); } }
+		public bool blocksRaycasts { get { return m_BlocksRaycasts; } set { m_BlocksRaycasts = value; } }
+		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
+	}
+
+	public enum LightShadows
+	{
+		None = 0,
+		Hard = 1,
+		Soft = 2
+	}
+
+	public sealed class Light : Behaviour
+	{
+		LightShadows m_Shadows;
+
+		public LightShadows shadows { get { return m_Shadows; } set { m_Shadows = value; } }
+	}
+
+	public static class RenderSettings
+	{
+		public static float ambientIntensity { get; set; } = 1f;
+		public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
+	}
+
+	public static class QualitySettings
+	{
+		static int s_Level;
+
+		public static void SetQualityLevel(int index) { s_Level = index; }
+	}
+
+	public sealed class ParticleSystem : Component
+	{
+		bool m_Loop = true;
+		[System.NonSerialized] bool m_Playing;
+
+		public bool loop { get { return m_Loop; } set { m_Loop = value; } }
+
+		public void Play(bool withChildren = true)
+		{
+			m_Playing = true;
+			if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>()) p.m_Playing = true;
+		}
+
+		public void Stop(bool withChildren = true)
+		{
+			m_Playing = false;
+			if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>()) p.m_Playing = false;
+		}
+
+		public void Clear(bool withChildren = true) { }
+	}
+
+	public enum ForceMode
+	{
+		Force = 0,
+		Impulse = 1,
+		VelocityChange = 2,
+		Acceleration = 5
+	}
+
+	public sealed class Rigidbody : Component
+	{
+		float m_Drag;
+
+		public float drag { get { return m_Drag; } set { m_Drag = value; } }
+
+		public void AddRelativeForce(Vector3 force, ForceMode mode) { }
+		public void AddRelativeTorque(Vector3 torque, ForceMode mode) { }
+	}
+
+	public class Collider : Component
+	{
+	}
+
+	public class Collider2D : Behaviour
+	{
+	}
+
+	public struct RaycastHit
+	{
+		Collider m_Collider;
+
+		public Collider collider { get { return m_Collider; } }
+	}
+
+	public struct RaycastHit2D
+	{
+		Collider2D m_Collider;
+
+		public Collider2D collider { get { return m_Collider; } }
+	}
+
+	// No colliders exist, so no ray hits anything.
+	public static class Physics
+	{
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
+		{
+			hitInfo = new RaycastHit();
+			return false;
+		}
+	}
+
+	public static class Physics2D
+	{
+		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) { return new RaycastHit2D(); }
+	}
+
+	public static class Gizmos
+	{
+		public static Color color { get; set; } = Color.white;
+
+		public static void DrawLine(Vector3 from, Vector3 to) { }
+		public static void DrawWireCube(Vector3 center, Vector3 size) { }
+		public static void DrawWireSphere(Vector3 center, float radius) { }
+	}
+
+	public class Animator : Behaviour
+	{
+		Avatar m_Avatar;
+		RuntimeAnimatorController m_Controller;
+		float m_Speed = 1f;
+		[System.NonSerialized] Dictionary<string, object> m_Parameters = new Dictionary<string, object>();
+
+		public Avatar avatar { get { return m_Avatar; } set { m_Avatar = value; } }
+		public RuntimeAnimatorController runtimeAnimatorController { get { return m_Controller; } set { m_Controller = value; } }
+		public float speed { get { return m_Speed; } set { m_Speed = value; } }
+
+		public void SetBool(string name, bool value) { m_Parameters[name] = value; }
+		public void SetInteger(string name, int value) { m_Parameters[name] = value; }
+		public void SetTrigger(string name) { m_Parameters[name] = true; }
+		public void ResetTrigger(string name) { m_Parameters[name] = false; }
+	}
+}
