@@ -84,7 +84,6 @@ namespace UnityEngine
 
 		internal static void Frame()
 		{
-			ProcessLoad();
 			Time.Advance();
 			s_FrameCount++;
 			Input.s_Down = Input.s_Pressed;
@@ -103,6 +102,9 @@ namespace UnityEngine
 						if (routine != null && !mb.m_Destroyed) mb.StartCoroutine(routine);
 					}
 			}
+			// A load asked for before this frame (by the host, or from an Awake during the last load) runs
+			// once the objects already there have started, as in Unity.
+			ProcessLoad();
 			var behaviours = s_Behaviours.ToArray();
 			foreach (var mb in behaviours)
 				if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Call(mb, Msg.Update);
