@@ -1,26 +1,8 @@
-using System;
-using System.IO;
-using UnityEngine;
 using Xunit;
 
 // J1: the game started through host's scene builders reaches the first screen NanoMainLoop.StartAfterInit picks.
-public class StartTests : IDisposable
+public class StartTests : GameTest
 {
-	readonly string data = Path.Combine(Path.GetTempPath(), "nano-start-" + Guid.NewGuid().ToString("N"));
-
-	public StartTests()
-	{
-		Environment.SetEnvironmentVariable("NANO_DATA", data);
-	}
-
-	public void Dispose()
-	{
-		EnginePlayer.Reset();
-		Environment.SetEnvironmentVariable("NANO_DATA", null);
-		if (Directory.Exists(data))
-			Directory.Delete(data, true);
-	}
-
 	[Fact]
 	public void NewPlayerStartsOnTheFirstTrainingMap()
 	{
@@ -55,29 +37,5 @@ public class StartTests : IDisposable
 		Frames(2);
 		Assert.False(MainMenuWindow.instance.isShown);
 		Assert.Equal(PopupId.none, loop.popups.ActiveId());
-	}
-
-	// A start as the host makes it, up to the frame the first screen (main menu or planning) shows.
-	static NanoMainLoop StartGame()
-	{
-		EnginePlayer.Reset();
-		Scenes.RegisterAll();
-		Application.LoadLevel("nano-boot");
-		RunUntil(() => NanoMainLoop.instance != null && NanoMeta.instance != null && !NanoMeta.instance.LoadingInitialData()
-			&& (NanoMainLoop.instance.popups.IsActive(PopupId.mainMenu) || NanoMainLoop.instance.popups.IsActive(PopupId.gamePlanning)));
-		return NanoMainLoop.instance;
-	}
-
-	static void RunUntil(Func<bool> done)
-	{
-		for (int i = 0; i < 900 && !done(); i++)
-			EnginePlayer.Frame();
-		Assert.True(done(), "still waiting after 900 frames");
-	}
-
-	static void Frames(int count)
-	{
-		for (int i = 0; i < count; i++)
-			EnginePlayer.Frame();
 	}
 }
