@@ -41,6 +41,11 @@ public static class Program
 			} catch (Exception e) {
 				Console.WriteLine("error: " + ((e as TargetInvocationException)?.InnerException ?? e));
 			}
+			// The game's own quit (Application.Quit, e.g. the back key on the main menu) ends the player.
+			if (EnginePlayer.QuitRequested) {
+				Console.WriteLine("(the game quit)");
+				break;
+			}
 			Settle();
 		}
 		return 0;
@@ -117,6 +122,8 @@ public static class Program
 				values[i] = f;
 			else if (t == typeof(bool) && bool.TryParse(args[i], out bool b))
 				values[i] = b;
+			else if (t.IsEnum && Enum.TryParse(t, args[i], out object e))
+				values[i] = e;
 			else
 				return null;
 		}

@@ -48,7 +48,7 @@ public static class Scenes
 		foreach (string name in MissionScenes)
 			EnginePlayer.RegisterScene(name, BuildMission);
 		// Map scenes are named by the map data from the backend: any other name is a map scene.
-		EnginePlayer.RegisterDefaultScene(BuildMap);
+		EnginePlayer.RegisterDefaultScene(() => BuildMap());
 	}
 
 	static void BuildBoot()
@@ -58,6 +58,7 @@ public static class Scenes
 		Add<CloudHub>("CloudHub", meta.transform);
 		Add<ReplayHub>("ReplayHub", meta.transform);
 		meta.heroVisuals = Add<HeroVisualList>("HeroVisuals", meta.transform);
+		RuntimeAnimatorController heroClips = HeroClips();
 		// One entry per bot type, each with one promote level per bot level (its users index it by
 		// level, clamped), each level with one material per slot; its prefabs blank.
 		meta.heroVisuals.heroes = ((NanoBotModel.Type[])Enum.GetValues(typeof(NanoBotModel.Type)))
@@ -70,11 +71,66 @@ public static class Scenes
 					inventoryMaterials = Blanks<Material>("heroes/" + type + "/inventory" + level, 1),
 					extraEffects = new HeroVisualList.ExtraEffects[0],
 				}).ToArray(),
-				normalAttack = Resources.Load<HeroAttack>("heroes/" + type + "/normalAttack"),
-				specialAttack = Resources.Load<HeroAttack>("heroes/" + type + "/specialAttack"),
-				onDropAttack = Resources.Load<HeroAttack>("heroes/" + type + "/onDropAttack"),
-				onDeathAttack = Resources.Load<HeroAttack>("heroes/" + type + "/onDeathAttack"),
+				animator = heroClips,
+				normalAttack = Attack("heroes/" + type + "/normalAttack", HeroAttack.EffectType.explosion, HeroAttack.Anchor.target),
+				specialAttack = Attack("heroes/" + type + "/specialAttack", SpecialEffect(type), SpecialAnchor(type)),
+				onDropAttack = Attack("heroes/" + type + "/onDropAttack", SkillEffect(type), HeroAttack.Anchor.source),
+				onDeathAttack = Attack("heroes/" + type + "/onDeathAttack", SkillEffect(type), HeroAttack.Anchor.source),
 			}).ToArray();
+	}
+
+	// A titan's look plays a clip for each attack trigger, whose animation event hands the attack
+	// on (HeroVisual.StartNormalAttack and StartSpecialAttack).
+	static RuntimeAnimatorController HeroClips()
+	{
+		RuntimeAnimatorController controller = Resources.Load<RuntimeAnimatorController>("heroes/animator");
+		controller.animationClips = new[] { Clip("attack", "NormalAttackAnimEvent"), Clip("specialAttack", "SpecialAttackAnimEvent") };
+		return controller;
+	}
+
+	static AnimationClip Clip(string name, string eventMethod)
+	{
+		AnimationClip clip = Resources.Load<AnimationClip>("heroes/" + name);
+		clip.name = name;
+		clip.events = new[] { new AnimationEvent { functionName = eventMethod } };
+		return clip;
+	}
+
+	// An attack of one event with its effect where it is anchored, of the event's default radius,
+	// without particles, laser or sound.
+	static HeroAttack Attack(string name, HeroAttack.EffectType effect, HeroAttack.Anchor anchor)
+	{
+		HeroAttack attack = Resources.Load<HeroAttack>(name);
+		attack.events = new[] { new HeroAttack.Event { effect = effect, anchor = anchor, sound = new AudioClip[0] } };
+		return attack;
+	}
+
+	// Each titan's special, as its skill text (core.skill.<type>.0.desc) tells it: at the titan
+	// for those that act on the enemies or bots near it, else at the target.
+	static HeroAttack.EffectType SpecialEffect(NanoBotModel.Type type)
+	{
+		switch (type) {
+			case NanoBotModel.Type.killer: case NanoBotModel.Type.tank_b: return HeroAttack.EffectType.explosion;
+			case NanoBotModel.Type.tank: return HeroAttack.EffectType.emp;
+			case NanoBotModel.Type.harvester: return HeroAttack.EffectType.reanimate;
+			case NanoBotModel.Type.killer_b: return HeroAttack.EffectType.slash;
+			case NanoBotModel.Type.harvester_b: return HeroAttack.EffectType.barricades;
+			case NanoBotModel.Type.killer_c: return HeroAttack.EffectType.rage;
+			case NanoBotModel.Type.tank_c: return HeroAttack.EffectType.convert;
+		}
+		return HeroAttack.EffectType.none;
+	}
+
+	static HeroAttack.Anchor SpecialAnchor(NanoBotModel.Type type)
+	{
+		return type == NanoBotModel.Type.killer || type == NanoBotModel.Type.killer_c ? HeroAttack.Anchor.source : HeroAttack.Anchor.target;
+	}
+
+	// The drop and death skills act as the model's skill effect says.
+	static HeroAttack.EffectType SkillEffect(NanoBotModel.Type type)
+	{
+		NanoBotModel model = NanoBotModel.Find(type);
+		return model != null ? model.SkillEffectType(0) : HeroAttack.EffectType.none;
 	}
 
 	static void BuildMain()
@@ -83,17 +139,26 @@ public static class Scenes
 		NanoMainLoop loop = Add<NanoMainLoop>("NanoMainLoop", root.transform);
 		loop.rootForPermanent = root;
 		loop.hud = Add<NanoGameHud>("NanoGameHud", root.transform);
+		// What NanoGameHud.Show hides outside a battle: its content, holding the scores, the map
+		// number and the hero icons.
+		loop.hud.content = Add<Transform>("content", loop.hud.transform).gameObject;
+		loop.hud.gameStats = Add<GameStats>("GameStats", loop.hud.content.transform);
+		loop.hud.mapNoLabel = Add<UnityEngine.UI.Text>("mapNoLabel", loop.hud.content.transform);
 		// Two heroes, an attack and a boost icon each; three stars.
-		loop.hud.botIconsCollection = Children<Collection>(4, loop.hud.transform, "botIcons");
-		foreach (Collection icons in loop.hud.botIconsCollection) {
-			// The template icon: its frames, and a level frame for each bot level.
-			InventoryIcon icon = Add<InventoryIcon>("icon", icons.transform);
-			icon.backgrounds = Blanks<Sprite>("icon/background", 1);
-			icon.slotOutlines = Blanks<Sprite>("icon/slotOutline", 1);
-			icon.selectedAnimBGs = Blanks<Sprite>("icon/selectedAnimBG", 1);
-			icon.evolveLevels = Blanks<Sprite>("icon/evolveLevel", Config.MetaBalance.maxBotLevel + 1);
-		}
+		loop.hud.botIconsCollection = Children<Collection>(4, loop.hud.content.transform, "botIcons");
+		foreach (Collection icons in loop.hud.botIconsCollection)
+			IconTemplate(icons);
+		loop.hud.targetingIconCollection = BotIcons("targetingIcon", loop.hud.transform);
+		// The 3-2-1 before a battle (hidden until the battle shows it) and the building icon prefab.
+		loop.hud.countdownLabel = Add<CountdownLabel>("countdownLabel", loop.hud.transform).gameObject;
+		loop.hud.countdownLabel.SetActive(false);
+		loop.hud.buildingIconPrefab = Resources.Load<BuildingIcon>("nano-main/BuildingIcon").transform;
 		loop.hud.stars = Children<Transform>(3, loop.hud.transform, "star").Select(t => t.gameObject).ToArray();
+		// The replay controls, hidden until a replay shows them; the slider shows each frame it is moved to.
+		loop.hud.replayHud = Add<Transform>("replayHud", loop.hud.transform).gameObject;
+		loop.hud.replayHud.SetActive(false);
+		loop.hud.replaySlider = Add<UnityEngine.UI.Slider>("replaySlider", loop.hud.replayHud.transform);
+		loop.hud.replaySlider.onValueChanged.AddListener(loop.hud.OnReplaySliderValueChanged);
 		ConfigureHud configure = Add<ConfigureHud>("ConfigureHud", loop.hud.transform);
 		loop.hud.configureHeaderBar = configure.gameObject;
 		loop.metaHud = Add<PlayerDataHud>("PlayerDataHud", root.transform);
@@ -113,8 +178,217 @@ public static class Scenes
 			window.transform.SetParent(loop.popups.transform);
 			window.id = id;
 		}
+		// The credits have no class of their own (SettingsWindow.CreditsClicked shows the id over the
+		// settings): a plain window, closed back to the settings.
+		Add<PanelWindow>("CreditsPopup", loop.popups.transform).id = PopupId.creditsPopup;
 		loop.pvp = loop.popups.GetComponentInChildren<MultiplayerWindow>();
 		loop.alliances = loop.popups.GetComponentInChildren<AllianceWindow>();
+		// The main menu's tiles that none of its fields holds.
+		Transform menu = loop.popups.GetComponentInChildren<MainMenuWindow>().transform;
+		Add<InventoryTile>("InventoryTile", menu);
+		Add<PartInventoryTile>("PartInventoryTile", menu);
+		Add<StarmapTile>("StarmapTile", menu);
+		Add<AllianceTile>("AllianceTile", menu);
+		Add<MissionsTile>("MissionsTile", menu);
+		Add<WarpTile>("WarpTile", menu);
+		BuildAlliance(loop.popups);
+		BuildTitans(loop.popups);
+		BuildTitanMissions(loop.popups);
+		// One row for each daily mission slot (MissionWindow.Refresh fills them all).
+		MissionWindow missions = loop.popups.GetComponentInChildren<MissionWindow>();
+		missions.dailyMissions = Add<Collection>("dailyMissions", missions.transform);
+		Children<MissionRow>(Config.MetaBalance.maxOpenDailyMissions, missions.dailyMissions.transform, "mission");
+
+		// The lists of bot and part icons: planning's hero slots (one a hero), enemies, hack and
+		// drops; the summary's skills and part; the picker's items (each with its icon) and hacks;
+		// the results' reward slots (at most three: XP, trophies or shards, cash or drop).
+		PlanningWindow planning = loop.popups.GetComponentInChildren<PlanningWindow>();
+		planning.botsAndBoostsCollection = BotIcons("botsAndBoosts", planning.transform, Config.Map.maxPlayerIngameHeroes);
+		planning.enemyBotsCollection = BotIcons("enemyBots", planning.transform);
+		planning.hackCollection = PartIcons("hack", planning.transform);
+		planning.dropPartCollection = PartIcons("drops", planning.transform);
+		SummaryPopup summary = loop.popups.GetComponentInChildren<SummaryPopup>();
+		summary.skillInventoryIconCollection = BotIcons("skillIcons", summary.transform);
+		summary.partCollection = PartIcons("part", summary.transform);
+		PickItemPopup pick = loop.popups.GetComponentInChildren<PickItemPopup>();
+		pick.itemCollection = Add<Collection>("items", pick.transform);
+		Add<SubtitledItem>("item", pick.itemCollection.transform).inventoryIconCollection = BotIcons("icon", pick.itemCollection.transform.GetChild(0));
+		pick.hackPartCollection = PartIcons("hacks", pick.transform);
+		// The star map's node layout, used for every world: a place for each map of the longest
+		// world in the config (ten) and for the end node past the last map.
+		MapSelection starmap = loop.popups.GetComponentInChildren<MapSelection>();
+		MapNodeContainer layout = Add<MapNodeContainer>("nodeContainer", starmap.transform);
+		layout.nodePlaces = Children<NodePlacement>(11, layout.transform, "nodePlace");
+		starmap.nodeContainers = new[] { layout };
+		LootWindow loot = loop.popups.GetComponentInChildren<LootWindow>();
+		loot.partIconsCollections = Enumerable.Range(0, 3).Select(i => PartIcons("partIcons" + i, loot.transform)).ToArray();
+		// The trader's rows, each with its part icon.
+		ShopWindow shop = loop.popups.GetComponentInChildren<ShopWindow>();
+		shop.merchantItemCollection = Add<Collection>("merchantItems", shop.transform);
+		Add<MerchantItem>("item", shop.merchantItemCollection.transform).partIconCollection = PartIcons("partIcon", shop.merchantItemCollection.transform.GetChild(0));
+	}
+
+	// The alliance window's tabs, in AllianceWindow.Tab order, each with its content and buttons: home
+	// holds the join tab and the own alliance's page. Its lists of alliances, the emblems, the hack
+	// icons of the shop, the buy and claim popups; the edit popup's minimum-level slider runs over the
+	// player levels.
+	static void BuildAlliance(PopupManager popups)
+	{
+		AllianceWindow window = popups.GetComponentInChildren<AllianceWindow>();
+		window.tabs = Add<NanoTabs>("tabs", window.transform);
+		Transform home = Add<Transform>("home", window.tabs.transform);
+		window.joinTab = Add<JoinAllianceTab>("joinTab", home);
+		window.joinTab.allianceRowsCollection = AllianceRows("allianceRows", window.joinTab.transform);
+		window.myAllianceCollection = AlliancePage("myAlliance", home);
+		window.otherAllianceCollection = AlliancePage("otherAlliance", window.transform);
+		window.shopTab = Add<AllianceShopTab>("shopTab", window.tabs.transform);
+		window.shopTab.hacksForSaleCollection = PartIcons("hacksForSale", window.shopTab.transform);
+		window.shopTab.guildEmblemCollection = Emblems(window.shopTab.transform);
+		window.eventsTab = Add<AllianceActivityTab>("eventsTab", window.tabs.transform);
+		window.othersTab = Add<OtherAlliancesTab>("othersTab", window.tabs.transform);
+		window.othersTab.allianceRowsCollection = AllianceRows("allianceRows", window.othersTab.transform);
+		window.othersTab.myAllianceRowCollection = AllianceRows("myAllianceRow", window.othersTab.transform);
+		GameObject[] contents = { home.gameObject, window.shopTab.gameObject, window.eventsTab.gameObject, window.othersTab.gameObject };
+		window.tabs.tabs = contents.Select(content => new NanoTabs.Tab {
+			content = content,
+			buttonSelected = Add<Transform>(content.name + "Selected", window.tabs.transform).gameObject,
+			buttonNotSelected = Add<Transform>(content.name + "NotSelected", window.tabs.transform).gameObject,
+		}).ToArray();
+		BuyHackPopup buy = popups.GetComponentInChildren<BuyHackPopup>();
+		buy.partCollection = PartIcons("part", buy.transform);
+		EditAlliancePopup edit = popups.GetComponentInChildren<EditAlliancePopup>();
+		edit.minLevelSlider = Add<UnityEngine.UI.Slider>("minLevelSlider", edit.transform);
+		edit.minLevelSlider.minValue = 1;
+		edit.minLevelSlider.maxValue = Config.MetaBalance.maxXpLevel;
+		edit.guildEmblemCollection = Emblems(edit.transform);
+		NewAllianceLevelPopup level = popups.GetComponentInChildren<NewAllianceLevelPopup>();
+		level.guildEmblemCollection = Emblems(level.transform);
+		AllianceHacksClaimPopup claim = popups.GetComponentInChildren<AllianceHacksClaimPopup>();
+		claim.claimedHackCollection = Add<Collection>("claimedHacks", claim.transform);
+		HackDonationRow donation = Add<HackDonationRow>("donation", claim.claimedHackCollection.transform);
+		donation.hackIconCollection = PartIcons("hackIcon", donation.transform);
+	}
+
+	// A list of alliance rows, and a list holding an alliance's page, each with its emblem.
+	static Collection AllianceRows(string name, Transform parent)
+	{
+		Collection rows = Add<Collection>(name, parent);
+		AllianceInfoRow row = Add<AllianceInfoRow>("row", rows.transform);
+		row.guildEmblemCollection = Emblems(row.transform);
+		return rows;
+	}
+
+	static Collection AlliancePage(string name, Transform parent)
+	{
+		Collection pages = Add<Collection>(name, parent);
+		AllianceInfoPage page = Add<AllianceInfoPage>("page", pages.transform);
+		page.guildEmblemCollection = Emblems(page.transform);
+		return pages;
+	}
+
+	// An emblem's list: its template with the four colours that its two-bit colour fields pick.
+	static Collection Emblems(Transform parent)
+	{
+		Collection emblems = Add<Collection>("guildEmblem", parent);
+		GuildEmblem emblem = Add<GuildEmblem>("emblem", emblems.transform);
+		emblem.detailColor = new Color[4];
+		emblem.symbolColor = new Color[4];
+		return emblems;
+	}
+
+	// The titan screens. The inventory's titan icons and its details: a container for each part slot,
+	// the part icon prefab, and a level frame for each bot level (indexed by level, 0 to max). The
+	// equip window's part, its two ingredients, its breadcrumb (a gear's path is at most two deep:
+	// the gear, its first-level gear, their drop) and the four waits of its craft animation. The
+	// part inventory's and the unlock notice's icons; the summary's list of titans a part fits.
+	static void BuildTitans(PopupManager popups)
+	{
+		Inventory inventory = popups.GetComponentInChildren<Inventory>();
+		inventory.iconsCollection = BotIcons("icons", inventory.transform);
+		InventoryItemDetails details = inventory.details = Add<InventoryItemDetails>("details", inventory.transform);
+		details.partContainers = Children<Transform>(NanoBotModel.PARTS, details.transform, "partContainer").Select(t => t.gameObject).ToArray();
+		details.partIconPrefab = Resources.Load<PartIcon>("nano-main/PartIcon");
+		details.partIconPrefab.tierBackground = Blanks<Sprite>("part/tierBackground", NanoPart.LAST_TIER + 1);
+		details.partIconPrefab.hackRankBackground = Blanks<Sprite>("part/hackRankBackground", 9);
+		details.evolveLevelSprites = Blanks<Sprite>("inventory/evolveLevel", Config.MetaBalance.maxBotLevel + 1);
+		EquipPopup equip = popups.GetComponentInChildren<EquipPopup>();
+		equip.mainPartIconCollection = PartIcons("mainPart", equip.transform);
+		equip.ingredientAIconCollection = PartIcons("ingredientA", equip.transform);
+		equip.ingredientBIconCollection = PartIcons("ingredientB", equip.transform);
+		equip.navPartsCollections = new[] { PartIcons("nav0", equip.transform), PartIcons("nav1", equip.transform) };
+		equip.craftingAnimationTimers = new[] { 0.5f, 0.6f, 0.3f, 0.3f };
+		PartInventoryPopup parts = popups.GetComponentInChildren<PartInventoryPopup>();
+		parts.partCollection = PartIcons("parts", parts.transform);
+		TitanUnlockedPopup unlocked = popups.GetComponentInChildren<TitanUnlockedPopup>();
+		unlocked.iconCollection = BotIcons("icon", unlocked.transform);
+		unlocked.gearCollection = PartIcons("gear", unlocked.transform);
+		SummaryPopup summary = popups.GetComponentInChildren<SummaryPopup>();
+		summary.equipChoices = Add<EquipChoiceList>("equipChoices", summary.transform);
+		summary.equipChoices.botIconCollection = BotIcons("botIcons", summary.equipChoices.transform);
+	}
+
+	// The titan missions: the list's row (its reward and the titans on its mission), the setup
+	// window's hero slots (three, one a hero of a mission), its heroes and reward, and the loot
+	// combat's chest rewards.
+	static void BuildTitanMissions(PopupManager popups)
+	{
+		TitanMissionsWindow missions = popups.GetComponentInChildren<TitanMissionsWindow>();
+		missions.titanMissionRowCollection = Add<Collection>("rows", missions.transform);
+		TitanMissionRow row = Add<TitanMissionRow>("row", missions.titanMissionRowCollection.transform);
+		row.rewardIconCollection = TierIcons("reward", row.transform);
+		row.titansOnMission = BotIcons("titans", row.transform);
+		TitanMissionSetupWindow setup = popups.GetComponentInChildren<TitanMissionSetupWindow>();
+		setup.selectedCollection = BotIcons("selected", setup.transform, 3);
+		setup.heroesCollection = BotIcons("heroes", setup.transform);
+		setup.rewardIconCollection = TierIcons("reward", setup.transform);
+		TitanMissionCombatWindow combat = popups.GetComponentInChildren<TitanMissionCombatWindow>();
+		combat.rewardIconCollection = TierIcons("rewards", combat.transform);
+		// Its prefabs: the shot (its trail a particle system), the reward (its part icon) and the
+		// hidden button put over each target.
+		combat.shotPrefab = Resources.Load<TitanMissionShot>("nano-main/TitanMissionShot");
+		combat.shotPrefab.trailPrefab = Resources.Load<ParticleSystem>("nano-main/TitanMissionShotTrail").gameObject;
+		combat.rewardPrefab = Resources.Load<TitanMissionReward>("nano-main/TitanMissionReward");
+		combat.rewardPrefab.partIconCollection = PartIcons("partIcon", combat.rewardPrefab.transform);
+		combat.hiddenButtomPrefab = Resources.Load<HiddenButton>("nano-main/HiddenButton");
+	}
+
+	// A list of reward tier icons with its template: the blueprint background, then one for each
+	// gear tier.
+	static Collection TierIcons(string name, Transform parent)
+	{
+		Collection icons = Add<Collection>(name, parent);
+		Add<RewardTierIcon>("icon", icons.transform).tierBackground = Blanks<Sprite>("reward/tierBackground", NanoPart.LAST_TIER + 1);
+		return icons;
+	}
+
+	// A list of bot icons with count template icons: their frames, and a level frame for each bot
+	// level.
+	static Collection BotIcons(string name, Transform parent, int count = 1)
+	{
+		Collection icons = Add<Collection>(name, parent);
+		for (int i = 0; i < count; i++)
+			IconTemplate(icons);
+		return icons;
+	}
+
+	static InventoryIcon IconTemplate(Collection icons)
+	{
+		InventoryIcon icon = Add<InventoryIcon>("icon", icons.transform);
+		icon.backgrounds = Blanks<Sprite>("icon/background", 1);
+		icon.slotOutlines = Blanks<Sprite>("icon/slotOutline", 1);
+		icon.selectedAnimBGs = Blanks<Sprite>("icon/selectedAnimBG", 1);
+		icon.evolveLevels = Blanks<Sprite>("icon/evolveLevel", Config.MetaBalance.maxBotLevel + 1);
+		return icon;
+	}
+
+	// A list of part icons with its template: a background for each gear tier and hack rank (1-9).
+	static Collection PartIcons(string name, Transform parent)
+	{
+		Collection icons = Add<Collection>(name, parent);
+		PartIcon icon = Add<PartIcon>("icon", icons.transform);
+		icon.tierBackground = Blanks<Sprite>("part/tierBackground", NanoPart.LAST_TIER + 1);
+		icon.hackRankBackground = Blanks<Sprite>("part/hackRankBackground", 9);
+		return icons;
 	}
 
 	// Channel sources are routed by ChannelType; effect clip lists are picked from at random, so
@@ -143,6 +417,9 @@ public static class Scenes
 		bot.visual = map.nanoBotPrefab.AddComponent<NanoBotVisual>();
 		bot.visual.playerSprites = BotSprites("player");
 		bot.visual.enemySprites = BotSprites("enemy");
+		// A titan's look, its animator on its own object (where the animation events arrive).
+		bot.visual.heroPrefab = Resources.Load<HeroVisual>("nano-gamemap/HeroVisual");
+		bot.visual.heroPrefab.heroAnimator = bot.visual.heroPrefab.gameObject.AddComponent<Animator>();
 	}
 
 	static NanoBotVisual.BotSprite BotSprites(string side)
@@ -154,8 +431,9 @@ public static class Scenes
 		};
 	}
 
-	// A map scene: no layout exists, so its root with the camera rig and the field's root only.
-	static void BuildMap()
+	// A map scene: no layout exists, so its root with the camera rig and the field's root only
+	// (a test places field objects under that root).
+	public static MapRoot BuildMap()
 	{
 		MapRoot root = Add<MapRoot>("MapRoot", null);
 		root.mapObjectsRoot = Add<Transform>("MapObjects", root.transform);
@@ -167,6 +445,7 @@ public static class Scenes
 		cameras.cameraObjects = ((IngameCamera.CameraType[])Enum.GetValues(typeof(IngameCamera.CameraType)))
 			.Select(type => new IngameCamera.CameraObject { type = type, cameraObject = Add<Camera>(type + "Camera", cameras.transform).gameObject })
 			.ToArray();
+		return root;
 	}
 
 	static void BuildMission()

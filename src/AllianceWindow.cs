@@ -421,7 +421,11 @@ public class AllianceWindow : PanelWindow
 			Joined(a);
 			GoToTab(Tab.home);
 		}
-		else CannotBeDoneGenericPopup.instance.Activate(LS.Get("w.generic.title.error"), LS.Get("w.generic.text.error"));
+		else
+		{
+			allianceToJoin = null;
+			CannotBeDoneGenericPopup.instance.Activate(LS.Get("w.generic.title.error"), LS.Get("w.generic.text.error"));
+		}
 	}
 
 	public void LeaveAllianceDone(bool ok)

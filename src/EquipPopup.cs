@@ -81,7 +81,7 @@ public class EquipPopup : PanelWindow {
 		craftingPath.Clear();
 		mapNodeCollection.Clear();
 		howToFindContainer.SetActive(false);
-		master.popups.Show(PopupId.equipPopup);
+		master.popups.Show(PopupId.equipPopup, true);
 
 		ShowPart(bot.GearToSlot(bot.level, idx));
 	}
@@ -419,7 +419,7 @@ public class EquipPopup : PanelWindow {
 	public static void ResumePrevious(NanoBotModel selected) {
 		if (selected == instance.model) {
 			instance.DoResume();
-			instance.master.popups.Show(PopupId.equipPopup);
+			instance.master.popups.Show(PopupId.equipPopup, true);
 		}
 	}
 

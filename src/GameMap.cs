@@ -90,8 +90,6 @@ public class GameMap : MonoBehaviour {
 	RangeGrid enemyGrid;
 	Pos secondTargetPos;
 	bool nextTouchIsSecond;
-	Pos autoTargetPos;
-	Building autoTargetBuilding;
 
 	Pos handledTouchPos;
 	bool dragging;
@@ -720,13 +718,12 @@ public class GameMap : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The player's bots turn to the next target at once; the win is checked when the turn ends.
+	/// The win is checked when the turn ends.
 	/// </summary>
 	public void EnemySpawnPointCaptured() {
 		if (NanoMeta.debugLogging) {
 			Debug.Log("Enemy spawn point captured, " + EnemySpawnsLeft() + " left");
 		}
-		UpdateAutoTarget();
 	}
 
 	/// <summary>
@@ -937,12 +934,11 @@ public class GameMap : MonoBehaviour {
 				buildings[i].rangeHere.UpdateRanges(turn, buildings[i].pos);
 			}
 		}
-		autoTargetBuilding = null;
-		autoTargetPos = Pos.outOfField;
-		currentPlayerTargetPos = Pos.outOfField;
+		// The player's bots gather at home until a touch sends them on (the tutorial's movement
+		// hint waits on the target still being home).
+		currentPlayerTargetPos = player.home != null ? player.home.pos : Center();
 		secondTargetPos = Pos.outOfField;
 		nextTouchIsSecond = false;
-		UpdateAutoTarget();
 		playerGrid.UpdateRanges(turn, currentPlayerTargetPos);
 		secondGrid.Reset();
 
@@ -1030,7 +1026,6 @@ public class GameMap : MonoBehaviour {
 
 	void UpdateGrids() {
 		int modified = refGrid.turnModified;
-		UpdateAutoTarget();
 		if (!IsOut(currentPlayerTargetPos) && (!playerGrid.Valid() || playerGrid.origin != currentPlayerTargetPos)) {
 			playerGrid.RequestUpdate(currentPlayerTargetPos);
 		}
@@ -1054,26 +1049,6 @@ public class GameMap : MonoBehaviour {
 		if (BeaconActive()) {
 			beaconGrid.UpdateIfNeeded(turn, modified);
 		}
-	}
-
-	/// <summary>
-	/// Until the player picks a target, the bots head for the nearest enemy spawn point standing
-	/// (then a bonus building), and for the next one when it falls.
-	/// </summary>
-	void UpdateAutoTarget() {
-		if (currentPlayerTargetPos != autoTargetPos) {
-			return;
-		}
-		if (autoTargetBuilding != null && autoTargetBuilding.isEnemy && autoTargetBuilding.IsActive()) {
-			return;
-		}
-		Pos from = player.home != null ? player.home.pos : Center();
-		autoTargetBuilding = NearestEnemySpawn(from);
-		if (autoTargetBuilding == null) {
-			autoTargetBuilding = BonusBuildingLeft();
-		}
-		autoTargetPos = autoTargetBuilding != null ? autoTargetBuilding.pos : from;
-		currentPlayerTargetPos = autoTargetPos;
 	}
 
 	Building NearestEnemySpawn(Pos from) {

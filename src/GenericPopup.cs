@@ -16,6 +16,6 @@ public class GenericPopup : PanelWindow {
 		// Only the title is uppercased; the description is shown as given.
 		titleLabel.text = LS.ToMyUpper(title);
 		descriptionLabel.text = description;
-		master.popups.Show(PopupId.genericPopup);
+		master.popups.Show(PopupId.genericPopup, true);
 	}
 }

@@ -204,15 +204,20 @@ public class MultiplayerWindow : PanelWindow
     }
 
     /// <summary>
-    /// Starts at most one request per call, in this priority order: pool first so the defense and
-    /// matches follow the right season, then defense load and save, reports, seen marks, history,
-    /// matches. Returns false if nothing was started.
+    /// Starts at most one request per call, in this priority order: reports first so a pool reload
+    /// after a win sees the trophies won, then the pool so the defense and matches follow the right
+    /// season, then defense load and save, seen marks, history, matches. Returns false if nothing
+    /// was started.
     /// </summary>
     public bool RunBackendOp()
     {
         if (NeedBackendOps())
         {
-            if (NeedToLoadPool())
+            if (NeedToReportMatches())
+            {
+                master.meta.ReportMatch(needToSaveAsMatches[0]);
+            }
+            else if (NeedToLoadPool())
             {
                 master.meta.LoadPool(JoinInsteadLoad());
             }
@@ -223,10 +228,6 @@ public class MultiplayerWindow : PanelWindow
             else if (needToSave)
             {
                 master.meta.SaveDefense(ownSavedDefenseJson);
-            }
-            else if (NeedToReportMatches())
-            {
-                master.meta.ReportMatch(needToSaveAsMatches[0]);
             }
             else if (NeedToMarkSeen())
             {

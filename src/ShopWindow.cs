@@ -74,6 +74,7 @@ public class ShopWindow: PanelWindow
 
 	public void EnterPromotionalCodeClicked()
 	{
+		master.popups.Show(PopupId.enterCoupon, true);
 	}
 
 	public void RefreshNowClicked()

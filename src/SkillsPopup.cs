@@ -69,7 +69,7 @@ public class SkillsPopup: PanelWindow
 		instance.Refresh();
         // Refresh runs before partNo is reset, so the popup content never depends on partNo.
         instance.partNo = 0;
-		instance.master.popups.Show(PopupId.skillsPopup);
+		instance.master.popups.Show(PopupId.skillsPopup, true);
 	}
 
     public static void ActivateAfterEquip(NanoBotModel bot, int partNo, int partIndex)
@@ -78,6 +78,6 @@ public class SkillsPopup: PanelWindow
         instance.Refresh();
         instance.partNo = partNo;
         instance.partIndex = partIndex;
-        instance.master.popups.Show(PopupId.skillsPopup);
+        instance.master.popups.Show(PopupId.skillsPopup, true);
     }
 }

@@ -4,6 +4,7 @@ using UnityEngine.UI;
 
 // SmallItemImage
 
+[RequireComponent(typeof(Image))]
 public class SmallItemImage : MonoBehaviour {
 
     /// <summary>

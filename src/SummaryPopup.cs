@@ -146,7 +146,7 @@ public class SummaryPopup: PanelWindow
             }
         }
         
-        master.popups.Show(PopupId.summary);
+        master.popups.Show(PopupId.summary, true);
     }
 
     void FillAsPart(int nanoPartId, int count)
@@ -193,7 +193,7 @@ public class SummaryPopup: PanelWindow
         youHaveCountLabel.color = nanoPartId == 20 && !master.pdata.CanBuyMoreTickets()
             ? master.styles.badAmountText : master.styles.neutralAmountText;
         RefreshRecycle();
-        master.popups.Show(PopupId.summary);
+        master.popups.Show(PopupId.summary, true);
     }
 
     void RefreshRecycle()

@@ -48,7 +48,7 @@ public class TitanMission {
 		get;
 		private set;
 	}
-	public static readonly int MAX_MISSIONS;
+	public static readonly int MAX_MISSIONS = 3;
 	/// <summary>
 	/// Recomputed from scratch by UpdateCouldStartNewMission; stale until that runs after any
 	/// change to missions, heroes or cash.

@@ -142,25 +142,8 @@ public class TitanMissionRow : MonoBehaviour
 		if (!master.popups.IsActive(PopupId.titanMissions))
 			return;
 
-		// Use cash or ask to buy more
-		int cost = mission.cost;
-		int serverTimeNow = master.meta.ServerTimeNow();
-		if (master.pdata.UseCash(cost))
-		{
-			mission.Start(serverTimeNow, master.pdata.cash);
-			AnalyticsHub.TrackCashUse(AnalyticsHub.SINK_START_MISSION, cost, master.pdata.usedTokensForCash);
-			master.pdata.shouldSerialize = true;
-			TitanMissionsWindow.instance.UpdateARow(this);
-		}
-		else
-		{
-			// Example: cost 500 with 320 cash gives 180 missing cash to offer for tokens.
-			int cashNotPaid = cost - master.pdata.cash;
-			// SetupClicked is passed back so the start is retried after cash is bought.
-			OutOfCashPopup.instance.Activate(cashNotPaid,
-				Config.MetaBalance.TokenCostOfMissingCash(cashNotPaid, master.pdata.LimitedPlayerLevel()),
-				AnalyticsHub.SINK_MISSING_CASH_MISSION, SetupClicked);
-		}
+		// Heroes are chosen in the setup window, whose start spends the cash
+		TitanMissionSetupWindow.instance.Activate(mission);
 	}
 
 	public void CollectClicked()

@@ -1,28 +1,12 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Audio;
 using Xunit;
 
 // The battle board (GameMap) on small maps the tests lay out: a new player is taken to the first
 // map's planning, and the map scene is built with the layout asked for.
-public class GameMapTests : IDisposable
+public class GameMapTests : GameTest
 {
-	readonly string data = Path.Combine(Path.GetTempPath(), "nano-map-" + Guid.NewGuid().ToString("N"));
-	Action<Transform> layout;
-
-	public GameMapTests()
-	{
-		Environment.SetEnvironmentVariable("NANO_DATA", data);
-	}
-
-	public void Dispose()
-	{
-		Environment.SetEnvironmentVariable("NANO_DATA", null);
-		Directory.Delete(data, true);
-	}
-
 	[Fact]
 	public void EverySquareHoldsWhatStandsOnItWhileBotsMoveFightAndDie()
 	{
@@ -78,6 +62,8 @@ public class GameMapTests : IDisposable
 			AddBuilding(field, Building.MainType.playerHome, 20, 10, 80);
 			AddBuilding(field, Building.MainType.weakEnemy, 20, 26, 0);
 		});
+		// a touch on the spawn point sends the player's bots there
+		map.lastTouchPos = map.buildings.Single(b => b.IsEnemySpawn()).pos;
 		RunBattle(map);
 
 		Assert.True(map.record.won);
@@ -124,10 +110,9 @@ public class GameMapTests : IDisposable
 		}
 	}
 
-	GameMap StartBattle(Action<Transform> layout)
+	static GameMap StartBattle(Action<Transform> layout)
 	{
-		this.layout = layout;
-		NanoMainLoop loop = StartGame();
+		NanoMainLoop loop = StartGame(layout);
 		GameMap map = loop.map;
 		RunUntil(() => map.InPlanning());
 		map.PlanningDone();
@@ -149,119 +134,5 @@ public class GameMapTests : IDisposable
 		if (map.master.trainerOverlay.IsActive())
 			map.master.trainerOverlay.Hide();
 		EnginePlayer.Frame();
-	}
-
-	static void RunUntil(Func<bool> done)
-	{
-		for (int i = 0; i < 900 && !done(); i++)
-			EnginePlayer.Frame();
-		Assert.True(done(), "still waiting after 30 s of frames");
-	}
-
-	static Building AddBuilding(Transform field, Building.MainType type, int x, int y, int botCloud)
-	{
-		Building b = Add<Building>(field);
-		b.transform.localPosition = new Vector3(x, y, 0);
-		b.buildingType = type;
-		b.initialBotCloudSize = botCloud;
-		return b;
-	}
-
-	NanoMainLoop StartGame()
-	{
-		EnginePlayer.Reset();
-		EnginePlayer.RegisterScene("nano-boot", () => {
-			NanoMeta meta = Add<NanoMeta>(null);
-			Add<StoreHub>(meta.transform);
-			Add<CloudHub>(meta.transform);
-			Add<ReplayHub>(meta.transform);
-		});
-		EnginePlayer.RegisterScene("nano-main", BuildMain);
-		EnginePlayer.RegisterScene("nano-gamemap", BuildGameMap);
-		EnginePlayer.RegisterDefaultScene(BuildMap);
-		Application.LoadLevel("nano-boot");
-		RunUntil(() => NanoMainLoop.instance != null && NanoMainLoop.instance.state == NanoMainLoop.State.running
-			&& !NanoMeta.instance.Busy());
-		return NanoMainLoop.instance;
-	}
-
-	static void BuildMain()
-	{
-		GameObject root = new GameObject("nano-main");
-		NanoMainLoop loop = Add<NanoMainLoop>(root.transform);
-		loop.rootForPermanent = root;
-		loop.hud = Add<NanoGameHud>(root.transform);
-		// Two heroes, an attack and a boost icon each.
-		loop.hud.botIconsCollection = Enumerable.Range(0, 4).Select(i => {
-			Collection icons = Add<Collection>(loop.hud.transform);
-			InventoryIcon icon = Add<InventoryIcon>(icons.transform);
-			icon.backgrounds = icon.slotOutlines = icon.selectedAnimBGs = icon.evolveLevels = new[] { Resources.Load<Sprite>("icon") };
-			return icons;
-		}).ToArray();
-		loop.hud.stars = Enumerable.Range(0, 3).Select(i => Add<Transform>(loop.hud.transform).gameObject).ToArray();
-		loop.hud.configureHeaderBar = Add<ConfigureHud>(loop.hud.transform).gameObject;
-		loop.hud.buildingIconPrefab = Resources.Load<BuildingIcon>("test/BuildingIcon").transform;
-		loop.nanoAudio = Add<NanoAudio>(root.transform);
-		loop.nanoAudio.mixerGroups = Enum.GetNames(typeof(NanoAudio.ChannelType)).Select(n => Resources.Load<AudioMixerGroup>(n)).ToArray();
-		loop.nanoAudio.fx = new NanoAudio.Fx {
-			botDies = new[] { Resources.Load<AudioClip>("botDies") }, baseDies = new[] { Resources.Load<AudioClip>("baseDies") },
-			titanDeath = new[] { Resources.Load<AudioClip>("titanDeath") }, baseDeploy = new[] { Resources.Load<AudioClip>("baseDeploy") },
-		};
-		loop.popups = Add<PopupManager>(root.transform);
-		Window<MainMenuWindow>(loop, PopupId.mainMenu);
-		Window<ConnectingWindow>(loop, PopupId.connecting);
-		Window<ClickToReconnectPopup>(loop, PopupId.clickToReconnectPopup);
-		Window<LoadingWindow>(loop, PopupId.loading);
-		Window<PlanningWindow>(loop, PopupId.gamePlanning);
-		Window<PausePopup>(loop, PopupId.paused);
-		Window<LastChanceWindow>(loop, PopupId.lastChance);
-		Window<LoseWindow>(loop, PopupId.lost);
-		Window<LootWindow>(loop, PopupId.loot);
-		Window<EquipPopup>(loop, PopupId.equipPopup);
-		loop.pvp = Window<MultiplayerWindow>(loop, PopupId.pvpArena);
-		loop.alliances = Window<AllianceWindow>(loop, PopupId.alliance);
-	}
-
-	static void BuildGameMap()
-	{
-		GameMap map = Add<GameMap>(null);
-		map.mapConfigure = Add<MapConfigure>(map.transform);
-		map.mapConfigure.map = map;
-		Add<MatchReplay>(map.transform).map = map;
-		map.nanoBotField = Add<Transform>(map.transform);
-		// The bot prefab: a bot and its look, with one sprite a side.
-		map.nanoBotPrefab = Resources.Load<GameObject>("test/NanoBot");
-		NanoBot bot = map.nanoBotPrefab.AddComponent<NanoBot>();
-		bot.visual = map.nanoBotPrefab.AddComponent<NanoBotVisual>();
-		bot.visual.playerSprites = new NanoBotVisual.BotSprite { basic = new[] { Resources.Load<Sprite>("player") } };
-		bot.visual.enemySprites = new NanoBotVisual.BotSprite { basic = new[] { Resources.Load<Sprite>("enemy") } };
-	}
-
-	// A map scene: its root, a camera, and the field objects of the test's layout.
-	void BuildMap()
-	{
-		MapRoot root = Add<MapRoot>(null);
-		root.cameraContainer = Add<Transform>(root.transform).gameObject;
-		Camera camera = Add<Camera>(root.cameraContainer.transform);
-		IngameCamera ingame = Add<IngameCamera>(root.transform);
-		ingame.cameraObjects = new[] { new IngameCamera.CameraObject { type = IngameCamera.CameraType.classic, cameraObject = camera.gameObject } };
-		root.mapObjectsRoot = Add<Transform>(root.transform);
-		root.mapObjectsRoot.tag = "fieldPositionRoot";
-		layout(root.mapObjectsRoot);
-	}
-
-	static T Window<T>(NanoMainLoop loop, PopupId id) where T : PanelWindow
-	{
-		T window = Add<T>(loop.popups.transform);
-		window.id = id;
-		return window;
-	}
-
-	static T Add<T>(Transform parent) where T : Component
-	{
-		GameObject go = new GameObject(typeof(T).Name);
-		if (parent != null)
-			go.transform.SetParent(parent);
-		return go.GetComponent<T>() ?? go.AddComponent<T>();
 	}
 }

@@ -23,10 +23,13 @@ public abstract class GameTest : IDisposable
 	}
 
 	// A start as the host makes it, up to the frame the first screen (main menu or planning) shows.
-	protected static NanoMainLoop StartGame()
+	// A layout, if given, places field objects under each map scene's field root.
+	protected static NanoMainLoop StartGame(Action<Transform> layout = null)
 	{
 		EnginePlayer.Reset();
 		Scenes.RegisterAll();
+		if (layout != null)
+			EnginePlayer.RegisterDefaultScene(() => layout(Scenes.BuildMap().mapObjectsRoot));
 		Application.LoadLevel("nano-boot");
 		RunUntil(() => NanoMainLoop.instance != null && NanoMeta.instance != null && !NanoMeta.instance.LoadingInitialData()
 			&& (NanoMainLoop.instance.popups.IsActive(PopupId.mainMenu) || NanoMainLoop.instance.popups.IsActive(PopupId.gamePlanning)));
@@ -44,5 +47,16 @@ public abstract class GameTest : IDisposable
 	{
 		for (int i = 0; i < count; i++)
 			EnginePlayer.Frame();
+	}
+
+	// A building of a map's layout on square (x, y), with its cloud of bots.
+	protected static Building AddBuilding(Transform field, Building.MainType type, int x, int y, int botCloud)
+	{
+		Building b = new GameObject(type.ToString()).AddComponent<Building>();
+		b.transform.SetParent(field);
+		b.transform.localPosition = new Vector3(x, y, 0);
+		b.buildingType = type;
+		b.initialBotCloudSize = botCloud;
+		return b;
 	}
 }

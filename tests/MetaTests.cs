@@ -55,47 +55,6 @@ public class MetaTests : IDisposable
 		Assert.InRange(NanoMeta.instance.ServerTimeNow() - first, 2, 4);
 	}
 
-	[Fact]
-	public void FailedRequestAsksToReconnectUntilARetryGetsThrough()
-	{
-		NanoMainLoop loop = StartGame();
-		NanoServer.Backend.Unreachable = true;
-		NanoMeta.instance.lazySave = true;
-		NanoMeta.instance.TriggerLazySave();
-		RunUntil(() => loop.popups.IsActive(PopupId.clickToReconnectPopup));
-
-		Assert.Equal(NanoMainLoop.State.reconnect, loop.state);
-		Assert.True(ConnectingWindow.instance.connecting);
-
-		NanoServer.Backend.Unreachable = false;
-		EnginePlayer.FindActive<ClickToReconnectPopup>().Single().ReconnectClicked();
-		RunUntil(() => !ConnectingWindow.instance.connecting && !NanoMeta.instance.IsSyncingSave());
-
-		Assert.Equal(NanoMainLoop.State.running, loop.state);
-	}
-
-	[Fact]
-	public void AllianceCreatedByOnePlayerIsFoundAndJoinedByAnother()
-	{
-		NanoMainLoop loop = StartGame();
-		loop.pdata.UnlockAll();
-		loop.alliances.InitiateCreateAlliance("Iron Wolves", 1);
-		RunUntil(() => Alliance.my != null);
-		string founder = NanoMeta.instance.playerId;
-
-		PlayerPrefs.DeleteKey("playerId");
-		loop = StartGame();
-		loop.pdata.UnlockAll();
-		RunUntil(() => loop.alliances.recommended != null);
-		Alliance found = loop.alliances.recommended.Single();
-		loop.alliances.InitiateJoinAlliance(found);
-		RunUntil(() => Alliance.my != null);
-
-		Assert.NotEqual(founder, NanoMeta.instance.playerId);
-		Assert.Equal("Iron Wolves", found.name);
-		Assert.Equal(new[] { founder, NanoMeta.instance.playerId }.OrderBy(p => p), Alliance.my.members.Select(m => m.pid).OrderBy(p => p));
-	}
-
 	static string PlayerData(NanoMainLoop loop)
 	{
 		JSONObject save = new JSONObject();

@@ -30,6 +30,18 @@ namespace FyberPlugin
 		{
 			FyberCallbackRunner.Later(() => { if (AdFinished != null) AdFinished(result); });
 		}
+
+		/// <summary>The SDK's listeners end with the app.</summary>
+		internal static void Clear()
+		{
+			AdAvailable = null;
+			AdStarted = null;
+			AdFinished = null;
+			AdNotAvailable = null;
+			RequestFail = null;
+			VirtualCurrencySuccess = null;
+			VirtualCurrencyError = null;
+		}
 	}
 
 	/// <summary>Delivers the queued callbacks in its next Update.</summary>
@@ -54,6 +66,12 @@ namespace FyberPlugin
 			pending.Clear();
 			foreach (Action callback in due)
 				callback();
+		}
+
+		// Kept across loads, the runner goes only when the app does (the engine's reset for a new start).
+		private void OnDestroy()
+		{
+			FyberCallback.Clear();
 		}
 	}
 }

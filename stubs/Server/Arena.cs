@@ -53,7 +53,7 @@ namespace NanoServer
 					["playerId"] = sorted[i].Key,
 					["trophies"] = Num(sorted[i].Value),
 					["bracket"] = bracket,
-					["position"] = position,
+					["position"] = i,	// zero-based: the client shows it plus one
 					["playerSubState"] = SubState(players, sorted[i].Key)
 				});
 			}

@@ -49,17 +49,20 @@ namespace NanoServer
 
 		static JsonObject GuildJoin(JsonObject a, JsonObject players, string pid, JsonObject me)
 		{
-			JsonObject guilds = Read("guilds");
-			JsonObject g = guilds[Str(a, "guildId")] as JsonObject;
+			JsonObject g = Read("guilds")[Str(a, "guildId")] as JsonObject;
 			if (g == null)
 				return Fail(600);
-			if (Str(me, "guildId").Length > 0)
+			if (Str(me, "guildId") == Str(g, "id"))
 				return Fail(610);
 			if (g["members"].AsArray().Count >= Int(ServerConfig()["guildConfig"], "guildMaxMembers"))
 				return Fail(640);
 			if (TeamLevel(me) < Int(g, "minLevel"))
 				return Fail(650);
-			return Enter(guilds, g, players, pid, me, 0);
+			// A player in another alliance leaves it (the game has asked to).
+			if (Str(me, "guildId").Length > 0)
+				GuildLeave(players, pid, me);
+			JsonObject guilds = Read("guilds");
+			return Enter(guilds, guilds[Str(g, "id")].AsObject(), players, pid, me, 0);
 		}
 
 		static JsonObject Enter(JsonObject guilds, JsonObject g, JsonObject players, string pid, JsonObject me, int rank)

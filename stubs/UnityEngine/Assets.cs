@@ -3,6 +3,12 @@ namespace UnityEngine
 {
 	public sealed class AnimationClip : Object
 	{
+		public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+	}
+
+	public sealed class AnimationEvent
+	{
+		public string functionName { get; set; }
 	}
 
 	public sealed class AudioClip : Object
@@ -15,6 +21,8 @@ namespace UnityEngine
 
 	public class RuntimeAnimatorController : Object
 	{
+		// Set by the scene builders (the editor's part).
+		public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
 	}
 
 	public sealed class Sprite : Object

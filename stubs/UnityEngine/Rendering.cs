@@ -193,7 +193,18 @@ namespace UnityEngine
 
 		public void SetBool(string name, bool value) { m_Parameters[name] = value; }
 		public void SetInteger(string name, int value) { m_Parameters[name] = value; }
-		public void SetTrigger(string name) { m_Parameters[name] = true; }
+		// The trigger starts the controller's clip of that name, whose animation events call their
+		// methods on the scripts of this object (at once: clips take no time here).
+		public void SetTrigger(string name)
+		{
+			m_Parameters[name] = true;
+			if (m_Controller == null || !isActiveAndEnabled || m_Speed == 0f) return;
+			foreach (AnimationClip clip in m_Controller.animationClips)
+				if (clip.name == name)
+					foreach (AnimationEvent e in clip.events)
+						foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>())
+							mb.GetType().GetMethod(e.functionName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, System.Type.EmptyTypes, null)?.Invoke(mb, null);
+		}
 		public void ResetTrigger(string name) { m_Parameters[name] = false; }
 	}
 }

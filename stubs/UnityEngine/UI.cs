@@ -66,7 +66,19 @@ namespace UnityEngine.UI
 
 		public float minValue { get { return m_MinValue; } set { m_MinValue = value; this.value = m_Value; } }
 		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; this.value = m_Value; } }
-		public virtual float value { get { return m_Value; } set { m_Value = Mathf.Clamp(value, m_MinValue, m_MaxValue); } }
+		// A change of value calls the listeners the scene linked.
+		public virtual float value {
+			get { return m_Value; }
+			set { float v = Mathf.Clamp(value, m_MinValue, m_MaxValue); if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(v); }
+		}
+		public SliderEvent onValueChanged = new SliderEvent();
+
+		public class SliderEvent
+		{
+			System.Action<float> m_Calls;
+			public void AddListener(System.Action<float> call) { m_Calls += call; }
+			public void Invoke(float v) { if (m_Calls != null) m_Calls(v); }
+		}
 	}
 
 	public class Toggle : Selectable

@@ -1,0 +1,86 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// J31: achievements and daily missions, from the missions window (the main menu that leads there pops
+// itself: not genuine).
+public class MissionTests : GameTest
+{
+	[Fact]
+	public void FulfilledAchievementIsClaimedForItsTokensOnce()
+	{
+		NanoMainLoop loop = Show(Start());
+		Achievement achievement = Achievement.achievements.First(a => a.Fulfilled() && !a.Claimed());
+		MissionRow row = Row(LS.ToMyUpper(achievement.TitleName()));
+		Assert.True(row.claimContent.activeSelf);
+		int tokens = loop.pdata.tokens;
+		row.ClaimClicked();
+		row.ClaimClicked();
+
+		Assert.Equal(tokens + achievement.tokenReward, loop.pdata.tokens);
+		Assert.True(achievement.Claimed());
+		Assert.True(row.claimedContent.activeSelf);
+	}
+
+	[Fact]
+	public void FulfilledDailyMissionIsClaimedAndLeavesTheListWhenTheWindowCloses()
+	{
+		NanoMainLoop loop = Start();
+		MissionProgress mission = loop.pdata.openDailyMissions[0];
+		// as the battles it counts would leave it
+		mission.progress = mission.mission.targetNumber;
+		Show(loop);
+		MissionRow row = Row(LS.ToMyUpper(mission.mission.Name()));
+		int tokens = loop.pdata.tokens;
+		row.ClaimClicked();
+		Assert.Equal(tokens + mission.mission.tokenReward, loop.pdata.tokens);
+		Assert.True(row.claimedContent.activeSelf);
+
+		MissionWindow.instance.CloseMeClick();
+		Frames(10);
+		Assert.DoesNotContain(mission, loop.pdata.openDailyMissions);
+	}
+
+	[Fact]
+	public void SwappedDailyMissionMakesRoomForANewOneAfterAFullPeriod()
+	{
+		NanoMainLoop loop = Show(Start());
+		MissionProgress mission = loop.pdata.openDailyMissions[0];
+		Row(LS.ToMyUpper(mission.mission.Name())).ReplaceClicked();
+		Frames(10);
+		EnginePlayer.FindActive<ConfirmGenericPopup>().Single().ConfirmClicked();
+		Frames(10);
+
+		Assert.DoesNotContain(mission, loop.pdata.openDailyMissions);
+		Assert.Equal(Config.MetaBalance.maxOpenDailyMissions - 1, loop.pdata.openDailyMissions.Count);
+		Assert.Equal(Config.MetaBalance.dailyMissionsRecreateTime, loop.pdata.SecondsToNextDaily(NanoMeta.instance.ServerTimeNow()));
+		// the empty slot counts down to it
+		Assert.True(MissionWindow.instance.dailyMissions.GetCollection<MissionRow>()[Config.MetaBalance.maxOpenDailyMissions - 1].timerContent.activeSelf);
+	}
+
+	// A player past the tutorial with progress (achievements fulfilled, daily missions open), started
+	// anew on its save.
+	static NanoMainLoop Start()
+	{
+		NanoMainLoop loop = StartGame();
+		loop.pdata.SkipTutorial();
+		loop.pdata.UnlockAll();
+		loop.pdata.shouldSerialize = true;
+		RunUntil(() => !loop.pdata.shouldSerialize && !NanoMeta.instance.Busy());
+		loop = StartGame();
+		RunUntil(() => !MainMenuWindow.instance.isShown);
+		return loop;
+	}
+
+	static NanoMainLoop Show(NanoMainLoop loop)
+	{
+		loop.popups.Show(PopupId.achievements, false);
+		Frames(10);
+		return loop;
+	}
+
+	static MissionRow Row(string title)
+	{
+		return EnginePlayer.FindActive<MissionRow>().First(r => r.missionTitle.text == title);
+	}
+}
