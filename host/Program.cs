@@ -174,12 +174,11 @@ public static class Program
 	/// <summary>Runs frames until the game waits on nothing: no request out, no popup in transition.</summary>
 	static void Settle()
 	{
-		Frame();
-		int frames = 1;
-		while (Busy() && frames < SettleCap) {
+		int frames = 0;
+		do {
 			Frame();
 			frames++;
-		}
+		} while (Busy() && frames < SettleCap);
 		if (frames >= SettleCap)
 			Console.Error.WriteLine("(still busy after " + frames + " frames)");
 	}

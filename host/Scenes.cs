@@ -11,7 +11,7 @@ using UnityEngine.Audio;
 /// </summary>
 public static class Scenes
 {
-	public static readonly string[] MissionScenes = { "mission-alphacentauri", "mission-mars", "mission-snowworld", "mission-crystalworld" };
+	static readonly string[] MissionScenes = { "mission-alphacentauri", "mission-mars", "mission-snowworld", "mission-crystalworld" };
 
 	// The PopupId each window class is shown with (its Show/IsActive calls and its callers').
 	// HighscoreWindow is never shown; it gets an id no other window or call uses.
@@ -145,9 +145,7 @@ public static class Scenes
 		loop.hud.gameStats = Add<GameStats>("GameStats", loop.hud.content.transform);
 		loop.hud.mapNoLabel = Add<UnityEngine.UI.Text>("mapNoLabel", loop.hud.content.transform);
 		// Two heroes, an attack and a boost icon each; three stars.
-		loop.hud.botIconsCollection = Children<Collection>(4, loop.hud.content.transform, "botIcons");
-		foreach (Collection icons in loop.hud.botIconsCollection)
-			IconTemplate(icons);
+		loop.hud.botIconsCollection = Enumerable.Range(0, 4).Select(i => BotIcons("botIcons" + i, loop.hud.content.transform)).ToArray();
 		loop.hud.targetingIconCollection = BotIcons("targetingIcon", loop.hud.transform);
 		// The 3-2-1 before a battle (hidden until the battle shows it) and the building icon prefab.
 		loop.hud.countdownLabel = Add<CountdownLabel>("countdownLabel", loop.hud.transform).gameObject;
@@ -307,9 +305,7 @@ public static class Scenes
 		inventory.iconsCollection = BotIcons("icons", inventory.transform);
 		InventoryItemDetails details = inventory.details = Add<InventoryItemDetails>("details", inventory.transform);
 		details.partContainers = Children<Transform>(NanoBotModel.PARTS, details.transform, "partContainer").Select(t => t.gameObject).ToArray();
-		details.partIconPrefab = Resources.Load<PartIcon>("nano-main/PartIcon");
-		details.partIconPrefab.tierBackground = Blanks<Sprite>("part/tierBackground", NanoPart.LAST_TIER + 1);
-		details.partIconPrefab.hackRankBackground = Blanks<Sprite>("part/hackRankBackground", 9);
+		details.partIconPrefab = Backgrounds(Resources.Load<PartIcon>("nano-main/PartIcon"));
 		details.evolveLevelSprites = Blanks<Sprite>("inventory/evolveLevel", Config.MetaBalance.maxBotLevel + 1);
 		EquipPopup equip = popups.GetComponentInChildren<EquipPopup>();
 		equip.mainPartIconCollection = PartIcons("mainPart", equip.transform);
@@ -366,29 +362,30 @@ public static class Scenes
 	static Collection BotIcons(string name, Transform parent, int count = 1)
 	{
 		Collection icons = Add<Collection>(name, parent);
-		for (int i = 0; i < count; i++)
-			IconTemplate(icons);
+		for (int i = 0; i < count; i++) {
+			InventoryIcon icon = Add<InventoryIcon>("icon", icons.transform);
+			icon.backgrounds = Blanks<Sprite>("icon/background", 1);
+			icon.slotOutlines = Blanks<Sprite>("icon/slotOutline", 1);
+			icon.selectedAnimBGs = Blanks<Sprite>("icon/selectedAnimBG", 1);
+			icon.evolveLevels = Blanks<Sprite>("icon/evolveLevel", Config.MetaBalance.maxBotLevel + 1);
+		}
 		return icons;
 	}
 
-	static InventoryIcon IconTemplate(Collection icons)
-	{
-		InventoryIcon icon = Add<InventoryIcon>("icon", icons.transform);
-		icon.backgrounds = Blanks<Sprite>("icon/background", 1);
-		icon.slotOutlines = Blanks<Sprite>("icon/slotOutline", 1);
-		icon.selectedAnimBGs = Blanks<Sprite>("icon/selectedAnimBG", 1);
-		icon.evolveLevels = Blanks<Sprite>("icon/evolveLevel", Config.MetaBalance.maxBotLevel + 1);
-		return icon;
-	}
-
-	// A list of part icons with its template: a background for each gear tier and hack rank (1-9).
+	// A list of part icons with its template.
 	static Collection PartIcons(string name, Transform parent)
 	{
 		Collection icons = Add<Collection>(name, parent);
-		PartIcon icon = Add<PartIcon>("icon", icons.transform);
+		Backgrounds(Add<PartIcon>("icon", icons.transform));
+		return icons;
+	}
+
+	// A part icon's background for each gear tier and hack rank (1-9).
+	static PartIcon Backgrounds(PartIcon icon)
+	{
 		icon.tierBackground = Blanks<Sprite>("part/tierBackground", NanoPart.LAST_TIER + 1);
 		icon.hackRankBackground = Blanks<Sprite>("part/hackRankBackground", 9);
-		return icons;
+		return icon;
 	}
 
 	// Channel sources are routed by ChannelType; effect clip lists are picked from at random, so

@@ -50,15 +50,7 @@ namespace Boomlagoon.JSON
 		/// <summary>The array in the JSON text; null if the text is no JSON array.</summary>
 		public static JSONArray Parse(string text)
 		{
-			if (text == null)
-				return null;
-			try {
-				using (JsonDocument doc = JsonDocument.Parse(text)) {
-					return doc.RootElement.ValueKind == JsonValueKind.Array ? From(doc.RootElement) : null;
-				}
-			} catch (JsonException) {
-				return null;
-			}
+			return JSONValue.Parse(text, JsonValueKind.Array, From);
 		}
 
 		internal static JSONArray From(JsonElement element)
@@ -71,9 +63,7 @@ namespace Boomlagoon.JSON
 
 		public override string ToString()
 		{
-			var sb = new StringBuilder();
-			Write(sb);
-			return sb.ToString();
+			return ((JSONValue)this).ToString();
 		}
 
 		internal void Write(StringBuilder sb)

@@ -80,15 +80,7 @@ namespace Boomlagoon.JSON
 		/// <summary>The object in the JSON text; null if the text is no JSON object.</summary>
 		public static JSONObject Parse(string text)
 		{
-			if (text == null)
-				return null;
-			try {
-				using (JsonDocument doc = JsonDocument.Parse(text)) {
-					return doc.RootElement.ValueKind == JsonValueKind.Object ? From(doc.RootElement) : null;
-				}
-			} catch (JsonException) {
-				return null;
-			}
+			return JSONValue.Parse(text, JsonValueKind.Object, From);
 		}
 
 		internal static JSONObject From(JsonElement element)
@@ -101,9 +93,7 @@ namespace Boomlagoon.JSON
 
 		public override string ToString()
 		{
-			var sb = new StringBuilder();
-			Write(sb);
-			return sb.ToString();
+			return ((JSONValue)this).ToString();
 		}
 
 		internal void Write(StringBuilder sb)

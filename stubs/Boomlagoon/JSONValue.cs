@@ -76,6 +76,20 @@ namespace Boomlagoon.JSON
 			}
 		}
 
+		/// <summary>The JSON text's root, made by from if it is of that kind; else (or for bad text) null.</summary>
+		internal static T Parse<T>(string text, JsonValueKind kind, System.Func<JsonElement, T> from) where T : class
+		{
+			if (text == null)
+				return null;
+			try {
+				using (JsonDocument doc = JsonDocument.Parse(text)) {
+					return doc.RootElement.ValueKind == kind ? from(doc.RootElement) : null;
+				}
+			} catch (JsonException) {
+				return null;
+			}
+		}
+
 		internal static JSONValue From(JsonElement element)
 		{
 			switch (element.ValueKind) {

@@ -18,17 +18,17 @@ namespace FyberPlugin
 
 		internal static void RaiseAdAvailable(Ad ad)
 		{
-			FyberCallbackRunner.Later(() => { if (AdAvailable != null) AdAvailable(ad); });
+			FyberCallbackRunner.Later(() => AdAvailable?.Invoke(ad));
 		}
 
 		internal static void RaiseAdStarted(Ad ad)
 		{
-			FyberCallbackRunner.Later(() => { if (AdStarted != null) AdStarted(ad); });
+			FyberCallbackRunner.Later(() => AdStarted?.Invoke(ad));
 		}
 
 		internal static void RaiseAdFinished(AdResult result)
 		{
-			FyberCallbackRunner.Later(() => { if (AdFinished != null) AdFinished(result); });
+			FyberCallbackRunner.Later(() => AdFinished?.Invoke(result));
 		}
 
 		/// <summary>The SDK's listeners end with the app.</summary>

@@ -17,46 +17,12 @@ namespace Prime31
 		public static event Action<GooglePurchase> consumePurchaseSucceededEvent;
 		public static event Action<string> consumePurchaseFailedEvent;
 
-		internal static void RaiseBillingSupported()
-		{
-			if (billingSupportedEvent != null)
-				billingSupportedEvent();
-		}
-
-		internal static void RaiseQueryInventorySucceeded(List<GooglePurchase> purchases, List<GoogleSkuInfo> skuInfos)
-		{
-			if (queryInventorySucceededEvent != null)
-				queryInventorySucceededEvent(purchases, skuInfos);
-		}
-
-		internal static void RaisePurchaseCompleteAwaitingVerification(string originalJson, string signature)
-		{
-			if (purchaseCompleteAwaitingVerificationEvent != null)
-				purchaseCompleteAwaitingVerificationEvent(originalJson, signature);
-		}
-
-		internal static void RaisePurchaseSucceeded(GooglePurchase purchase)
-		{
-			if (purchaseSucceededEvent != null)
-				purchaseSucceededEvent(purchase);
-		}
-
-		internal static void RaisePurchaseFailed(string error, int response)
-		{
-			if (purchaseFailedEvent != null)
-				purchaseFailedEvent(error, response);
-		}
-
-		internal static void RaiseConsumePurchaseSucceeded(GooglePurchase purchase)
-		{
-			if (consumePurchaseSucceededEvent != null)
-				consumePurchaseSucceededEvent(purchase);
-		}
-
-		internal static void RaiseConsumePurchaseFailed(string error)
-		{
-			if (consumePurchaseFailedEvent != null)
-				consumePurchaseFailedEvent(error);
-		}
+		internal static void RaiseBillingSupported() { billingSupportedEvent?.Invoke(); }
+		internal static void RaiseQueryInventorySucceeded(List<GooglePurchase> purchases, List<GoogleSkuInfo> skuInfos) { queryInventorySucceededEvent?.Invoke(purchases, skuInfos); }
+		internal static void RaisePurchaseCompleteAwaitingVerification(string originalJson, string signature) { purchaseCompleteAwaitingVerificationEvent?.Invoke(originalJson, signature); }
+		internal static void RaisePurchaseSucceeded(GooglePurchase purchase) { purchaseSucceededEvent?.Invoke(purchase); }
+		internal static void RaisePurchaseFailed(string error, int response) { purchaseFailedEvent?.Invoke(error, response); }
+		internal static void RaiseConsumePurchaseSucceeded(GooglePurchase purchase) { consumePurchaseSucceededEvent?.Invoke(purchase); }
+		internal static void RaiseConsumePurchaseFailed(string error) { consumePurchaseFailedEvent?.Invoke(error); }
 	}
 }

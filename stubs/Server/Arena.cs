@@ -80,10 +80,12 @@ namespace NanoServer
 		static JsonObject Defense(JsonObject a, JsonObject players, string pid)
 		{
 			string of = Str(a, "of");
-			JsonNode defense = Read("defenses")[of.Length > 0 ? of : pid];
+			if (of.Length == 0)
+				of = pid;
+			JsonNode defense = Read("defenses")[of];
 			if (defense == null)
 				return new JsonObject();
-			return new JsonObject { ["defense"] = WithPool(defense, players, of.Length > 0 ? of : pid) };
+			return new JsonObject { ["defense"] = WithPool(defense, players, of) };
 		}
 
 		static JsonObject WithPool(JsonNode defense, JsonObject players, string pid)

@@ -25,12 +25,14 @@ namespace NanoServer
 		{
 			if (Unreachable)
 				return null;
+			config = null;
 			JsonObject a = JsonNode.Parse(args != null ? args.ToString() : "{}").AsObject();
 			JsonObject players = Read("players");
 			string pid = Str(a, "playerId");
-			JsonObject me = request == "login" || request == "config" ? null : players[pid] as JsonObject;
+			bool anonymous = request == "login" || request == "config";
+			JsonObject me = anonymous ? null : players[pid] as JsonObject;
 			JsonObject reply;
-			if (request != "login" && request != "config" && me == null)
+			if (!anonymous && me == null)
 				reply = new JsonObject { ["error"] = "unknown player" };
 			else
 				reply = Answer(request, a, players, pid, me);
@@ -43,7 +45,7 @@ namespace NanoServer
 			switch (request) {
 			case "login": return Login(players, pid);
 			case "config": return Config();
-			case "load": return Load(pid);
+			case "load": return Read("save-" + pid);
 			case "save": return Save(a, players, pid, me);
 			case "reset": return ResetPlayer(pid);
 			case "alias": return SetAlias(a, players, pid, me);
@@ -124,12 +126,6 @@ namespace NanoServer
 			};
 		}
 
-		static JsonObject Load(string pid)
-		{
-			string path = PathOf("save-" + pid);
-			return File.Exists(path) ? Parse(File.ReadAllText(path)) : new JsonObject();
-		}
-
 		/// <summary>Keeps the save with its format version, and the player's figures that others see.</summary>
 		static JsonObject Save(JsonObject a, JsonObject players, string pid, JsonObject me)
 		{
@@ -208,10 +204,16 @@ namespace NanoServer
 		#endregion
 
 		#region Config, clock and files
+		// Read once per request (Handle clears it), so a change to the file counts from the next request.
+		static JsonObject config;
+
 		static JsonObject ServerConfig()
 		{
-			string text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "ServerConfig.json"));
-			return JsonNode.Parse(text, null, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip }).AsObject();
+			if (config == null) {
+				string text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "ServerConfig.json"));
+				config = JsonNode.Parse(text, null, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip }).AsObject();
+			}
+			return config;
 		}
 
 		static int Now()
@@ -237,18 +239,14 @@ namespace NanoServer
 		static JsonObject Read(string file)
 		{
 			string path = PathOf(file);
-			return File.Exists(path) ? Parse(File.ReadAllText(path)) : new JsonObject();
+			return File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)).AsObject() : new JsonObject();
 		}
 
 		static void Write(string file, JsonNode node)
 		{
-			Directory.CreateDirectory(Path.GetDirectoryName(PathOf(file)));
-			File.WriteAllText(PathOf(file), node.ToJsonString());
-		}
-
-		static JsonObject Parse(string text)
-		{
-			return JsonNode.Parse(text).AsObject();
+			string path = PathOf(file);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllText(path, node.ToJsonString());
 		}
 
 		static JsonObject Ok()

@@ -218,8 +218,9 @@ namespace NanoServer
 			int level = Level(g);
 			g["points"] = Int(g, "points") + points;
 			Log(g, ArenaPoints, players, pid, null, points.ToString());
-			if (Level(g) > level)
-				Log(g, LevelUp, players, null, null, Level(g).ToString());
+			int reached = Level(g);
+			if (reached > level)
+				Log(g, LevelUp, players, null, null, reached.ToString());
 			Write("guilds", guilds);
 		}
 

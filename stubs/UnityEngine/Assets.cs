@@ -42,8 +42,7 @@ namespace UnityEngine
 	public enum FilterMode
 	{
 		Point = 0,
-		Bilinear = 1,
-		Trilinear = 2
+		Bilinear = 1
 	}
 
 	public class Texture : Object
@@ -61,20 +60,16 @@ namespace UnityEngine
 
 	public sealed class Texture2D : Texture
 	{
-		Color[] m_Pixels;
-
 		internal Texture2D() { }
-		public Texture2D(int width, int height) { this.width = width; this.height = height; m_Pixels = new Color[width * height]; }
+		public Texture2D(int width, int height) { this.width = width; this.height = height; }
 
-		public void SetPixels(Color[] colors) { m_Pixels = (Color[])colors.Clone(); }
+		public void SetPixels(Color[] colors) { }
 		public void Apply() { }
 	}
 
 	public class RenderTexture : Texture
 	{
-		int m_Depth;
-
 		internal RenderTexture() { }
-		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; m_Depth = depth; }
+		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
 	}
 }

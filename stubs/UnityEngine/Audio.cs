@@ -10,15 +10,14 @@ namespace UnityEngine
 		bool m_Loop;
 		float m_Volume = 1f;
 		AudioMixerGroup m_Group;
-		[System.NonSerialized] bool m_Playing;
 
 		public AudioClip clip { get { return m_Clip; } set { m_Clip = value; } }
 		public bool loop { get { return m_Loop; } set { m_Loop = value; } }
 		public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
 		public AudioMixerGroup outputAudioMixerGroup { get { return m_Group; } set { m_Group = value; } }
 
-		public void Play() { m_Playing = true; }
-		public void Stop() { m_Playing = false; }
+		public void Play() { }
+		public void Stop() { }
 	}
 }
 

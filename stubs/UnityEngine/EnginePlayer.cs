@@ -106,18 +106,23 @@ namespace UnityEngine
 			// once the objects already there have started, as in Unity.
 			ProcessLoad();
 			var behaviours = s_Behaviours.ToArray();
-			foreach (var mb in behaviours)
-				if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Call(mb, Msg.Update);
+			Send(behaviours, Msg.Update);
 			RunInvokes();
 			RunCoroutines();
-			foreach (var mb in behaviours)
-				if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Call(mb, Msg.LateUpdate);
+			Send(behaviours, Msg.LateUpdate);
 			ProcessDestroys();
 			ProcessLoad();
 			Input.s_Down.Clear();
 			s_Behaviours.RemoveAll(b => b.m_Destroyed);
 			s_Objects.RemoveAll(o => o.m_Destroyed);
 			s_Coroutines.RemoveAll(c => c.m_Done);
+		}
+
+		// Update and LateUpdate go to the started behaviours that are live, active and enabled.
+		static void Send(MonoBehaviour[] behaviours, Msg msg)
+		{
+			foreach (var mb in behaviours)
+				if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Call(mb, msg);
 		}
 
 		internal static void Reset()
@@ -182,6 +187,13 @@ namespace UnityEngine
 			Call(mb, Msg.OnDisable);
 		}
 
+		// A behaviour whose object goes inactive or away: OnDisable, and its coroutines end.
+		static void Disable(MonoBehaviour mb)
+		{
+			Deactivate(mb);
+			StopCoroutines(mb);
+		}
+
 		internal static void EnabledChanged(MonoBehaviour mb)
 		{
 			if (mb.enabled) Activate(mb);
@@ -195,7 +207,7 @@ namespace UnityEngine
 				var mb = c as MonoBehaviour;
 				if (mb == null || mb.m_Destroyed) continue;
 				if (active) Activate(mb);
-				else { Deactivate(mb); StopCoroutines(mb); }
+				else Disable(mb);
 			}
 			foreach (var child in go.transform.m_Children.ToArray())
 				if (child.m_GameObject.m_ActiveSelf) ActiveChanged(child.m_GameObject, active);
@@ -351,7 +363,7 @@ namespace UnityEngine
 			{
 				var tree = new List<GameObject>();
 				Gather(go, tree);
-				foreach (var g in tree) foreach (var mb in Behaviours(g)) { Deactivate(mb); StopCoroutines(mb); }
+				foreach (var g in tree) foreach (var mb in Behaviours(g)) Disable(mb);
 				foreach (var g in tree) foreach (var mb in Behaviours(g)) if (mb.m_Awoken) Call(mb, Msg.OnDestroy);
 				var parent = go.transform.m_Parent;
 				if ((object)parent != null) parent.m_Children.Remove(go.transform);
@@ -366,8 +378,7 @@ namespace UnityEngine
 				var mb = c as MonoBehaviour;
 				if (mb != null)
 				{
-					Deactivate(mb);
-					StopCoroutines(mb);
+					Disable(mb);
 					if (mb.m_Awoken) Call(mb, Msg.OnDestroy);
 				}
 				c.m_Destroyed = true;

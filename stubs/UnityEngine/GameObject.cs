@@ -85,9 +85,8 @@ namespace UnityEngine
 
 		public T GetComponentInChildren<T>()
 		{
-			var list = new List<T>();
-			Collect(list, true, false);
-			return list.Count > 0 ? list[0] : default(T);
+			T[] all = GetComponentsInChildren<T>();
+			return all.Length > 0 ? all[0] : default(T);
 		}
 
 		public T[] GetComponentsInChildren<T>()

@@ -32,13 +32,7 @@ namespace UnityEngine
 
 	public sealed class LineRenderer : Renderer
 	{
-		Vector3[] m_Positions = new Vector3[2];
-
-		public void SetPosition(int index, Vector3 position)
-		{
-			if (index >= m_Positions.Length) System.Array.Resize(ref m_Positions, index + 1);
-			m_Positions[index] = position;
-		}
+		public void SetPosition(int index, Vector3 position) { }
 	}
 
 	public sealed class Camera : Behaviour
@@ -70,8 +64,7 @@ namespace UnityEngine
 	public enum LightShadows
 	{
 		None = 0,
-		Hard = 1,
-		Soft = 2
+		Hard = 1
 	}
 
 	public sealed class Light : Behaviour
@@ -89,39 +82,23 @@ namespace UnityEngine
 
 	public static class QualitySettings
 	{
-		static int s_Level;
-
-		public static void SetQualityLevel(int index) { s_Level = index; }
+		public static void SetQualityLevel(int index) { }
 	}
 
 	public sealed class ParticleSystem : Component
 	{
 		bool m_Loop = true;
-		[System.NonSerialized] bool m_Playing;
 
 		public bool loop { get { return m_Loop; } set { m_Loop = value; } }
 
-		public void Play(bool withChildren = true)
-		{
-			m_Playing = true;
-			if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>()) p.m_Playing = true;
-		}
-
-		public void Stop(bool withChildren = true)
-		{
-			m_Playing = false;
-			if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>()) p.m_Playing = false;
-		}
-
+		public void Play(bool withChildren = true) { }
+		public void Stop(bool withChildren = true) { }
 		public void Clear(bool withChildren = true) { }
 	}
 
 	public enum ForceMode
 	{
-		Force = 0,
-		Impulse = 1,
-		VelocityChange = 2,
-		Acceleration = 5
+		Impulse = 1
 	}
 
 	public sealed class Rigidbody : Component
@@ -144,16 +121,12 @@ namespace UnityEngine
 
 	public struct RaycastHit
 	{
-		Collider m_Collider;
-
-		public Collider collider { get { return m_Collider; } }
+		public Collider collider { get { return null; } }
 	}
 
 	public struct RaycastHit2D
 	{
-		Collider2D m_Collider;
-
-		public Collider2D collider { get { return m_Collider; } }
+		public Collider2D collider { get { return null; } }
 	}
 
 	// No colliders exist, so no ray hits anything.

@@ -56,7 +56,6 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None = 0,
 		Escape = 27
 	}
 
@@ -96,8 +95,9 @@ namespace UnityEngine
 			{
 				if (s_Ints != null) return s_Ints;
 				s_Ints = new Dictionary<string, int>();
-				if (File.Exists(FilePath))
-					foreach (var line in File.ReadAllLines(FilePath))
+				string path = FilePath;
+				if (File.Exists(path))
+					foreach (var line in File.ReadAllLines(path))
 					{
 						int eq = line.LastIndexOf('=');
 						int value;
