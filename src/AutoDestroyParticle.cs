@@ -6,12 +6,12 @@ using UnityEngine;
 /// </summary>
 public class AutoDestroyParticle : MonoBehaviour {
 	// Unity's default particle system duration.
-	public float duration = 5f;
+	static readonly float DURATION = 5f;
 
 	void Start() {
 		ParticleSystem ps = GetComponent<ParticleSystem>();
 		if (ps != null && !ps.loop) {
-			Invoke("Finished", duration);
+			Invoke("Finished", DURATION);
 		}
 	}
 

@@ -128,12 +128,7 @@ public class GameMap : MonoBehaviour {
 		heroes = new List<NanoBot>();
 		nanoBots = new NanoBot[0];
 		counted = new bool[0];
-		buildings = new Building[0];
-		enemyHeroDeploys = new EnemyHeroDeploy[0];
-		walls = new WallPiece[0];
-		breakables = new List<Breakable>();
-		clouds = new Cloud[0];
-		permanentScraps = new Pos[0];
+		ClearFieldObjects();
 		record = new PlayRecord();
 		scrapInflationMultiplier = 1f;
 		playerGrid = new RangeGrid(refGrid);
@@ -233,9 +228,8 @@ public class GameMap : MonoBehaviour {
 	/// A map already on the board is prepared again; any other map scene is loaded first.
 	/// </summary>
 	public void LoadMap(NanoLevelMap lmap) {
-		bool onBoard = mapRoot != null && state != State.loading && loadedScene == lmap.sceneName;
 		SetActiveMap(lmap);
-		if (onBoard) {
+		if (MapLoaded()) {
 			PrepareLevel();
 		} else {
 			LoadLevel(MapLoadType.normal);
@@ -330,10 +324,14 @@ public class GameMap : MonoBehaviour {
 		ReleaseAllBots();
 		mapRoot = null;
 		loadedScene = null;
+		ClearFieldObjects();
+	}
+
+	void ClearFieldObjects() {
 		buildings = new Building[0];
 		enemyHeroDeploys = new EnemyHeroDeploy[0];
 		walls = new WallPiece[0];
-		breakables.Clear();
+		breakables = new List<Breakable>();
 		mapBreakables = 0;
 		clouds = new Cloud[0];
 		permanentScraps = new Pos[0];
@@ -377,12 +375,11 @@ public class GameMap : MonoBehaviour {
 	/// Sets the loaded map up for a new battle and shows the planning window.
 	/// </summary>
 	public void PrepareLevel() {
+		SetForPlanning();
 		if (mapRoot == null) {
-			LoadLevel(MapLoadType.normal);
+			// loading: LevelLoaded comes back here
 			return;
 		}
-		state = State.planning;
-		ResetBoard();
 		if (master.popups.IsActive(PopupId.gamePlanning)) {
 			PlanningWindow.MapRootLoaded();
 		} else {
@@ -449,9 +446,7 @@ public class GameMap : MonoBehaviour {
 	}
 
 	public void CountdownDone() {
-		if (AboutToStart()) {
-			StartAttack();
-		}
+		StartAttack();
 	}
 
 	public void StartAttack() {
@@ -461,7 +456,7 @@ public class GameMap : MonoBehaviour {
 		state = State.running;
 		paused = false;
 		turnClock = 0f;
-		if (InMultiplayer() && !TestingOwnDefense()) {
+		if (UsePvpEnergy()) {
 			MatchReplay.instance.StartNewRecording(activeMap);
 		} else {
 			MatchReplay.instance.DisableRecording();
@@ -643,7 +638,7 @@ public class GameMap : MonoBehaviour {
 		if (inWarp) {
 			UpdateWarpHeroes(victory);
 		}
-		bool arenaAttack = InMultiplayer() && !TestingOwnDefense();
+		bool arenaAttack = UsePvpEnergy();
 		if (arenaAttack) {
 			master.pvp.MatchOver(record.stars, turn, player.hackNo);
 		}
@@ -971,7 +966,7 @@ public class GameMap : MonoBehaviour {
 
 		int extraForEnemy = 0;
 		int extraForPlayer = 0;
-		if (InMultiplayer() && !TestingOwnDefense()) {
+		if (UsePvpEnergy()) {
 			extraForEnemy = Config.Multiplayer.ExtraEnemyBots(master.pdata.pvpRank, enemySpawns);
 			extraForPlayer = Config.Multiplayer.ExtraOwnBots(activeDefense.timesTriedToWin);
 		}
@@ -1403,10 +1398,7 @@ public class GameMap : MonoBehaviour {
 		for (int dy = -1; dy <= 1; dy++) {
 			for (int dx = -1; dx <= 1; dx++) {
 				Pos p = new Pos(center.x + dx, center.y + dy);
-				if (IsOut(p)) {
-					continue;
-				}
-				Occupier occ = occupiers[p.x, p.y];
+				Occupier occ = OccupierIn(p);
 				if (occ.type == Entity.breakable) {
 					breakables[occ.no].BreakDown();
 					crushed = true;
@@ -1728,33 +1720,25 @@ public class GameMap : MonoBehaviour {
 	/// Titans keep their footprints apart.
 	/// </summary>
 	public bool OtherHeroCloseTo(NanoBot nanoBot, Pos pos) {
-		for (int i = 0; i < heroes.Count; i++) {
-			NanoBot hero = heroes[i];
-			if (hero != nanoBot && hero.IsHero() && hero.pos.LongerRange(pos) < 3) {
-				return true;
-			}
-		}
-		return false;
+		return FirstHero(hero => hero != nanoBot && hero.pos.LongerRange(pos) < 3) != null;
 	}
 
 	public bool PlayerHeroWithin(Pos pos, int squaredRange) {
-		for (int i = 0; i < heroes.Count; i++) {
-			NanoBot hero = heroes[i];
-			if (!hero.isEnemy && hero.IsHero() && pos.SquaredRangeTo(hero.pos) <= squaredRange) {
-				return true;
-			}
-		}
-		return false;
+		return FirstHero(hero => !hero.isEnemy && pos.SquaredRangeTo(hero.pos) <= squaredRange) != null;
 	}
 
 	/// <summary>
 	/// The player's titan of that model on the field, or null.
 	/// </summary>
 	public NanoBot FindHero(NanoBotModel model) {
+		return FirstHero(hero => !hero.isEnemy && hero.model == model);
+	}
+
+	// The first titan on the field that matches, or null.
+	NanoBot FirstHero(System.Predicate<NanoBot> match) {
 		for (int i = 0; i < heroes.Count; i++) {
-			NanoBot hero = heroes[i];
-			if (!hero.isEnemy && hero.IsHero() && hero.model == model) {
-				return hero;
+			if (heroes[i].IsHero() && match(heroes[i])) {
+				return heroes[i];
 			}
 		}
 		return null;
@@ -1877,8 +1861,8 @@ public class GameMap : MonoBehaviour {
 					continue;
 				}
 				NanoBot nb = CorpseOrBotIn(new Pos(center.x + dx, center.y + dy));
-				if (nb != null && !found.Contains(nb)) {
-					found.Add(nb);
+				if (nb != null) {
+					found.AddUnique(nb);
 				}
 			}
 		}
@@ -2029,10 +2013,7 @@ public class GameMap : MonoBehaviour {
 		int spread = 1 + Mathf.CeilToInt(Mathf.Sqrt(count));
 		for (int k = 0; k < count; k++) {
 			Pos p = new Pos(center.x + rnd.Next(-spread, spread + 1), center.y + rnd.Next(-spread, spread + 1));
-			if (IsOut(p)) {
-				continue;
-			}
-			Occupier occ = occupiers[p.x, p.y];
+			Occupier occ = OccupierIn(p);
 			if (occ.type == Entity.none) {
 				if (mapBreakables > 0) {
 					Breakable block = Object.Instantiate(breakables[0], breakables[0].transform.parent);

@@ -9,7 +9,7 @@ public class GameStats : MonoBehaviour {
 	public Text enemyPointsLabel;
 
 	// A bot hauling a corpse earns this much for each drag step.
-	public const float DRAGGING_POINTS = 1f;
+	const float DRAGGING_POINTS = 1f;
 
 	float playerPoints;
 	float enemyPoints;

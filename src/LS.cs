@@ -10,8 +10,8 @@ using UnityEngine;
 /// falls back to English; a key the table lacks shows as the key itself.
 /// </summary>
 public static class LS {
-	public static readonly string FILE_NAME = "Strings.tsv";
-	public static readonly string DEFAULT_LOCALE = "en";
+	static readonly string FILE_NAME = "Strings.tsv";
+	static readonly string DEFAULT_LOCALE = "en";
 
 	public static string locale = DEFAULT_LOCALE;
 
@@ -57,12 +57,12 @@ public static class LS {
 		locale = lang;
 		strings = new Dictionary<string, string>();
 		Dictionary<string, string> texts;
-		if (languages.TryGetValue(DEFAULT_LOCALE, out texts))
-			foreach (var kv in texts)
-				strings[kv.Key] = kv.Value;
-		if (lang != DEFAULT_LOCALE && languages.TryGetValue(lang, out texts))
-			foreach (var kv in texts)
-				strings[kv.Key] = kv.Value;
+		// English first, the language's own texts over it
+		foreach (string l in new[] { DEFAULT_LOCALE, lang }) {
+			if (languages.TryGetValue(l, out texts))
+				foreach (var kv in texts)
+					strings[kv.Key] = kv.Value;
+		}
 	}
 
 	/// <summary>

@@ -162,15 +162,19 @@ public class NanoMeta : MonoBehaviour {
 		return args;
 	}
 
-	void Ask(Request r) {
-		JSONObject args = r.name == "save" ? SaveArgs() : r.args;
+	// The backend's reply, or null when the request failed there.
+	JSONObject Handle(string name, JSONObject args) {
 		args.Add("playerId", playerId ?? string.Empty);
-		JSONObject reply = null;
 		try {
-			reply = NanoServer.Backend.Handle(r.name, args);
+			return NanoServer.Backend.Handle(name, args);
 		} catch (Exception e) {
-			Debug.LogWarning("Backend request " + r.name + " failed: " + e.Message);
+			Debug.LogWarning("Backend request " + name + " failed: " + e.Message);
+			return null;
 		}
+	}
+
+	void Ask(Request r) {
+		JSONObject reply = Handle(r.name, r.name == "save" ? SaveArgs() : r.args);
 		if (reply == null || reply.ContainsKey("error")) {
 			Failed(r, reply);
 			return;
@@ -430,15 +434,8 @@ public class NanoMeta : MonoBehaviour {
 	// Asked at once, as the avatar editor decides on the spot; unknown counts as free (UpdateAlias
 	// then keeps the backend's alias).
 	public bool NameTaken(string alias) {
-		JSONObject args = Args("alias", alias);
-		args.Add("playerId", playerId ?? string.Empty);
-		try {
-			JSONObject reply = NanoServer.Backend.Handle("aliasTaken", args);
-			return reply != null && reply.GetBoolean("taken");
-		} catch (Exception e) {
-			Debug.LogWarning("Name check failed: " + e.Message);
-			return false;
-		}
+		JSONObject reply = Handle("aliasTaken", Args("alias", alias));
+		return reply != null && reply.GetBoolean("taken");
 	}
 
 	public void UpdateAlias(string alias) {

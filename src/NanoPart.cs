@@ -112,9 +112,14 @@ public static class NanoPart {
 	/// Owned parts for the inventory, by part number.
 	/// </summary>
 	public static List<int> IdsForListing() {
+		return Owned(Exists);
+	}
+
+	// the owned part numbers that pass, in order
+	static List<int> Owned(Predicate<int> pass) {
 		List<int> ids = new List<int>();
 		for (int i = 0; i < parts.Count; i++) {
-			if (parts[i].Value > 0 && Exists(parts[i].Key))
+			if (parts[i].Value > 0 && pass(parts[i].Key))
 				ids.Add(parts[i].Key);
 		}
 		ids.Sort();
@@ -125,9 +130,8 @@ public static class NanoPart {
 	public static bool Exists(int partNo) {
 		if (IsGear(partNo)) {
 			int level = GearLevel(partNo);
-			int slot = BonusNo(partNo);
-			int inGroup = (slot - 1) % 10 + 1;
-			if (inGroup > SLOTS_IN_GROUP || slot > FIRST_DROP_SLOT + SLOTS_IN_GROUP - 1)
+			// a slot number outside the three groups
+			if (BonusClass(partNo) == Bonus.none)
 				return false;
 			if (IsDrop(partNo))
 				return level <= DROP_LEVELS;
@@ -218,9 +222,7 @@ public static class NanoPart {
 		List<int> drops = new List<int>();
 		for (int level = itemType; level <= itemType + 1; level++) {
 			for (int i = 0; i < SLOTS_IN_GROUP; i++) {
-				int drop = GearNo(Mathf.Clamp(level, 1, DROP_LEVELS), FIRST_DROP_SLOT + i);
-				if (!drops.Contains(drop))
-					drops.Add(drop);
+				drops.AddUnique(GearNo(Mathf.Clamp(level, 1, DROP_LEVELS), FIRST_DROP_SLOT + i));
 			}
 		}
 		return drops.PickRandom();
@@ -377,23 +379,14 @@ public static class NanoPart {
 	}
 
 	public static bool HasAnyHacks() {
-		for (int i = 0; i < parts.Count; i++) {
-			if (parts[i].Value > 0 && ValidHackNo(parts[i].Key))
-				return true;
-		}
-		return false;
+		return Owned(ValidHackNo).Count > 0;
 	}
 
 	/// <summary>
 	/// The empty hack first, then the owned hacks.
 	/// </summary>
 	public static List<int> HacksForListing() {
-		List<int> hacks = new List<int>();
-		for (int i = 0; i < parts.Count; i++) {
-			if (parts[i].Value > 0 && ValidHackNo(parts[i].Key))
-				hacks.Add(parts[i].Key);
-		}
-		hacks.Sort();
+		List<int> hacks = Owned(ValidHackNo);
 		hacks.Insert(0, emptyHack);
 		return hacks;
 	}
@@ -424,24 +417,23 @@ public static class NanoPart {
 	}
 
 	public static string Name(int partNo) {
-		string key = TextKey(partNo);
-		if (key == null)
-			return LS.Get("core.generic.unknown");
-		return LS.Format(key, IsHack(partNo) ? HackRank(partNo) : GearLevel(partNo));
+		return Text(partNo, string.Empty, IsHack(partNo) ? HackRank(partNo) : GearLevel(partNo));
 	}
 
 	public static string Description(int partNo) {
-		string key = TextKey(partNo);
-		if (key == null)
-			return LS.Get("core.generic.unknown");
-		return LS.Format(key + ".desc", TextValue(partNo));
+		return Text(partNo, ".desc", TextValue(partNo));
 	}
 
 	public static string LongInfo(int partNo) {
+		return Text(partNo, ".info", TextValue(partNo));
+	}
+
+	// the text of the part's key with suffix; one text for all unknown parts
+	static string Text(int partNo, string suffix, object value) {
 		string key = TextKey(partNo);
 		if (key == null)
 			return LS.Get("core.generic.unknown");
-		return LS.Format(key + ".info", TextValue(partNo));
+		return LS.Format(key + suffix, value);
 	}
 
 	/// <summary>
