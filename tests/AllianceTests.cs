@@ -62,7 +62,7 @@ public class AllianceTests : GameTest
 		// Meanwhile another player founds one of that name.
 		JSONObject args = new JSONObject();
 		args.Add("name", "Iron Wolves");
-		Request("guildCreate", Request("login", string.Empty).GetString("playerId"), args);
+		Request("guildCreate", Request("login").GetString("playerId"), args);
 		EnginePlayer.FindActive<ConfirmGenericPopup>().Single().ConfirmClicked();
 		Settle();
 
@@ -155,13 +155,8 @@ public class AllianceTests : GameTest
 	[Fact]
 	public void LeaderPromotesAMemberThenHandsOverTheLead()
 	{
-		string alice = StartPlayer("Alice");
-		Found("Iron Wolves");
-		string bob = StartPlayer("Bob");
-		JoinFirstRecommended();
-		Restart(alice);
-		AllianceWindow.instance.Activate();
-		Settle();
+		string alice;
+		string bob = BobJoinsAlice(out alice);
 
 		PlayerDetailsPopup details = ShowMember("Bob");
 		Assert.True(details.promotePlayerContainer.activeSelf);
@@ -185,13 +180,8 @@ public class AllianceTests : GameTest
 	[Fact]
 	public void LeaderDemotesAnOfficer()
 	{
-		string alice = StartPlayer("Alice");
-		Found("Iron Wolves");
-		string bob = StartPlayer("Bob");
-		JoinFirstRecommended();
-		Restart(alice);
-		AllianceWindow.instance.Activate();
-		Settle();
+		string alice;
+		string bob = BobJoinsAlice(out alice);
 		ShowMember("Bob").PromotePlayerClicked();
 		Settle();
 		PlayerDetailsPopup details = ShowMember("Bob");
@@ -206,13 +196,8 @@ public class AllianceTests : GameTest
 	[Fact]
 	public void KickedMemberIsToldOnOpeningTheAllianceWindow()
 	{
-		string alice = StartPlayer("Alice");
-		Found("Iron Wolves");
-		string bob = StartPlayer("Bob");
-		JoinFirstRecommended();
-		Restart(alice);
-		AllianceWindow.instance.Activate();
-		Settle();
+		string alice;
+		string bob = BobJoinsAlice(out alice);
 		ShowMember("Bob").KickPlayerClicked();
 		Settle();
 		Assert.Equal(new[] { "Alice" }, Members());
@@ -253,11 +238,9 @@ public class AllianceTests : GameTest
 	[Fact]
 	public void HacksBoughtForTheAllianceAreClaimedOnceByTheOtherMembers()
 	{
-		string alice = StartPlayer("Alice");
-		Found("Iron Wolves");
-		string bob = StartPlayer("Bob");
-		JoinFirstRecommended();
-		NanoMainLoop loop = Restart(alice);
+		string alice;
+		string bob = BobJoinsAlice(out alice);
+		NanoMainLoop loop = NanoMainLoop.instance;
 		HackForSale sale = NanoMeta.instance.guildHacks[0];
 		HackForSale.Package pack = sale.packages.First(p => p.forGuild > 0 && p.tokenCost > 0);
 		int tokens = loop.pdata.tokens;
@@ -305,10 +288,7 @@ public class AllianceTests : GameTest
 		string alice = StartPlayer("Alice");
 		Found("Iron Wolves");
 		// Its points reach level 2 (as an arena season's end would give them).
-		string file = System.IO.Path.Combine(EnginePlayer.DataFolder, "server", "guilds.json");
-		System.Text.Json.Nodes.JsonObject guilds = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(file)).AsObject();
-		guilds.Single().Value["points"] = 200;
-		System.IO.File.WriteAllText(file, guilds.ToJsonString());
+		EditServer("guilds", guilds => guilds.Single().Value["points"] = 200);
 		NanoMainLoop loop = Restart(alice);
 		Assert.True(AllianceWindow.instance.ShouldAlert());
 		AllianceWindow.instance.Activate();
@@ -326,24 +306,26 @@ public class AllianceTests : GameTest
 	static string StartPlayer(string alias)
 	{
 		PlayerPrefs.DeleteKey("playerId");
-		NanoMainLoop loop = StartGame();
-		loop.pdata.SkipTutorial();
-		loop.pdata.UnlockAll();
-		NanoMeta.instance.UpdateAlias(alias);
-		loop.pdata.shouldSerialize = true;
-		RunUntil(() => !loop.pdata.shouldSerialize && !NanoMeta.instance.Busy());
-		string pid = NanoMeta.instance.playerId;
-		Restart(pid);
-		return pid;
+		StartWithSave(pdata => {
+			pdata.SkipTutorial();
+			pdata.UnlockAll();
+			NanoMeta.instance.UpdateAlias(alias);
+		});
+		return NanoMeta.instance.playerId;
 	}
 
-	// That player's game started again, past the main menu the genuine check pops.
-	static NanoMainLoop Restart(string pid)
+	// Alice founds Iron Wolves and Bob joins it; then Alice's game is started again, on the alliance
+	// window. Bob's number.
+	static string BobJoinsAlice(out string alice)
 	{
-		PlayerPrefs.SetInt("playerId", int.Parse(pid));
-		NanoMainLoop loop = StartGame();
-		RunUntil(() => !MainMenuWindow.instance.isShown && !NanoMeta.instance.Busy());
-		return loop;
+		alice = StartPlayer("Alice");
+		Found("Iron Wolves");
+		string bob = StartPlayer("Bob");
+		JoinFirstRecommended();
+		Restart(alice);
+		AllianceWindow.instance.Activate();
+		Settle();
+		return bob;
 	}
 
 	static void Settle()
@@ -388,14 +370,7 @@ public class AllianceTests : GameTest
 		return Alliance.my.members.Select(m => m.alias).OrderBy(a => a).ToArray();
 	}
 
-	// What the backend answers: another player's request, or a search.
-	static JSONObject Request(string request, string pid, JSONObject args = null)
-	{
-		args = args ?? new JSONObject();
-		args.Add("playerId", pid);
-		return NanoServer.Backend.Handle(request, args);
-	}
-
+	// What the backend answers to a search.
 	static JSONArray Search(string pattern)
 	{
 		JSONObject args = new JSONObject();

@@ -266,7 +266,7 @@ public class ArenaTests : GameTest
 	{
 		string attacker;
 		string defender = Attacked(out attacker);
-		File.Delete(Path.Combine(EnginePlayer.DataFolder, "server", "replay-" + Server("history")[defender][0]["replayId"] + ".json"));
+		File.Delete(ServerFile("replay-" + Server("history")[defender][0]["replayId"]));
 		NanoMainLoop loop = ArenaPlayer(defender);
 		loop.pvp.HistoryClicked();
 		Frames(30);
@@ -287,9 +287,7 @@ public class ArenaTests : GameTest
 		string attacker;
 		string defender = Attacked(out attacker);
 		// the attacker's progress starts anew, which drops its defense
-		Boomlagoon.JSON.JSONObject args = new Boomlagoon.JSON.JSONObject();
-		args.Add("playerId", attacker);
-		NanoServer.Backend.Handle("reset", args);
+		Request("reset", attacker);
 		NanoMainLoop loop = ArenaPlayer(defender);
 		loop.pvp.HistoryClicked();
 		Frames(30);
@@ -322,7 +320,6 @@ public class ArenaTests : GameTest
 	static NanoMainLoop NewArenaPlayer(string alias = null)
 	{
 		PlayerPrefs.DeleteKey("playerId");
-		PlayerPrefs.Save();
 		NanoMainLoop loop = StartGame(Arena);
 		loop.pdata.SkipTutorial();
 		foreach (NanoBotModel.Type type in new[] { NanoBotModel.Type.tank, NanoBotModel.Type.harvester, NanoBotModel.Type.killer }) {
@@ -341,10 +338,7 @@ public class ArenaTests : GameTest
 	// A player with a save starts on the main menu, which the genuine-app check pops.
 	static NanoMainLoop ArenaPlayer(string playerId)
 	{
-		PlayerPrefs.SetInt("playerId", int.Parse(playerId));
-		PlayerPrefs.Save();
-		NanoMainLoop loop = StartGame(Arena);
-		RunUntil(() => loop.popups.ActiveId() == PopupId.none);
+		NanoMainLoop loop = Restart(playerId, Arena);
 		Settle(loop);
 		loop.popups.Show(PopupId.pvpArena);
 		Frames(30);
@@ -367,36 +361,10 @@ public class ArenaTests : GameTest
 		Assert.False(loop.pvp.MustSetupDefense());
 	}
 
-	// Deploy, a touch sending the bots to the target, and the battle to its end (hints tapped away).
-	static void Attack(NanoMainLoop loop, Pos target)
-	{
-		PlanningWindow.instance.DeployClicked();
-		RunUntil(() => loop.map.Running());
-		loop.map.lastTouchPos = target;
-		for (int i = 0; i < 9000 && loop.map.GamePlayed(); i++) {
-			if (loop.trainerOverlay.IsActive())
-				loop.trainerOverlay.Hide();
-			EnginePlayer.Frame();
-		}
-		Assert.False(loop.map.GamePlayed());
-	}
-
-	// A touch on the field, then the finger lifted.
-	static void Touch(NanoMainLoop loop, Pos pos)
-	{
-		loop.map.lastTouchPos = pos;
-		Frames(1);
-	}
-
 	// Until the backend has answered all the arena asked for and the save is stored.
 	static void Settle(NanoMainLoop loop)
 	{
 		RunUntil(() => !NanoMeta.instance.Busy() && !loop.pvp.NeedBackendOps() && !loop.pdata.shouldSerialize);
-	}
-
-	static JsonObject Server(string file)
-	{
-		return JsonNode.Parse(File.ReadAllText(Path.Combine(EnginePlayer.DataFolder, "server", file + ".json"))).AsObject();
 	}
 
 	static void Place<T>(Transform field, int x, int y, Action<T> set) where T : Component

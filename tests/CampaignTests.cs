@@ -12,7 +12,7 @@ public class CampaignTests : GameTest
 	[Fact]
 	public void StarMapUnlocksTheNextWorldAndItsFirstMapLoadsForPlanning()
 	{
-		NanoMainLoop loop = PastTraining(null);
+		NanoMainLoop loop = PastTraining(worldOpen: false);
 		loop.popups.Show(PopupId.mapSelection);
 
 		NanoWorld first = NanoWorld.worlds[1];
@@ -34,7 +34,7 @@ public class CampaignTests : GameTest
 	[Fact]
 	public void StarMapKeepsLockedMapsClosedAndSweepsBetweenWorlds()
 	{
-		NanoMainLoop loop = PastTraining(null);
+		NanoMainLoop loop = PastTraining(worldOpen: false);
 		loop.popups.Show(PopupId.mapSelection);
 		RunUntil(() => NanoWorld.worlds[1].IsOpen());
 		NanoLevelMap lockedMap = NanoWorld.worlds[1].maps[1];
@@ -58,7 +58,7 @@ public class CampaignTests : GameTest
 	[Fact]
 	public void PlanningPutsThePickedTitanAndHackIntoTheLoadout()
 	{
-		NanoMainLoop loop = PastTraining(null);
+		NanoMainLoop loop = PastTraining();
 		NanoBotModel tank = NanoBotModel.Find(NanoBotModel.Type.tank);
 		loop.pdata.HeroUnlocked(tank);
 		int hack = 1000 + 10 * (int)HackEffect.bot_speed + 1;
@@ -91,7 +91,7 @@ public class CampaignTests : GameTest
 	[Fact]
 	public void PlanningNeitherTakesATitanTwiceNorDeploysWithAnOpenSlot()
 	{
-		NanoMainLoop loop = PastTraining(null);
+		NanoMainLoop loop = PastTraining();
 		loop.pdata.HeroUnlocked(NanoBotModel.Find(NanoBotModel.Type.tank));
 		Planning(loop);
 		PlanningWindow.instance.botsAndBoostsCollection.GetCollection<InventoryIcon>()[1].OnPointerClick(null);
@@ -155,6 +155,7 @@ public class CampaignTests : GameTest
 		Touch(loop, loop.map.EnemyBuildingPos());
 		Play(loop, () => loop.popups.IsActive(PopupId.loot));
 		Assert.True(loop.map.record.won);
+		Assert.Equal(PlayRecord.RESULT_WON, loop.map.record.endReason);
 		Frames(2);
 		Assert.Equal(cash + Config.MetaBalance.CashFromMapPlay(played.RewardTier(), 1, false), loop.pdata.cash);
 		Assert.Equal(1, played.stars);
@@ -175,8 +176,7 @@ public class CampaignTests : GameTest
 			AddBuilding(field, Building.MainType.weakEnemy, 20, 50, 40);
 		});
 		NanoLevelMap played = Planning(loop);
-		PlanningWindow.instance.DeployClicked();
-		RunUntil(() => loop.map.Running());
+		Deploy(loop);
 
 		loop.PauseClicked();
 		int turn = loop.map.turn;
@@ -241,7 +241,7 @@ public class CampaignTests : GameTest
 	[Fact]
 	public void FarmTicketWinsAWonMapWithoutABattle()
 	{
-		NanoMainLoop loop = PastTraining(null);
+		NanoMainLoop loop = PastTraining();
 		Planning(loop);
 		PlanningWindow.instance.FarmClicked();
 		Assert.True(loop.popups.IsActive(PopupId.cannotBeDoneGenericPopup));
@@ -273,15 +273,13 @@ public class CampaignTests : GameTest
 			AddBuilding(field, Building.MainType.toughEnemy, 20, 28, 150);
 		});
 		Planning(loop);
-		PlanningWindow.instance.DeployClicked();
-		RunUntil(() => loop.map.Running());
+		Deploy(loop);
 		return loop;
 	}
 
 	// The planning of the first world's first map, its map loaded.
 	static NanoLevelMap Planning(NanoMainLoop loop)
 	{
-		loop.pdata.UnlockNewWorld(loop.meta.ServerTimeNow());
 		NanoLevelMap lmap = NanoWorld.worlds[1].maps[0];
 		loop.map.LoadMap(lmap);
 		RunUntil(() => loop.map.MapLoaded() && loop.map.InPlanning());
@@ -295,37 +293,8 @@ public class CampaignTests : GameTest
 			.Single(i => i.inventoryIconCollection.GetFirstObject<InventoryIcon>().item.btype == type);
 	}
 
-	// Frames of a battle until done, each hint of the trainer dismissed as the player would.
-	static void Play(NanoMainLoop loop, Func<bool> done)
-	{
-		RunUntil(() => {
-			if (loop.trainerOverlay.IsActive())
-				loop.trainerOverlay.DismissClicked();
-			return done();
-		}, 9000);
-	}
-
-	// A touch on the field square, handled on the next frame.
-	static void Touch(NanoMainLoop loop, Pos pos)
-	{
-		loop.map.lastTouchPos = pos;
-		Frames(1);
-	}
-
 	static NewMapNode[] Nodes()
 	{
 		return MapSelection.instance.mapNodesCollection.GetCollection<NewMapNode>();
-	}
-
-	// A player past the training maps, as the pause window's skip-tutorial button leaves one, on
-	// the main menu's place (popped by the genuine check).
-	static NanoMainLoop PastTraining(Action<Transform> layout)
-	{
-		NanoMainLoop loop = StartGame(layout);
-		RunUntil(() => loop.map.MapLoaded());
-		loop.pdata.SkipTutorial();
-		loop.map.TurnOff();
-		loop.popups.Hide();
-		return loop;
 	}
 }

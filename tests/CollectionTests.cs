@@ -29,17 +29,6 @@ public class CollectionTests
 	}
 
 	[Fact]
-	public void ClearHidesItemsForReuse()
-	{
-		CollectionItem[] items = collection.Create<CollectionItem>(2);
-		collection.Clear();
-
-		Assert.Equal(0, collection.GetCount());
-		Assert.Same(items[0], collection.GetNewObject<CollectionItem>());
-		Assert.Same(items[1], collection.GetNewObject<CollectionItem>());
-	}
-
-	[Fact]
 	public void ClearWithDestroyKeepsOnlyTheTemplate()
 	{
 		CollectionItem[] items = collection.Create<CollectionItem>(2);

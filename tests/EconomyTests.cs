@@ -7,17 +7,6 @@ using Xunit;
 // coupon. They sit behind the genuine-app check, so each starts from the window its job starts from.
 public class EconomyTests : GameTest
 {
-	// A player past the training maps, as the pause window's skip button leaves one, with the first
-	// world opened as the star map opens it; the first map's scene loaded, so nothing shows on its own.
-	static NanoMainLoop StartPastTraining()
-	{
-		NanoMainLoop loop = StartGame();
-		RunUntil(() => loop.map.mapRoot != null);
-		loop.pdata.SkipTutorial();
-		loop.pdata.UnlockNewWorld(NanoMeta.instance.ServerTimeNow());
-		return loop;
-	}
-
 	// The trader's rows, in the order of pdata.merchandise.
 	static MerchantItem[] OpenTrader()
 	{
@@ -42,7 +31,7 @@ public class EconomyTests : GameTest
 	[Fact]
 	public void BuyingATraderOfferPaysItsPriceAndGivesIt()
 	{
-		NanoMainLoop loop = StartPastTraining();
+		NanoMainLoop loop = PastTraining();
 		MerchantItem[] rows = OpenTrader();
 		int i = loop.pdata.merchandise.FindIndex(m => m.itype == Merchandise.Type.botPiece && !m.costAsTokens);
 		Merchandise offer = loop.pdata.merchandise[i];
@@ -69,7 +58,7 @@ public class EconomyTests : GameTest
 	[Fact]
 	public void TheTraderSellsNoTicketsAboveTheReserve()
 	{
-		NanoMainLoop loop = StartPastTraining();
+		NanoMainLoop loop = PastTraining();
 		NanoPart.AddPart(NanoPart.Core.farm_ticket, 100);
 		MerchantItem[] rows = OpenTrader();
 		int i = loop.pdata.merchandise.FindIndex(m => m.IsTickets());
@@ -88,7 +77,7 @@ public class EconomyTests : GameTest
 	[Fact]
 	public void RestockingTheTraderEarlyCostsTokens()
 	{
-		NanoMainLoop loop = StartPastTraining();
+		NanoMainLoop loop = PastTraining();
 		OpenTrader();
 		Merchandise[] before = loop.pdata.merchandise.ToArray();
 		int tokens = loop.pdata.tokens;
@@ -110,7 +99,7 @@ public class EconomyTests : GameTest
 	[Fact]
 	public void WatchingTheVideoAdGivesTheFreeMetal()
 	{
-		NanoMainLoop loop = StartPastTraining();
+		NanoMainLoop loop = PastTraining();
 		MerchantItem[] rows = OpenTrader();
 		Merchandise ad = loop.pdata.merchandise[0];
 		Assert.Equal(Merchandise.Type.videoAd, ad.itype);
@@ -129,7 +118,7 @@ public class EconomyTests : GameTest
 	[Fact]
 	public void TheVideoOfferEndsAfterItsViews()
 	{
-		NanoMainLoop loop = StartPastTraining();
+		NanoMainLoop loop = PastTraining();
 		MerchantItem[] rows = OpenTrader();
 		for (int i = 0; i < Config.MetaBalance.videoAdsPerTrader; i++) {
 			rows[0].Clicked();
@@ -148,7 +137,7 @@ public class EconomyTests : GameTest
 	[Fact]
 	public void APaidTokenPackCreditsItsTokens()
 	{
-		NanoMainLoop loop = StartPastTraining();
+		NanoMainLoop loop = PastTraining();
 		ProductDefinition product;
 		PremiumItem item = OpenTokenShopAt(ProductType.tokens, out product);
 		int tokens = loop.pdata.tokens;
@@ -171,7 +160,7 @@ public class EconomyTests : GameTest
 	[Fact]
 	public void AnUnpaidPurchaseFailsAndCreditsNothing()
 	{
-		NanoMainLoop loop = StartPastTraining();
+		NanoMainLoop loop = PastTraining();
 		ProductDefinition product;
 		PremiumItem item = OpenTokenShopAt(ProductType.tokens, out product);
 		int tokens = loop.pdata.tokens;
@@ -189,7 +178,7 @@ public class EconomyTests : GameTest
 	[Fact]
 	public void BuyingMoreDailyChestsAsksFirst()
 	{
-		NanoMainLoop loop = StartPastTraining();
+		NanoMainLoop loop = PastTraining();
 		loop.pdata.BoughtDaily(1);
 		ProductDefinition product;
 		PremiumItem item = OpenTokenShopAt(ProductType.daily, out product);
@@ -212,7 +201,7 @@ public class EconomyTests : GameTest
 	[Fact]
 	public void TheDailyChestGivesItsTokensOncePerDay()
 	{
-		NanoMainLoop loop = StartPastTraining();
+		NanoMainLoop loop = PastTraining();
 		loop.pdata.BoughtDaily(2);
 		int tokens = loop.pdata.tokens;
 		PopupId shown = loop.popups.ActiveId();
@@ -258,7 +247,7 @@ public class EconomyTests : GameTest
 	[Fact]
 	public void ShortOfTokensTheRefillLeadsToTheTokenShop()
 	{
-		NanoMainLoop loop = StartPastTraining();
+		NanoMainLoop loop = PastTraining();
 		loop.pdata.UseTokens(loop.pdata.tokens - 1);
 		loop.pdata.UsePvpEnergy(NanoMeta.instance.ServerTimeNow());
 		loop.popups.Show(PopupId.outOfPvpEnergy, true);
@@ -279,7 +268,7 @@ public class EconomyTests : GameTest
 	[Fact]
 	public void ShortOfCashTokensCoverTheDifference()
 	{
-		NanoMainLoop loop = StartPastTraining();
+		NanoMainLoop loop = PastTraining();
 		MerchantItem[] rows = OpenTrader();
 		int i = loop.pdata.merchandise.FindIndex(m => m.itype == Merchandise.Type.botPiece && !m.costAsTokens);
 		Merchandise offer = loop.pdata.merchandise[i];
@@ -306,7 +295,7 @@ public class EconomyTests : GameTest
 	[Fact]
 	public void EveryCouponCodeIsRejected()
 	{
-		NanoMainLoop loop = StartPastTraining();
+		NanoMainLoop loop = PastTraining();
 		OpenTrader();
 		int tokens = loop.pdata.tokens, cash = loop.pdata.cash;
 		ShopWindow.instance.EnterPromotionalCodeClicked();
@@ -332,7 +321,7 @@ public class EconomyTests : GameTest
 	[Fact]
 	public void ACouponThatIsNoNumberIsRefusedAtOnce()
 	{
-		NanoMainLoop loop = StartPastTraining();
+		NanoMainLoop loop = PastTraining();
 		OpenTrader();
 		ShopWindow.instance.EnterPromotionalCodeClicked();
 		Frames(10);

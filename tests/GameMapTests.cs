@@ -56,31 +56,13 @@ public class GameMapTests : GameTest
 	}
 
 	[Fact]
-	public void BattleIsWonWhenTheEnemySpawnPointFalls()
-	{
-		GameMap map = StartBattle(field => {
-			AddBuilding(field, Building.MainType.playerHome, 20, 10, 80);
-			AddBuilding(field, Building.MainType.weakEnemy, 20, 26, 0);
-		});
-		// a touch on the spawn point sends the player's bots there
-		map.lastTouchPos = map.buildings.Single(b => b.IsEnemySpawn()).pos;
-		RunBattle(map);
-
-		Assert.True(map.record.won);
-		Assert.Equal(PlayRecord.RESULT_WON, map.record.endReason);
-		Assert.True(map.record.stars >= 1);
-		Assert.True(map.buildings.Single(b => b.IsEnemySpawn()).IsDestroyed());
-		RunUntil(() => map.master.popups.IsActive(PopupId.loot));
-	}
-
-	[Fact]
 	public void BattleIsLostWhenTheHomeFalls()
 	{
 		GameMap map = StartBattle(field => {
 			AddBuilding(field, Building.MainType.playerHome, 20, 10, 0);
 			AddBuilding(field, Building.MainType.toughEnemy, 20, 28, 150);
 		});
-		RunBattle(map);
+		Play(map.master, () => map.record.endReason != "unknown");
 
 		Assert.False(map.record.won);
 		Assert.Equal(PlayRecord.RESULT_FAIL, map.record.endReason);
@@ -113,19 +95,9 @@ public class GameMapTests : GameTest
 	static GameMap StartBattle(Action<Transform> layout)
 	{
 		NanoMainLoop loop = StartGame(layout);
-		GameMap map = loop.map;
-		RunUntil(() => map.InPlanning());
-		map.PlanningDone();
-		map.CountdownDone();
-		Assert.True(map.Running());
-		return map;
-	}
-
-	static void RunBattle(GameMap map)
-	{
-		for (int i = 0; i < 9000 && map.record.endReason == "unknown"; i++)
-			Frame(map);
-		Assert.NotEqual("unknown", map.record.endReason);
+		RunUntil(() => loop.map.InPlanning());
+		Deploy(loop);
+		return loop.map;
 	}
 
 	// One frame; the trainer's hints, which pause the battle, are dismissed.

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Text.Json.Nodes;
+using Boomlagoon.JSON;
 using UnityEngine;
 using Xunit;
 
@@ -22,18 +24,25 @@ public abstract class GameTest : IDisposable
 			Directory.Delete(data, true);
 	}
 
-	// A start as the host makes it, up to the frame the first screen (main menu or planning) shows.
-	// A layout, if given, places field objects under each map scene's field root.
-	protected static NanoMainLoop StartGame(Action<Transform> layout = null)
+	// A start as the host makes it, up to the frame the first screen (main menu or planning) shows,
+	// or what else is waited for. A layout, if given, places field objects under each map scene's
+	// field root.
+	protected static NanoMainLoop StartGame(Action<Transform> layout = null, Func<NanoMainLoop, bool> until = null)
 	{
 		EnginePlayer.Reset();
 		Scenes.RegisterAll();
 		if (layout != null)
 			EnginePlayer.RegisterDefaultScene(() => layout(Scenes.BuildMap().mapObjectsRoot));
 		Application.LoadLevel("nano-boot");
-		RunUntil(() => NanoMainLoop.instance != null && NanoMeta.instance != null && !NanoMeta.instance.LoadingInitialData()
-			&& (NanoMainLoop.instance.popups.IsActive(PopupId.mainMenu) || NanoMainLoop.instance.popups.IsActive(PopupId.gamePlanning)));
+		until = until ?? FirstScreenShown;
+		RunUntil(() => NanoMainLoop.instance != null && until(NanoMainLoop.instance));
 		return NanoMainLoop.instance;
+	}
+
+	static bool FirstScreenShown(NanoMainLoop loop)
+	{
+		return NanoMeta.instance != null && !NanoMeta.instance.LoadingInitialData()
+			&& (loop.popups.IsActive(PopupId.mainMenu) || loop.popups.IsActive(PopupId.gamePlanning));
 	}
 
 	protected static void RunUntil(Func<bool> done, int maxFrames = 900)
@@ -47,6 +56,134 @@ public abstract class GameTest : IDisposable
 	{
 		for (int i = 0; i < count; i++)
 			EnginePlayer.Frame();
+	}
+
+	// The player's progress saved: the backend holds the save.
+	protected static void Save(NanoMainLoop loop)
+	{
+		loop.pdata.shouldSerialize = true;
+		RunUntil(() => !loop.pdata.shouldSerialize && !NanoMeta.instance.Busy());
+	}
+
+	// The player kept on the device (or the one numbered pid) started anew, once the genuine check has
+	// popped the main menu and the start's requests are answered.
+	protected static NanoMainLoop Restart(string pid = null, Action<Transform> layout = null)
+	{
+		if (pid != null)
+			PlayerPrefs.SetInt("playerId", int.Parse(pid));
+		NanoMainLoop loop = StartGame(layout);
+		RunUntil(() => loop.popups.ActiveId() == PopupId.none && !NanoMeta.instance.Busy());
+		return loop;
+	}
+
+	// What the player's save holds now: {"records": ..., "pdata": ...}.
+	protected static JSONObject SaveData(NanoMainLoop loop)
+	{
+		JSONObject save = new JSONObject();
+		loop.pdata.SerializeTo(save);
+		return save;
+	}
+
+	// A player given progress (as the pause window's debug buttons give it), saved, and started anew.
+	protected static NanoMainLoop StartWithSave(Action<NanoPlayerData> progress)
+	{
+		NanoMainLoop loop = StartGame();
+		progress(loop.pdata);
+		Save(loop);
+		return Restart();
+	}
+
+	// A player past the training maps, as the pause window's skip-tutorial button leaves one, with the
+	// first world open, as the star map opens it; on the main menu's place (popped by the genuine
+	// check), the first map's planning put away.
+	protected static NanoMainLoop PastTraining(Action<Transform> layout = null, bool worldOpen = true)
+	{
+		NanoMainLoop loop = StartGame(layout);
+		RunUntil(() => loop.map.MapLoaded());
+		loop.pdata.SkipTutorial();
+		if (worldOpen)
+			loop.pdata.UnlockNewWorld(NanoMeta.instance.ServerTimeNow());
+		loop.map.TurnOff();
+		loop.popups.Hide();
+		return loop;
+	}
+
+	// A new player's first battle on a field with a home and an enemy spawn point, deployed and past
+	// the countdown.
+	protected static NanoMainLoop FirstBattle()
+	{
+		NanoMainLoop loop = StartGame(field => {
+			AddBuilding(field, Building.MainType.playerHome, 20, 10, 20);
+			AddBuilding(field, Building.MainType.weakEnemy, 20, 50, 0);
+		});
+		RunUntil(() => loop.map.MapLoaded() && loop.map.InPlanning());
+		Deploy(loop);
+		return loop;
+	}
+
+	// The planning window's deploy, and the countdown run out.
+	protected static void Deploy(NanoMainLoop loop)
+	{
+		PlanningWindow.instance.DeployClicked();
+		RunUntil(() => loop.map.Running());
+	}
+
+	// A touch on the field square, handled on the next frame.
+	protected static void Touch(NanoMainLoop loop, Pos pos)
+	{
+		loop.map.lastTouchPos = pos;
+		Frames(1);
+	}
+
+	// Frames of a battle until done, each hint of the trainer dismissed as the player would.
+	protected static void Play(NanoMainLoop loop, Func<bool> done)
+	{
+		RunUntil(() => {
+			if (loop.trainerOverlay.IsActive())
+				loop.trainerOverlay.DismissClicked();
+			return done();
+		}, 9000);
+	}
+
+	// Deploy, a touch sending the bots to the target, and the battle played to its end.
+	protected static void Attack(NanoMainLoop loop, Pos target)
+	{
+		Deploy(loop);
+		loop.map.lastTouchPos = target;
+		Play(loop, () => !loop.map.GamePlayed());
+	}
+
+	// The back key, pressed for one frame.
+	protected static void Back()
+	{
+		EnginePlayer.PressKey(KeyCode.Escape);
+		EnginePlayer.Frame();
+	}
+
+	// The backend stand-in's data files, and a request of player pid answered.
+	protected static string ServerFile(string file)
+	{
+		return Path.Combine(EnginePlayer.DataFolder, "server", file + ".json");
+	}
+
+	protected static JsonObject Server(string file)
+	{
+		return JsonNode.Parse(File.ReadAllText(ServerFile(file))).AsObject();
+	}
+
+	protected static void EditServer(string file, Action<JsonObject> edit)
+	{
+		JsonObject data = Server(file);
+		edit(data);
+		File.WriteAllText(ServerFile(file), data.ToJsonString());
+	}
+
+	protected static JSONObject Request(string request, string pid = null, JSONObject args = null)
+	{
+		args = args ?? new JSONObject();
+		if (pid != null)
+			args.Add("playerId", pid);
+		return NanoServer.Backend.Handle(request, args);
 	}
 
 	// A building of a map's layout on square (x, y), with its cloud of bots.

@@ -20,29 +20,19 @@ public class LSTests : IDisposable
 		LS.FirstInit(null);
 	}
 
+	// A switch from the settings window's language list, and one to the language in use: SettingsTests.
 	[Fact]
-	public void DeviceLanguageTheTableLacksFallsBackToEnglish()
+	public void DeviceLanguageIsTakenIfTheTableHasItElseEnglish()
 	{
-		InitWithDeviceLanguage("fr-FR");
+		InitWithDeviceLanguage("de-AT");
+		Assert.Equal("de", LS.locale);
+		Assert.Equal("Zurück", LS.Get("ui.button.back"));
 
+		InitWithDeviceLanguage("fr-FR");
 		Assert.Equal("en", LS.locale);
 		Assert.Equal("Back", LS.Get("ui.button.back"));
 		Assert.False(LS.UpdateLocale("fr"));
 		Assert.Equal("en", LS.locale);
-	}
-
-	[Fact]
-	public void UpdateLocaleSwitchesOnlyToANewLanguage()
-	{
-		InitWithDeviceLanguage("en-US");
-
-		Assert.True(LS.UpdateLocale("de"));
-		Assert.Equal("de", LS.locale);
-		Assert.Equal("Zurück", LS.Get("ui.button.back"));
-		Assert.False(LS.UpdateLocale("de"));
-
-		InitWithDeviceLanguage("de-AT");
-		Assert.Equal("de", LS.locale);
 	}
 
 	[Fact]

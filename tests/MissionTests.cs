@@ -44,7 +44,11 @@ public class MissionTests : GameTest
 	[Fact]
 	public void SwappedDailyMissionMakesRoomForANewOneAfterAFullPeriod()
 	{
-		NanoMainLoop loop = Show(Start());
+		NanoMainLoop loop = Start();
+		// missions are drawn at random and a draw may find none; fill the list as the next periods would
+		for (int i = 0; i < 50 && loop.pdata.openDailyMissions.Count < Config.MetaBalance.maxOpenDailyMissions; i++)
+			MetaMission.AddDailyMission(loop.pdata, loop.pdata.openDailyMissions, loop.pdata.lastOpenMapNo);
+		Show(loop);
 		MissionProgress mission = loop.pdata.openDailyMissions[0];
 		Row(LS.ToMyUpper(mission.mission.Name())).ReplaceClicked();
 		Frames(10);
@@ -62,14 +66,10 @@ public class MissionTests : GameTest
 	// anew on its save.
 	static NanoMainLoop Start()
 	{
-		NanoMainLoop loop = StartGame();
-		loop.pdata.SkipTutorial();
-		loop.pdata.UnlockAll();
-		loop.pdata.shouldSerialize = true;
-		RunUntil(() => !loop.pdata.shouldSerialize && !NanoMeta.instance.Busy());
-		loop = StartGame();
-		RunUntil(() => !MainMenuWindow.instance.isShown);
-		return loop;
+		return StartWithSave(pdata => {
+			pdata.SkipTutorial();
+			pdata.UnlockAll();
+		});
 	}
 
 	static NanoMainLoop Show(NanoMainLoop loop)

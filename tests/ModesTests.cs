@@ -179,7 +179,8 @@ public class ModesTests : GameTest
 		RunUntil(() => loop.map.MapLoaded() && loop.map.InPlanning());
 		Assert.True(loop.map.inWarp);
 		Assert.Equal(mapNo, loop.map.activeMap.no);
-		Win(loop);
+		Attack(loop, new Pos(20, 40));
+		Assert.True(loop.map.record.won);
 		RunUntil(() => loop.popups.IsActive(PopupId.loot) && loop.pdata.warpMapsWonThisTime == 1);
 		int shards = loop.pdata.warpShardsGained;
 		Assert.True(shards > 0);
@@ -255,8 +256,7 @@ public class ModesTests : GameTest
 		Assert.Equal(rank + 1, loop.pdata.pvpRank);
 		Assert.False(loop.pvp.SeasonToClaim());
 		((PvpSeasonEndPopup)loop.popups.activePopup).ClaimClicked();
-		loop.pdata.shouldSerialize = true;
-		RunUntil(() => !loop.pdata.shouldSerialize && !NanoMeta.instance.Busy());
+		Save(loop);
 		tokens = loop.pdata.tokens;
 
 		loop = StartGame();
@@ -291,30 +291,13 @@ public class ModesTests : GameTest
 		NanoMainLoop loop = PastTraining();
 		loop.pdata.HeroUnlocked(NanoBotModel.Find(NanoBotModel.Type.tank));
 		loop.pdata.HeroUnlocked(NanoBotModel.Find(NanoBotModel.Type.harvester));
-		loop.pdata.shouldSerialize = true;
-		RunUntil(() => !loop.pdata.shouldSerialize && !NanoMeta.instance.Busy());
+		Save(loop);
 		string pid = NanoMeta.instance.playerId;
-		JsonObject players = Server("players");
-		players[pid]["poolId"] = "pool";
-		File.WriteAllText(ServerFile("players"), players.ToJsonString());
+		EditServer("players", players => players[pid]["poolId"] = "pool");
 		File.WriteAllText(ServerFile("pools"), new JsonObject { ["pool"] = new JsonObject {
 			["end"] = NanoMeta.instance.ServerTimeNow() + endsIn, ["rank"] = 1, ["players"] = new JsonObject { [pid] = 10 } } }.ToJsonString());
 		loop = StartGame();
 		RunUntil(() => loop.popups.ActiveId() == PopupId.none && !loop.pvp.NeedBackendOps() && !NanoMeta.instance.Busy());
-		return loop;
-	}
-
-	// A player past the training maps (as the pause window's skip-tutorial button leaves one) with
-	// the first world open (as the star map opens it), on the main menu's place, popped by the
-	// genuine check.
-	static NanoMainLoop PastTraining(Action<Transform> layout = null)
-	{
-		NanoMainLoop loop = StartGame(layout);
-		loop.pdata.SkipTutorial();
-		loop.pdata.UnlockNewWorld(NanoMeta.instance.ServerTimeNow());
-		loop.map.TurnOff();
-		loop.popups.Hide();
-		Frames(10);
 		return loop;
 	}
 
@@ -324,21 +307,6 @@ public class ModesTests : GameTest
 	{
 		AddBuilding(field, Building.MainType.playerHome, 20, 8, 80);
 		AddBuilding(field, Building.MainType.weakEnemy, 20, 40, 0);
-	}
-
-	// Deploy, a touch sending the bots to the enemy spawn point, and the battle to its end (hints
-	// tapped away).
-	static void Win(NanoMainLoop loop)
-	{
-		PlanningWindow.instance.DeployClicked();
-		RunUntil(() => loop.map.Running());
-		loop.map.lastTouchPos = new Pos(20, 40);
-		for (int i = 0; i < 9000 && loop.map.GamePlayed(); i++) {
-			if (loop.trainerOverlay.IsActive())
-				loop.trainerOverlay.Hide();
-			EnginePlayer.Frame();
-		}
-		Assert.True(loop.map.record.won);
 	}
 
 	// Past training, the killer titan is the one unlocked elite: one mission, two slots locked.
@@ -382,15 +350,5 @@ public class ModesTests : GameTest
 		RunUntil(() => !TitanMissionCombatWindow.instance.loadingContainer.activeSelf);
 		EnginePlayer.FindActive<TitanMissionMapRoot>().Single().CameraIntroAnimationDone();
 		return EnginePlayer.FindActive<HiddenButton>().ToArray();
-	}
-
-	static string ServerFile(string file)
-	{
-		return Path.Combine(EnginePlayer.DataFolder, "server", file + ".json");
-	}
-
-	static JsonObject Server(string file)
-	{
-		return JsonNode.Parse(File.ReadAllText(ServerFile(file))).AsObject();
 	}
 }

@@ -26,7 +26,7 @@ public class NavigationTests : GameTest
 		SaveProgress(pdata => pdata.BoughtDaily(1));
 		SetMotd("[\"News\", \"Warp opens today\", \"Go\"]", false);
 
-		NanoMainLoop loop = Boot(l => l.popups.IsActive(PopupId.motd));
+		NanoMainLoop loop = StartGame(null, l => l.popups.IsActive(PopupId.motd));
 		MotdPopup motd = EnginePlayer.FindActive<MotdPopup>().Single();
 
 		Assert.Equal(new[] { "News", "Warp opens today", "Go" }, new[] { motd.titleLabel.text, motd.contentLabel.text, motd.continueButtonLabel.text });
@@ -43,7 +43,7 @@ public class NavigationTests : GameTest
 	{
 		SetMotd("[\"Update\", \"A new version is out\", \"Go\"]", true);
 
-		NanoMainLoop loop = Boot(l => l.popups.IsActive(PopupId.motd));
+		NanoMainLoop loop = StartGame(null, l => l.popups.IsActive(PopupId.motd));
 		MotdPopup motd = EnginePlayer.FindActive<MotdPopup>().Single();
 		motd.ContinueClicked();
 		Frames(30);
@@ -79,7 +79,7 @@ public class NavigationTests : GameTest
 	[Fact]
 	public void BattleStopsWhileTheGameWaitsForTheBackendAndGoesOnPaused()
 	{
-		NanoMainLoop loop = StartBattle();
+		NanoMainLoop loop = FirstBattle();
 		NanoServer.Backend.Unreachable = true;
 		NanoMeta.instance.lazySave = true;
 		NanoMeta.instance.TriggerLazySave();
@@ -156,7 +156,7 @@ public class NavigationTests : GameTest
 	[Fact]
 	public void BackKeyPausesAndResumesTheBattleAndLeavesTheResultsForTheMainMenu()
 	{
-		NanoMainLoop loop = StartBattle();
+		NanoMainLoop loop = FirstBattle();
 		Back();
 		Assert.Equal(PopupId.paused, loop.popups.ActiveId());
 		Assert.False(loop.map.Running());
@@ -226,7 +226,7 @@ public class NavigationTests : GameTest
 	[Fact]
 	public void FirstBattleHintsPauseItUntilDismissed()
 	{
-		NanoMainLoop loop = StartBattle();
+		NanoMainLoop loop = FirstBattle();
 		TrainerOverlay trainer = loop.trainerOverlay;
 		RunUntil(() => trainer.IsActive());
 
@@ -249,7 +249,7 @@ public class NavigationTests : GameTest
 	[Fact]
 	public void WindowHintComesAfterAMomentOrOnATapAndTheBackKeyClosesTipThenHint()
 	{
-		NanoMainLoop loop = StartBattle();
+		NanoMainLoop loop = FirstBattle();
 		TrainerOverlay trainer = loop.trainerOverlay;
 		loop.map.EndAttack(true, true);
 		RunUntil(() => loop.popups.IsActive(PopupId.loot) && loop.pdata.lastOpenMapNo == 2);
@@ -332,27 +332,6 @@ public class NavigationTests : GameTest
 		Assert.Equal(PopupId.shop, loop.popups.ActiveId());
 	}
 
-	// A new player's first battle on a field with a home and an enemy spawn point, deployed and
-	// past the countdown.
-	static NanoMainLoop StartBattle()
-	{
-		NanoMainLoop loop = StartGame(field => {
-			AddBuilding(field, Building.MainType.playerHome, 20, 10, 20);
-			AddBuilding(field, Building.MainType.weakEnemy, 20, 50, 0);
-		});
-		RunUntil(() => loop.map.MapLoaded() && loop.map.InPlanning());
-		PlanningWindow.instance.DeployClicked();
-		RunUntil(() => loop.map.Running());
-		return loop;
-	}
-
-	// The back key, pressed for one frame.
-	static void Back()
-	{
-		EnginePlayer.PressKey(KeyCode.Escape);
-		EnginePlayer.Frame();
-	}
-
 	// Boots a player with progress (as the pause window's skip-tutorial button leaves one), what
 	// else is given, saved.
 	void SaveProgress(Action<NanoPlayerData> also = null)
@@ -361,8 +340,7 @@ public class NavigationTests : GameTest
 		loop.pdata.SkipTutorial();
 		if (also != null)
 			also(loop.pdata);
-		loop.pdata.shouldSerialize = true;
-		RunUntil(() => !loop.pdata.shouldSerialize && !NanoMeta.instance.Busy());
+		Save(loop);
 	}
 
 	// The backend's message of the day: [title, text, button label], and whether it forces an update.
@@ -373,20 +351,10 @@ public class NavigationTests : GameTest
 		File.WriteAllText(config, text);
 	}
 
-	// A start as the host makes it, run until the game shows what is asked.
-	static NanoMainLoop Boot(Func<NanoMainLoop, bool> until)
-	{
-		EnginePlayer.Reset();
-		Scenes.RegisterAll();
-		Application.LoadLevel("nano-boot");
-		RunUntil(() => NanoMainLoop.instance != null && until(NanoMainLoop.instance));
-		return NanoMainLoop.instance;
-	}
-
 	// A start whose backend stops answering once the config is in (the main scene is there).
 	static NanoMainLoop BootUnanswered(NanoMeta.BuildMode build = NanoMeta.BuildMode.production)
 	{
-		NanoMainLoop loop = Boot(l => true);
+		NanoMainLoop loop = StartGame(null, l => true);
 		NanoServer.Backend.Unreachable = true;
 		NanoMeta.instance.buildMode = build;
 		return loop;

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -20,19 +19,7 @@ public class SettingsTests : GameTest
 	// menu shows and the genuine check pops it.
 	static NanoMainLoop StartPlayerWithSave()
 	{
-		NanoMainLoop loop = StartGame();
-		loop.pdata.JumpToMidgame();
-		loop.pdata.shouldSerialize = true;
-		RunUntil(() => !loop.pdata.shouldSerialize && !NanoMeta.instance.Busy());
-		return Restart();
-	}
-
-	// The same player started anew, once the genuine check has popped the main menu.
-	static NanoMainLoop Restart()
-	{
-		NanoMainLoop loop = StartGame();
-		RunUntil(() => loop.popups.ActiveId() == PopupId.none);
-		return loop;
+		return StartWithSave(pdata => pdata.JumpToMidgame());
 	}
 
 	// The settings window, as the main menu's settings button shows it.
@@ -162,8 +149,7 @@ public class SettingsTests : GameTest
 		settings.CreditsClicked();
 		Assert.Single(loop.popups.previous);
 
-		EnginePlayer.PressKey(KeyCode.Escape);
-		Frames(10);
+		Back();
 		Assert.Equal(PopupId.settings, loop.popups.ActiveId());
 	}
 
@@ -192,11 +178,9 @@ public class SettingsTests : GameTest
 	{
 		NanoMainLoop loop = StartPlayerWithSave();
 		// Another player took "Ada" first.
-		string other = NanoServer.Backend.Handle("login", new Boomlagoon.JSON.JSONObject()).GetString("playerId");
 		Boomlagoon.JSON.JSONObject args = new Boomlagoon.JSON.JSONObject();
-		args.Add("playerId", other);
 		args.Add("alias", "Ada");
-		NanoServer.Backend.Handle("alias", args);
+		Request("alias", Request("login").GetString("playerId"), args);
 		ShowSettings(loop).EditAvatarClicked();
 		Frames(10);
 
@@ -308,18 +292,13 @@ public class SettingsTests : GameTest
 		Assert.Equal(PopupId.none, loop.popups.ActiveId());
 		// The save the next start loads marks this version as rated, which ShouldRate checks.
 		loop = StartGame();
-		Boomlagoon.JSON.JSONObject save = new Boomlagoon.JSON.JSONObject();
-		loop.pdata.SerializeTo(save);
-		Assert.Equal(NanoMeta.instance.bundleVersion, save.GetObject("records").GetString("lastRateAppBundle"));
+		Assert.Equal(NanoMeta.instance.bundleVersion, SaveData(loop).GetObject("records").GetString("lastRateAppBundle"));
 	}
 
 	// The backend decides who is a developer: the test gives this player the role in the backend's own data.
 	static void MakeDeveloper()
 	{
-		string path = Path.Combine(EnginePlayer.DataFolder, "server", "players.json");
-		JsonObject players = JsonNode.Parse(File.ReadAllText(path)).AsObject();
-		players[NanoMeta.instance.playerId]["developer"] = true;
-		File.WriteAllText(path, players.ToJsonString());
+		EditServer("players", players => players[NanoMeta.instance.playerId]["developer"] = true);
 	}
 
 	[Fact]
@@ -370,17 +349,10 @@ public class SettingsTests : GameTest
 		Assert.Equal(lastMap, loop.pdata.lastOpenMapNo);
 	}
 
-	// A new player's first battle, on a map laid out with a home and an enemy spawn point, paused.
+	// A new player's first battle, paused.
 	static NanoMainLoop PausedBattle()
 	{
-		NanoMainLoop loop = StartGame(field =>
-		{
-			AddBuilding(field, Building.MainType.playerHome, 20, 10, 40);
-			AddBuilding(field, Building.MainType.weakEnemy, 20, 50, 40);
-		});
-		RunUntil(() => loop.map.MapLoaded() && loop.map.InPlanning());
-		PlanningWindow.instance.DeployClicked();
-		RunUntil(() => loop.map.Running());
+		NanoMainLoop loop = FirstBattle();
 		loop.PauseClicked();
 		return loop;
 	}

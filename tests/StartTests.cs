@@ -1,6 +1,7 @@
 using Xunit;
 
-// J1: the game started through host's scene builders reaches the first screen NanoMainLoop.StartAfterInit picks.
+// J1: the game started through host's scene builders reaches the first screen NanoMainLoop.StartAfterInit picks;
+// a player's save (NanoMeta against the backend stand-in) comes back whole on the next start.
 public class StartTests : GameTest
 {
 	[Fact]
@@ -20,17 +21,15 @@ public class StartTests : GameTest
 		NanoMainLoop loop = StartGame();
 		// Past the training maps, as the pause window's skip-tutorial button leaves a player.
 		loop.pdata.SkipTutorial();
-		loop.pdata.shouldSerialize = true;
-		RunUntil(() => !loop.pdata.shouldSerialize && !NanoMeta.instance.Busy());
-		int cash = loop.pdata.cash;
-		Assert.True(cash > 0);
+		Save(loop);
+		string saved = SaveData(loop).GetObject("pdata").ToString();
 
 		loop = StartGame();
 
 		Assert.Equal(PopupId.mainMenu, loop.popups.ActiveId());
 		Assert.True(NanoMeta.instance.hadSaveGame);
 		Assert.Equal(NanoWorld.lastTrainingMapNo, loop.pdata.lastOpenMapNo);
-		Assert.Equal(cash, loop.pdata.cash);
+		Assert.Equal(saved, SaveData(loop).GetObject("pdata").ToString());
 		// Not genuine: half a second after it shows, the main menu pops itself.
 		Frames(14);
 		Assert.True(MainMenuWindow.instance.isShown);

@@ -6,20 +6,15 @@ using Xunit;
 // behind the genuine-app check, so each test starts from the window its job starts from.
 public class TitanTests : GameTest
 {
-	// A player past the training maps with the first planet open (as the star map opens it), started
-	// anew; the main menu has popped itself.
-	static NanoMainLoop StartPastTraining(bool catchUp)
+	// A player past the training maps with the first planet open (as the star map opens it) and the
+	// team level caught up, started anew; the main menu has popped itself.
+	static NanoMainLoop StartPastTraining()
 	{
-		NanoMainLoop loop = StartGame();
-		loop.pdata.SkipTutorial();
-		loop.pdata.UnlockNewWorld(NanoMeta.instance.ServerTimeNow());
-		if (catchUp)
-			loop.pdata.CatchUpPlayerLevel();
-		loop.pdata.shouldSerialize = true;
-		RunUntil(() => !loop.pdata.shouldSerialize && !NanoMeta.instance.Busy());
-		loop = StartGame();
-		RunUntil(() => !loop.popups.HasActive());
-		return loop;
+		return StartWithSave(pdata => {
+			pdata.SkipTutorial();
+			pdata.UnlockNewWorld(NanoMeta.instance.ServerTimeNow());
+			pdata.CatchUpPlayerLevel();
+		});
 	}
 
 	// The inventory as its main-menu tile opens it, on the titan the tile picked.
@@ -31,22 +26,24 @@ public class TitanTests : GameTest
 		return Inventory.instance.selected;
 	}
 
-	static PartIcon SlotIcon(int index)
+	// The equip window, as a tap on the inventory's gear slot opens it.
+	static void ShowGear(int slot)
 	{
-		return Inventory.instance.details.partContainers[index].transform.GetChild(0).GetComponent<PartIcon>();
+		Inventory.instance.details.partContainers[slot].transform.GetChild(0).GetComponent<PartIcon>().OnPointerClick(null);
+		Frames(10);
 	}
 
-	// The first gear slot of the titan's level that holds plain (not skill) gear.
-	static int PlainGearSlot(NanoBotModel model)
+	// The first gear slot of the titan's level that holds skill gear, or plain gear.
+	static int GearSlot(NanoBotModel model, bool skill)
 	{
 		return Enumerable.Range(0, NanoBotModel.PARTS).First(i => NanoPart.IsGear(model.GearToSlot(model.level, i))
-			&& NanoPart.BonusClass(model.GearToSlot(model.level, i)) != NanoPart.Bonus.skill);
+			&& (NanoPart.BonusClass(model.GearToSlot(model.level, i)) == NanoPart.Bonus.skill) == skill);
 	}
 
 	[Fact]
 	public void TitanWithAllItsGearRisesALevel()
 	{
-		NanoMainLoop loop = StartPastTraining(true);
+		NanoMainLoop loop = StartPastTraining();
 		NanoBotModel titan = OpenInventory(loop);
 		Assert.True(titan.Elite() && titan.level == 1);
 		for (int i = 0; i < NanoBotModel.PARTS; i++)
@@ -71,7 +68,7 @@ public class TitanTests : GameTest
 	[Fact]
 	public void TitanMissingGearCannotRise()
 	{
-		NanoMainLoop loop = StartPastTraining(true);
+		NanoMainLoop loop = StartPastTraining();
 		NanoBotModel titan = OpenInventory(loop);
 
 		Inventory.instance.details.UpgradeClicked();
@@ -85,7 +82,7 @@ public class TitanTests : GameTest
 	[Fact]
 	public void SkillPointGoesIntoTheChosenSkill()
 	{
-		NanoMainLoop loop = StartPastTraining(true);
+		NanoMainLoop loop = StartPastTraining();
 		NanoBotModel titan = OpenInventory(loop);
 		titan.RaiseLevel();
 		Assert.Equal(1, titan.UnassignedSkillPoints());
@@ -109,7 +106,7 @@ public class TitanTests : GameTest
 	[Fact]
 	public void SkillIsNotRaisedWithoutAPointOrPastTwoAboveTheLowest()
 	{
-		NanoMainLoop loop = StartPastTraining(true);
+		NanoMainLoop loop = StartPastTraining();
 		NanoBotModel titan = OpenInventory(loop);
 		Inventory.instance.details.SkillsClicked();
 		Frames(10);
@@ -136,16 +133,15 @@ public class TitanTests : GameTest
 	[Fact]
 	public void PartIsCraftedFromItsIngredientsAndEquipped()
 	{
-		NanoMainLoop loop = StartPastTraining(true);
+		NanoMainLoop loop = StartPastTraining();
 		NanoBotModel titan = OpenInventory(loop);
-		int slot = PlainGearSlot(titan);
+		int slot = GearSlot(titan, false);
 		int part = titan.GearToSlot(titan.level, slot);
 		NanoPart.CraftNeed recipe = NanoPart.Recipe(part);
 		NanoPart.AddPart(recipe.partNoA, recipe.partCountA);
 		int cash = loop.pdata.cash;
 
-		SlotIcon(slot).OnPointerClick(null);
-		Frames(10);
+		ShowGear(slot);
 		Assert.Equal(PopupId.equipPopup, loop.popups.ActiveId());
 		Assert.True(EquipPopup.instance.craftButton.gameObject.activeSelf);
 		EquipPopup.instance.CraftClicked();
@@ -165,13 +161,11 @@ public class TitanTests : GameTest
 	[Fact]
 	public void SkillGearOpensTheSkillsBeforeTheInventoryShowsIt()
 	{
-		NanoMainLoop loop = StartPastTraining(true);
+		NanoMainLoop loop = StartPastTraining();
 		NanoBotModel titan = OpenInventory(loop);
-		int slot = Enumerable.Range(0, NanoBotModel.PARTS).First(i => NanoPart.IsGear(titan.GearToSlot(titan.level, i))
-			&& NanoPart.BonusClass(titan.GearToSlot(titan.level, i)) == NanoPart.Bonus.skill);
+		int slot = GearSlot(titan, true);
 		NanoPart.AddPart(titan.GearToSlot(titan.level, slot), 1);
-		SlotIcon(slot).OnPointerClick(null);
-		Frames(10);
+		ShowGear(slot);
 
 		EquipPopup.instance.EquipClicked();
 		Frames(10);
@@ -189,15 +183,15 @@ public class TitanTests : GameTest
 	[Fact]
 	public void CraftShortOfCashGoesOnOnceTokensCoverIt()
 	{
-		NanoMainLoop loop = StartPastTraining(true);
+		NanoMainLoop loop = StartPastTraining();
 		NanoBotModel titan = OpenInventory(loop);
-		int part = titan.GearToSlot(titan.level, PlainGearSlot(titan));
+		int slot = GearSlot(titan, false);
+		int part = titan.GearToSlot(titan.level, slot);
 		NanoPart.CraftNeed recipe = NanoPart.Recipe(part);
 		NanoPart.AddPart(recipe.partNoA, recipe.partCountA);
 		loop.pdata.UseCash(loop.pdata.cash);
 		int tokens = loop.pdata.tokens;
-		SlotIcon(PlainGearSlot(titan)).OnPointerClick(null);
-		Frames(10);
+		ShowGear(slot);
 
 		EquipPopup.instance.CraftClicked();
 		Frames(10);
@@ -214,12 +208,12 @@ public class TitanTests : GameTest
 	[Fact]
 	public void CraftWithoutIngredientsIsRefusedAndTheirDropMapsAreShown()
 	{
-		NanoMainLoop loop = StartPastTraining(true);
+		NanoMainLoop loop = StartPastTraining();
 		NanoBotModel titan = OpenInventory(loop);
-		int part = titan.GearToSlot(titan.level, PlainGearSlot(titan));
+		int slot = GearSlot(titan, false);
+		int part = titan.GearToSlot(titan.level, slot);
 		int cash = loop.pdata.cash;
-		SlotIcon(PlainGearSlot(titan)).OnPointerClick(null);
-		Frames(10);
+		ShowGear(slot);
 
 		EquipPopup.instance.CraftClicked();
 		Frames(10);
@@ -249,7 +243,7 @@ public class TitanTests : GameTest
 	[Fact]
 	public void RecyclingGearPaysMetalAndTheLastCopyLeavesTheList()
 	{
-		NanoMainLoop loop = StartPastTraining(true);
+		NanoMainLoop loop = StartPastTraining();
 		OpenInventory(loop);
 		int gear = NanoPart.GearNo(2, 3);
 		NanoPart.AddPart(gear, 2);
@@ -293,7 +287,7 @@ public class TitanTests : GameTest
 	[Fact]
 	public void TeamLevelCatchUpPaysOnceAfterItsPause()
 	{
-		NanoMainLoop loop = StartPastTraining(true);
+		NanoMainLoop loop = StartPastTraining();
 		loop.pdata.AddXp(Config.MetaBalance.XpToNextLevel(loop.pdata.PlayerLevel()));
 		Assert.True(loop.pdata.NeedPlayerLevelCatchup());
 		int tokens = loop.pdata.tokens;
@@ -327,7 +321,7 @@ public class TitanTests : GameTest
 	[Fact]
 	public void UnlockNoticeShowsTheTitanThenOffersTheLevelCatchUp()
 	{
-		NanoMainLoop loop = StartPastTraining(true);
+		NanoMainLoop loop = StartPastTraining();
 		OpenInventory(loop);
 		loop.pdata.AddXp(Config.MetaBalance.XpToNextLevel(loop.pdata.PlayerLevel()));
 		NanoBotModel titan = NanoBotModel.models.Last();

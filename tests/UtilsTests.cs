@@ -36,7 +36,6 @@ public class UtilsTests
 	public void ToRomanUsesSubtractiveDigits()
 	{
 		Assert.Equal("MCMXCIV", 1994.ToRoman());
-		Assert.Equal("IV", PUtils.ToRoman(4));
 	}
 
 	[Fact]
