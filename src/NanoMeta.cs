@@ -168,7 +168,7 @@ public class NanoMeta : MonoBehaviour {
 		try {
 			return NanoServer.Backend.Handle(name, args);
 		} catch (Exception e) {
-			Debug.LogWarning("Backend request " + name + " failed: " + e.Message);
+			if (debugLogging) Debug.LogWarning("Backend request " + name + " failed: " + e.Message);
 			return null;
 		}
 	}
