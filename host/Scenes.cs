@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.Audio;
 
@@ -79,21 +80,38 @@ public static class Scenes
 			}).ToArray();
 	}
 
-	// A titan's look plays a clip for each attack trigger, whose animation event hands the attack
-	// on (HeroVisual.StartNormalAttack and StartSpecialAttack).
+	// A titan's look stands still until an attack trigger plays that attack's clip, whose animation
+	// event hands the attack on (HeroVisual.StartNormalAttack and StartSpecialAttack).
 	static RuntimeAnimatorController HeroClips()
 	{
-		RuntimeAnimatorController controller = Resources.Load<RuntimeAnimatorController>("heroes/animator");
-		controller.animationClips = new[] { Clip("attack", "NormalAttackAnimEvent"), Clip("specialAttack", "SpecialAttackAnimEvent") };
+		return Controller("heroes/animator", Clip("heroes/idle"), Clip("heroes/attack", ("NormalAttackAnimEvent", 0f)),
+			Clip("heroes/specialAttack", ("SpecialAttackAnimEvent", 0f)));
+	}
+
+	// An animator's controller: its first clip plays when the animator becomes active, a trigger
+	// plays the clip of its name.
+	static RuntimeAnimatorController Controller(string name, params AnimationClip[] clips)
+	{
+		RuntimeAnimatorController controller = Resources.Load<RuntimeAnimatorController>(name);
+		controller.animationClips = clips;
 		return controller;
 	}
 
-	static AnimationClip Clip(string name, string eventMethod)
+	// A clip named by the last part of its path, with its events' methods and times (seconds into it).
+	static AnimationClip Clip(string path, params (string method, float time)[] events)
 	{
-		AnimationClip clip = Resources.Load<AnimationClip>("heroes/" + name);
-		clip.name = name;
-		clip.events = new[] { new AnimationEvent { functionName = eventMethod } };
+		AnimationClip clip = Resources.Load<AnimationClip>(path);
+		clip.name = path.Substring(path.LastIndexOf('/') + 1);
+		clip.events = events.Select(e => new AnimationEvent { functionName = e.method, time = e.time }).ToArray();
 		return clip;
+	}
+
+	// An animator added to an object, playing those clips.
+	static Animator Animate(GameObject go, string name, params AnimationClip[] clips)
+	{
+		Animator animator = go.AddComponent<Animator>();
+		animator.runtimeAnimatorController = Controller(name, clips);
+		return animator;
 	}
 
 	// An attack of one event with its effect where it is anchored, of the event's default radius,
@@ -220,6 +238,17 @@ public static class Scenes
 		starmap.nodeContainers = new[] { layout };
 		LootWindow loot = loop.popups.GetComponentInChildren<LootWindow>();
 		loot.partIconsCollections = Enumerable.Range(0, 3).Select(i => PartIcons("partIcons" + i, loot.transform)).ToArray();
+		// The results' victory animation, on the window's object, plays as the window shows: the
+		// rewards shown, then a star at a time.
+		loot.victoryAnimator = Animate(loot.gameObject, "loot/victory", Clip("loot/victory", ("RewardsShownEvent", 1f),
+			("AnimEventStar1", 1.5f), ("AnimEventStar2", 2f)));
+		// The warp track's goal animation plays while the goal reached shows; its end goes on to the
+		// scroll through the animated object's relay.
+		WarpEntryScreen warp = loop.popups.GetComponentInChildren<WarpEntryScreen>();
+		warp.warpScroll = Add<WarpScroll>("warpScroll", warp.transform);
+		warp.warpScroll.goalReachedAnim = Add<WarpGoalRelay>("goalReachedAnim", warp.warpScroll.transform).gameObject;
+		warp.warpScroll.goalReachedAnim.GetComponent<WarpGoalRelay>().scroll = warp.warpScroll;
+		Animate(warp.warpScroll.goalReachedAnim, "warp/goalReached", Clip("warp/goalReached", ("AnimEventGoalAnimationDone", 1f)));
 		// The trader's rows, each with its part icon.
 		ShopWindow shop = loop.popups.GetComponentInChildren<ShopWindow>();
 		shop.merchantItemCollection = Add<Collection>("merchantItems", shop.transform);
@@ -436,7 +465,9 @@ public static class Scenes
 		root.mapObjectsRoot = Add<Transform>("MapObjects", root.transform);
 		root.mapObjectsRoot.tag = "fieldPositionRoot";
 		IngameCamera cameras = Add<IngameCamera>("CameraContainer", root.transform);
-		cameras.gameObject.AddComponent<Animator>();
+		// The camera rests until a special attack's end zooms it out, then hands the HUD back.
+		Animate(cameras.gameObject, "map/camera", Clip("map/cameraIdle"), Clip("map/SpecialAttackEnds",
+			("AnimEventStartZoomOutMove", 0f), ("AnimEventSpecialAttackCompleted", cameras.AttackZoomOutMoveTime)));
 		root.cameraContainer = cameras.cameraContainer = cameras.gameObject;
 		// One camera object for each camera type.
 		cameras.cameraObjects = ((IngameCamera.CameraType[])Enum.GetValues(typeof(IngameCamera.CameraType)))
@@ -450,6 +481,8 @@ public static class Scenes
 		TitanMissionMapRoot root = Add<TitanMissionMapRoot>("TitanMissionMapRoot", null);
 		root.renderingCamera = Add<Camera>("RenderingCamera", root.transform);
 		root.renderingCamera.gameObject.AddComponent<CameraShake>();
+		// The camera's intro flight, on the root, ends by calling it.
+		Animate(root.gameObject, "mission/cameraIntro", Clip("mission/cameraIntro", ("CameraIntroAnimationDone", 2f)));
 		// One target position per chest slot.
 		root.positions = Children<Transform>(LootChest.CHEST_SIZE, root.transform, "position").Select(t => t.gameObject).ToArray();
 	}
@@ -471,5 +504,19 @@ public static class Scenes
 	static T[] Blanks<T>(string name, int count) where T : UnityEngine.Object
 	{
 		return Enumerable.Range(0, count).Select(i => Resources.Load<T>(name + i)).ToArray();
+	}
+}
+
+/// <summary>
+/// The warp goal animation's own script: hands the event at the end of its clip on to the warp
+/// scroll it belongs to, as a relay on an animated object does in a scene.
+/// </summary>
+public class WarpGoalRelay : MonoBehaviour
+{
+	public WarpScroll scroll;
+
+	void AnimEventGoalAnimationDone()
+	{
+		typeof(WarpScroll).GetMethod("AnimEventGoalAnimationDone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(scroll, null);
 	}
 }

@@ -381,7 +381,8 @@ public class GameMap : MonoBehaviour {
 			return;
 		}
 		if (master.popups.IsActive(PopupId.gamePlanning)) {
-			PlanningWindow.MapRootLoaded();
+			// already shown (e.g. the arena's next target): shown anew for this map
+			PlanningWindow.instance.FullRefresh();
 		} else {
 			master.popups.Show(PopupId.gamePlanning);
 		}

@@ -12,6 +12,7 @@ using UnityEngine;
 public static class LS {
 	static readonly string FILE_NAME = "Strings.tsv";
 	static readonly string DEFAULT_LOCALE = "en";
+	static readonly string PREF_KEY = "language";
 
 	public static string locale = DEFAULT_LOCALE;
 
@@ -22,12 +23,13 @@ public static class LS {
 	static HashSet<string> missingLogged = new HashSet<string>();
 
 	/// <summary>
-	/// Loads the table and picks the device language, or English when the table lacks it.
+	/// Loads the table and picks the language the player chose (kept on the device), else the
+	/// device language, or English when the table lacks it.
 	/// </summary>
 	public static void FirstInit(NanoMeta meta) {
 		Load(Path.Combine(AppContext.BaseDirectory, "Data", FILE_NAME));
-		string device = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
-		Select(languages.ContainsKey(device) ? device : DEFAULT_LOCALE);
+		string chosen = PlayerPrefs.GetString(PREF_KEY, CultureInfo.CurrentUICulture.TwoLetterISOLanguageName);
+		Select(languages.ContainsKey(chosen) ? chosen : DEFAULT_LOCALE);
 	}
 
 	static void Load(string path) {
@@ -72,6 +74,7 @@ public static class LS {
 		if (string.IsNullOrEmpty(lang) || lang == locale || !languages.ContainsKey(lang))
 			return false;
 		Select(lang);
+		PlayerPrefs.SetString(PREF_KEY, lang);
 		return true;
 	}
 

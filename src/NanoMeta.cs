@@ -128,8 +128,9 @@ public class NanoMeta : MonoBehaviour {
 			return;
 		}
 		if (forcedUpdatePending) {
-			forcedUpdatePending = false;
+			// pending until shown here: a message that something else closed is shown again
 			if (!loop.popups.IsActive(PopupId.motd)) {
+				forcedUpdatePending = false;
 				loop.ForcedUpdate();
 			}
 		} else if (loop.pdata.shouldSerialize) {
@@ -328,7 +329,7 @@ public class NanoMeta : MonoBehaviour {
 
 	public void TriggerLazySave() {
 		NanoMainLoop loop = NanoMainLoop.instance;
-		if (!offline && !loading && loop != null && (lazySave || loop.pdata.shouldSerialize)) {
+		if (!offline && !loading && loop != null) {
 			SendSave();
 		}
 	}

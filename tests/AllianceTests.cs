@@ -299,6 +299,9 @@ public class AllianceTests : GameTest
 
 		Assert.Equal(2, loop.pdata.lastKnownGuildLevel);
 		Assert.False(AllianceWindow.instance.ShouldAlert());
+		// Closing the notice saved the level seen: not shown again at the next start.
+		Restart(alice);
+		Assert.False(AllianceWindow.instance.ShouldAlert());
 	}
 
 	// A player past the tutorial with three elites (alliances unlocked), tokens and an alias, started

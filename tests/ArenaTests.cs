@@ -165,8 +165,8 @@ public class ArenaTests : GameTest
 	[Fact]
 	public void SkipPaysAndLoadsTheNextTarget()
 	{
-		string first = PlayerWithDefense();
-		string second = PlayerWithDefense();
+		string first = PlayerWithDefense("Alice");
+		string second = PlayerWithDefense("Bob");
 		NanoMainLoop loop = NewArenaPlayer();
 		SaveDefense(loop);
 		loop.pvp.PlayMultiplayerClicked();
@@ -180,6 +180,8 @@ public class ArenaTests : GameTest
 
 		Assert.Equal(new[] { first, second }.Single(p => p != target), loop.map.activeDefense.defender.pid);
 		Assert.Equal(cash - cost, loop.pdata.cash);
+		// The planning window names the target that will be fought.
+		Assert.Equal(loop.map.activeDefense.defender.alias, PlanningWindow.instance.playerName.text);
 	}
 
 	[Fact]

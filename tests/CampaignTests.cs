@@ -160,6 +160,14 @@ public class CampaignTests : GameTest
 		Assert.Equal(cash + Config.MetaBalance.CashFromMapPlay(played.RewardTier(), 1, false), loop.pdata.cash);
 		Assert.Equal(1, played.stars);
 		Assert.Equal(played.no + 1, loop.pdata.lastOpenMapNo);
+		// The results' animation puts the cash won on the HUD, then opens the team-level catch-up
+		// that the battle's XP made due.
+		Assert.True(loop.pdata.NeedPlayerLevelCatchup());
+		RunUntil(() => loop.metaHud.cashLabel.text == loop.pdata.cash.ToString());
+		Assert.True(loop.popups.IsActive(PopupId.playerLevel));
+		Frames(60);
+		PlayerLevelPopup.instance.DismissClicked();
+		Assert.True(loop.popups.IsActive(PopupId.loot));
 
 		LootWindow.instance.StarmapClicked();
 		Assert.True(loop.popups.IsActive(PopupId.mapSelection));

@@ -343,12 +343,11 @@ public class ModesTests : GameTest
 		return row;
 	}
 
-	// The mission's planet loaded and its camera intro played (the scene's animation ends by
-	// calling its root), then the hidden buttons over its targets.
+	// The mission's planet loaded and its camera intro played: its end puts the hidden buttons over
+	// the targets.
 	static HiddenButton[] Targets()
 	{
-		RunUntil(() => !TitanMissionCombatWindow.instance.loadingContainer.activeSelf);
-		EnginePlayer.FindActive<TitanMissionMapRoot>().Single().CameraIntroAnimationDone();
+		RunUntil(() => EnginePlayer.FindActive<HiddenButton>().Any());
 		return EnginePlayer.FindActive<HiddenButton>().ToArray();
 	}
 }

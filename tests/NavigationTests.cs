@@ -37,16 +37,18 @@ public class NavigationTests : GameTest
 		Assert.True(loop.popups.ActiveOnStack(PopupId.mainMenu));
 	}
 
-	// J1: a forced update stops the game at the message, with no way on.
+	// J1: a forced update stops the game at the message, with no way on, even once the genuine-app
+	// check has popped it.
 	[Fact]
 	public void ForcedUpdateHoldsTheGameAtTheMessage()
 	{
+		SaveProgress();
 		SetMotd("[\"Update\", \"A new version is out\", \"Go\"]", true);
 
 		NanoMainLoop loop = StartGame(null, l => l.popups.IsActive(PopupId.motd));
 		MotdPopup motd = EnginePlayer.FindActive<MotdPopup>().Single();
 		motd.ContinueClicked();
-		Frames(30);
+		Frames(90);
 
 		Assert.Equal(PopupId.motd, loop.popups.ActiveId());
 		Assert.False(motd.continueButton.activeSelf);

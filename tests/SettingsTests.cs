@@ -134,6 +134,9 @@ public class SettingsTests : GameTest
 		settings.ChangeLang("de");
 		Assert.Equal(tip, settings.tipLabel.text);
 		Assert.False(settings.changeLanguagePopup.activeSelf);
+		// The choice is kept on the device for the next start.
+		Restart();
+		Assert.Equal("de", LS.locale);
 	}
 
 	[Fact]

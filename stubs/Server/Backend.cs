@@ -216,9 +216,26 @@ namespace NanoServer
 			return config;
 		}
 
+		// The game's unscaled time at this process's last reading of the clock; an earlier time
+		// means the game started anew.
+		static float clockReadAt = -1f;
+
+		/// <summary>
+		/// The clock runs with the game's unscaled time as the player runs it, and never steps back: a
+		/// new start goes on from the later of the wall clock and the last time given (kept in the
+		/// data folder).
+		/// </summary>
 		static int Now()
 		{
-			return (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+			JsonObject clock = Read("clock");
+			float at = Time.unscaledTime;
+			double last = clock["time"] != null ? (double)clock["time"] : 0;
+			double now = clockReadAt >= 0 && at >= clockReadAt && clock["at"] != null
+				? last + at - (double)clock["at"]
+				: Math.Max(DateTimeOffset.UtcNow.ToUnixTimeSeconds(), last);
+			clockReadAt = at;
+			Write("clock", new JsonObject { ["time"] = now, ["at"] = at });
+			return (int)now;
 		}
 
 		/// <summary>Seasons follow each other from the config's epoch, each the config's length in days.</summary>

@@ -9,6 +9,7 @@ namespace UnityEngine
 	public sealed class AnimationEvent
 	{
 		public string functionName { get; set; }
+		public float time { get; set; }
 	}
 
 	public sealed class AudioClip : Object

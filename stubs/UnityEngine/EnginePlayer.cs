@@ -57,6 +57,7 @@ namespace UnityEngine
 		const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
 		internal static readonly List<GameObject> s_Objects = new List<GameObject>();
+		internal static readonly List<Animator> s_Animators = new List<Animator>();
 		internal static readonly Dictionary<string, Action> s_Scenes = new Dictionary<string, Action>();
 		internal static string s_PendingLoad;
 		internal static Action s_DefaultScene;
@@ -109,11 +110,14 @@ namespace UnityEngine
 			Send(behaviours, Msg.Update);
 			RunInvokes();
 			RunCoroutines();
+			foreach (var animator in s_Animators.ToArray())
+				if (!animator.m_Destroyed) animator.Step(Time.s_DeltaTime);
 			Send(behaviours, Msg.LateUpdate);
 			ProcessDestroys();
 			ProcessLoad();
 			Input.s_Down.Clear();
 			s_Behaviours.RemoveAll(b => b.m_Destroyed);
+			s_Animators.RemoveAll(a => a.m_Destroyed);
 			s_Objects.RemoveAll(o => o.m_Destroyed);
 			s_Coroutines.RemoveAll(c => c.m_Done);
 		}
@@ -131,6 +135,7 @@ namespace UnityEngine
 				if (!go.m_Destroyed && (object)go.transform.m_Parent == null) DestroyNow(go);
 			s_Objects.Clear();
 			s_Behaviours.Clear();
+			s_Animators.Clear();
 			s_DestroyQueue.Clear();
 			s_Coroutines.Clear();
 			s_Invokes.Clear();

@@ -159,6 +159,14 @@ namespace UnityEngine
 		RuntimeAnimatorController m_Controller;
 		float m_Speed = 1f;
 		[System.NonSerialized] Dictionary<string, object> m_Parameters = new Dictionary<string, object>();
+		// The clip playing, how far into it, the next of its events, and whether the animator was
+		// active at the last step (becoming active starts the controller's first clip, its default state).
+		[System.NonSerialized] AnimationClip m_Clip;
+		[System.NonSerialized] float m_ClipTime;
+		[System.NonSerialized] int m_NextEvent;
+		[System.NonSerialized] bool m_WasActive;
+
+		public Animator() { Engine.s_Animators.Add(this); }
 
 		public Avatar avatar { get { return m_Avatar; } set { m_Avatar = value; } }
 		public RuntimeAnimatorController runtimeAnimatorController { get { return m_Controller; } set { m_Controller = value; } }
@@ -166,18 +174,53 @@ namespace UnityEngine
 
 		public void SetBool(string name, bool value) { m_Parameters[name] = value; }
 		public void SetInteger(string name, int value) { m_Parameters[name] = value; }
-		// The trigger starts the controller's clip of that name, whose animation events call their
-		// methods on the scripts of this object (at once: clips take no time here).
+		// The trigger starts the controller's clip of that name; its events at time 0 call their
+		// methods at once, the later ones as frames pass.
 		public void SetTrigger(string name)
 		{
 			m_Parameters[name] = true;
 			if (m_Controller == null || !isActiveAndEnabled || m_Speed == 0f) return;
 			foreach (AnimationClip clip in m_Controller.animationClips)
 				if (clip.name == name)
-					foreach (AnimationEvent e in clip.events)
-						foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>())
-							mb.GetType().GetMethod(e.functionName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, System.Type.EmptyTypes, null)?.Invoke(mb, null);
+				{
+					m_WasActive = true;
+					Play(clip);
+					return;
+				}
 		}
 		public void ResetTrigger(string name) { m_Parameters[name] = false; }
+
+		// One frame of the animation, after the behaviours' Update.
+		internal void Step(float deltaTime)
+		{
+			bool active = isActiveAndEnabled;
+			if (active && !m_WasActive && m_Controller != null && m_Controller.animationClips.Length > 0)
+				Play(m_Controller.animationClips[0]);
+			m_WasActive = active;
+			if (!active || m_Clip == null) return;
+			m_ClipTime += deltaTime * m_Speed;
+			Fire();
+		}
+
+		void Play(AnimationClip clip)
+		{
+			m_Clip = clip;
+			m_ClipTime = 0f;
+			m_NextEvent = 0;
+			Fire();
+		}
+
+		// The clip's events up to its time call their methods on the scripts of this object; none
+		// while the speed is 0, and none of this clip once an event has started another.
+		void Fire()
+		{
+			AnimationClip clip = m_Clip;
+			while (clip == m_Clip && m_Speed != 0f && m_NextEvent < clip.events.Length && clip.events[m_NextEvent].time <= m_ClipTime)
+			{
+				string method = clip.events[m_NextEvent++].functionName;
+				foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>())
+					mb.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, System.Type.EmptyTypes, null)?.Invoke(mb, null);
+			}
+		}
 	}
 }

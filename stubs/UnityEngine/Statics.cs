@@ -85,48 +85,55 @@ namespace UnityEngine
 	// Kept in PlayerPrefs.txt in the data folder, one "key=value" a line; written on every change.
 	public static class PlayerPrefs
 	{
-		static Dictionary<string, int> s_Ints;
+		static Dictionary<string, string> s_Values;
 
 		static string FilePath { get { return Path.Combine(EnginePlayer.DataFolder, "PlayerPrefs.txt"); } }
 
-		static Dictionary<string, int> Ints
+		static Dictionary<string, string> Values
 		{
 			get
 			{
-				if (s_Ints != null) return s_Ints;
-				s_Ints = new Dictionary<string, int>();
+				if (s_Values != null) return s_Values;
+				s_Values = new Dictionary<string, string>();
 				string path = FilePath;
 				if (File.Exists(path))
 					foreach (var line in File.ReadAllLines(path))
 					{
-						int eq = line.LastIndexOf('=');
-						int value;
-						if (eq > 0 && int.TryParse(line.Substring(eq + 1), out value)) s_Ints[line.Substring(0, eq)] = value;
+						int eq = line.IndexOf('=');
+						if (eq > 0) s_Values[line.Substring(0, eq)] = line.Substring(eq + 1);
 					}
-				return s_Ints;
+				return s_Values;
 			}
 		}
 
-		public static bool HasKey(string key) { return Ints.ContainsKey(key); }
+		public static bool HasKey(string key) { return Values.ContainsKey(key); }
 		public static int GetInt(string key) { return GetInt(key, 0); }
 
 		public static int GetInt(string key, int defaultValue)
 		{
+			string text;
 			int value;
-			return Ints.TryGetValue(key, out value) ? value : defaultValue;
+			return Values.TryGetValue(key, out text) && int.TryParse(text, out value) ? value : defaultValue;
 		}
 
-		public static void SetInt(string key, int value) { Ints[key] = value; Save(); }
-		public static void DeleteKey(string key) { if (Ints.Remove(key)) Save(); }
+		public static string GetString(string key, string defaultValue)
+		{
+			string value;
+			return Values.TryGetValue(key, out value) ? value : defaultValue;
+		}
+
+		public static void SetInt(string key, int value) { SetString(key, value.ToString()); }
+		public static void SetString(string key, string value) { Values[key] = value; Save(); }
+		public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
 
 		public static void Save()
 		{
 			var lines = new List<string>();
-			foreach (var kv in Ints) lines.Add(kv.Key + "=" + kv.Value);
+			foreach (var kv in Values) lines.Add(kv.Key + "=" + kv.Value);
 			File.WriteAllLines(FilePath, lines);
 		}
 
-		internal static void Unload() { s_Ints = null; }
+		internal static void Unload() { s_Values = null; }
 	}
 
 	// No asset files exist: a load gives a blank asset of the asked type, named by its path, the same one each time.
