@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -24,6 +25,7 @@ public static class Program
 	{
 		if (args.Contains("--log"))
 			NanoMeta.debugLogging = true;
+		Scenes.developmentBuild = args.Contains("--development");
 		Scenes.RegisterAll();
 		Application.LoadLevel("nano-boot");
 		Settle();
@@ -58,6 +60,15 @@ public static class Program
 		case "click":
 			Click(words[1], words.Skip(2).ToArray());
 			break;
+		case "type":
+			TypeText(words[1], words[2]);
+			break;
+		case "drop":
+			Drop(words[1], words[2]);
+			break;
+		case "touch":
+			Touch(int.Parse(words[1]), int.Parse(words[2]));
+			break;
 		case "key":
 			if (words.Length != 2 || words[1] != "escape")
 				throw new ArgumentException("only `key escape` is known");
@@ -77,52 +88,129 @@ public static class Program
 
 	/// <summary>
 	/// Calls Class.Method on the active component of that class, as a tap on its button would: the one
-	/// under the active popup if there is one, else the last one found. A static method needs none.
+	/// under the active popup if there is one, else the last one found; Class#N.Method, the N-th. A
+	/// static method needs none.
 	/// </summary>
 	static void Click(string target, string[] args)
 	{
 		int dot = target.LastIndexOf('.');
-		Type type = dot > 0 ? typeof(PanelWindow).Assembly.GetType(target.Substring(0, dot)) : null;
-		if (type == null || !typeof(Component).IsAssignableFrom(type))
-			throw new ArgumentException("no component class in " + target);
+		Type type = ComponentType(dot > 0 ? target.Substring(0, dot) : target, out int n);
 		string name = target.Substring(dot + 1);
 		foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).Where(m => m.Name == name)) {
 			object[] values = Parse(method.GetParameters(), args);
 			if (values == null)
 				continue;
-			method.Invoke(method.IsStatic ? null : FindTarget(type), values);
+			method.Invoke(method.IsStatic ? null : FindTarget(type, n), values);
 			return;
 		}
 		throw new ArgumentException("no public method " + target + " taking " + args.Length + " argument(s) of int, float, bool or string");
 	}
 
-	static Component FindTarget(Type type)
+	/// <summary>Sets the text of an InputField or a Text field of the active component, or a Slider field's value, as typing would.</summary>
+	static void TypeText(string target, string text)
 	{
-		var found = ((IEnumerable<Component>)typeof(EnginePlayer).GetMethod("FindActive").MakeGenericMethod(type).Invoke(null, null)).ToList();
-		if (found.Count == 0)
-			throw new InvalidOperationException("no active " + type.Name);
-		PanelWindow popup = NanoMainLoop.instance != null ? NanoMainLoop.instance.popups.activePopup : null;
-		return found.LastOrDefault(c => popup != null && Under(c.transform, popup.transform)) ?? found.Last();
+		int dot = target.LastIndexOf('.');
+		Type type = ComponentType(dot > 0 ? target.Substring(0, dot) : target, out int n);
+		FieldInfo field = type.GetField(target.Substring(dot + 1), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+		object input = field != null ? field.GetValue(FindTarget(type, n)) : null;
+		if (input is InputField inputField)
+			inputField.text = text;
+		else if (input is Text label)
+			label.text = text;
+		else if (input is Slider slider)
+			slider.value = float.Parse(text, CultureInfo.InvariantCulture);
+		else
+			throw new ArgumentException(target + " is no InputField, Text or Slider field");
 	}
 
+	/// <summary>
+	/// Drags the active A#N onto the active B#M, as the event system hands a drag on: pressed, moved
+	/// up 100 pixels and released over the target, which takes the drop before the drag ends.
+	/// </summary>
+	static void Drop(string dragged, string target)
+	{
+		GameObject from = FindTarget(ComponentType(dragged, out int n), n).gameObject;
+		Transform to = FindTarget(ComponentType(target, out int m), m).transform;
+		var data = new PointerEventData { pointerDrag = from, pressPosition = Vector2.zero, position = new Vector2(0f, 100f) };
+		foreach (IBeginDragHandler handler in from.GetComponents<IBeginDragHandler>())
+			handler.OnBeginDrag(data);
+		foreach (IDragHandler handler in from.GetComponents<IDragHandler>())
+			handler.OnDrag(data);
+		// The first object up from the target that takes a drop.
+		while (to != null && to.GetComponents<IDropHandler>().Length == 0)
+			to = to.parent;
+		foreach (IDropHandler handler in to != null ? to.GetComponents<IDropHandler>() : new IDropHandler[0])
+			handler.OnDrop(data);
+		foreach (IEndDragHandler handler in from.GetComponents<IEndDragHandler>())
+			handler.OnEndDrag(data);
+		Frame();
+	}
+
+	/// <summary>A touch on the battle field's square (x, y), as the touch screen and the camera hand it to the game map.</summary>
+	static void Touch(int x, int y)
+	{
+		GameMap map = NanoMainLoop.instance.map;
+		Pos pos = new Pos(x, y);
+		// A touch on the square touched last counts anew.
+		if (map.lastTouchPos == pos) {
+			map.lastTouchPos = Pos.outOfField;
+			Frame();
+		}
+		map.lastTouchPos = pos;
+		Frame();
+	}
+
+	// "Class" or "Class#N": the component class, and N (0 when not given).
+	static Type ComponentType(string name, out int n)
+	{
+		int hash = name.IndexOf('#');
+		n = hash > 0 ? int.Parse(name.Substring(hash + 1), CultureInfo.InvariantCulture) : 0;
+		Type type = typeof(PanelWindow).Assembly.GetType(hash > 0 ? name.Substring(0, hash) : name);
+		if (type == null || !typeof(Component).IsAssignableFrom(type))
+			throw new ArgumentException("no component class " + name);
+		return type;
+	}
+
+	// The active component of that type under the shown popup if there is one, else anywhere: the
+	// N-th (from 1) in the order `screen` prints their texts, or with no N the last one.
+	static Component FindTarget(Type type, int n = 0)
+	{
+		var found = ((IEnumerable<Component>)typeof(EnginePlayer).GetMethod("FindActive").MakeGenericMethod(type).Invoke(null, null)).ToList();
+		PanelWindow popup = NanoMainLoop.instance != null ? NanoMainLoop.instance.popups.activePopup : null;
+		List<Component> under = found.Where(c => popup != null && Under(c.transform, popup.transform)).ToList();
+		List<Component> among = under.Count > 0 ? under : found;
+		if (among.Count < Math.Max(n, 1))
+			throw new InvalidOperationException("no active " + type.Name + (n > 0 ? " #" + n + " (" + among.Count + " found)" : ""));
+		return n > 0 ? among[n - 1] : among.Last();
+	}
+
+	// A PointerEventData parameter takes no argument: it gets a blank one, as the event system gives it.
 	static object[] Parse(ParameterInfo[] parameters, string[] args)
 	{
-		if (args.Length > parameters.Length || args.Length < parameters.Count(p => !p.IsOptional))
+		var taking = parameters.Where(p => p.ParameterType != typeof(PointerEventData)).ToList();
+		if (args.Length > taking.Count || args.Length < taking.Count(p => !p.IsOptional))
 			return null;
 		object[] values = new object[parameters.Length];
-		for (int i = 0; i < parameters.Length; i++) {
+		for (int i = 0, a = 0; i < parameters.Length; i++) {
 			Type t = parameters[i].ParameterType;
-			if (i >= args.Length)
+			if (t == typeof(PointerEventData)) {
+				values[i] = new PointerEventData();
+				continue;
+			}
+			if (a >= args.Length) {
 				values[i] = parameters[i].DefaultValue;
-			else if (t == typeof(string))
-				values[i] = args[i];
-			else if (t == typeof(int) && int.TryParse(args[i], NumberStyles.Integer, CultureInfo.InvariantCulture, out int n))
+				continue;
+			}
+			string arg = args[a++];
+			if (t == typeof(string))
+				values[i] = arg;
+			else if (t == typeof(int) && int.TryParse(arg, NumberStyles.Integer, CultureInfo.InvariantCulture, out int n))
 				values[i] = n;
-			else if (t == typeof(float) && float.TryParse(args[i], NumberStyles.Float, CultureInfo.InvariantCulture, out float f))
+			else if (t == typeof(float) && float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out float f))
 				values[i] = f;
-			else if (t == typeof(bool) && bool.TryParse(args[i], out bool b))
+			else if (t == typeof(bool) && bool.TryParse(arg, out bool b))
 				values[i] = b;
-			else if (t.IsEnum && Enum.TryParse(t, args[i], out object e))
+			else if (t.IsEnum && Enum.TryParse(t, arg, out object e))
 				values[i] = e;
 			else
 				return null;

@@ -52,9 +52,14 @@ public static class Scenes
 		EnginePlayer.RegisterDefaultScene(() => BuildMap());
 	}
 
+	/// <summary>Set by the start's --development: the boot scene's NanoMeta is that of a development build.</summary>
+	public static bool developmentBuild;
+
 	static void BuildBoot()
 	{
 		NanoMeta meta = Add<NanoMeta>("NanoMeta", null);
+		if (developmentBuild)
+			meta.buildMode = NanoMeta.BuildMode.development;
 		Add<StoreHub>("StoreHub", meta.transform);
 		Add<CloudHub>("CloudHub", meta.transform);
 		Add<ReplayHub>("ReplayHub", meta.transform);
@@ -258,7 +263,7 @@ public static class Scenes
 	// The alliance window's tabs, in AllianceWindow.Tab order, each with its content and buttons: home
 	// holds the join tab and the own alliance's page. Its lists of alliances, the emblems, the hack
 	// icons of the shop, the buy and claim popups; the edit popup's minimum-level slider runs over the
-	// player levels.
+	// player levels and hands each value to the popup.
 	static void BuildAlliance(PopupManager popups)
 	{
 		AllianceWindow window = popups.GetComponentInChildren<AllianceWindow>();
@@ -287,6 +292,7 @@ public static class Scenes
 		edit.minLevelSlider = Add<UnityEngine.UI.Slider>("minLevelSlider", edit.transform);
 		edit.minLevelSlider.minValue = 1;
 		edit.minLevelSlider.maxValue = Config.MetaBalance.maxXpLevel;
+		edit.minLevelSlider.onValueChanged.AddListener(edit.OnReplaySliderValueChanged);
 		edit.guildEmblemCollection = Emblems(edit.transform);
 		NewAllianceLevelPopup level = popups.GetComponentInChildren<NewAllianceLevelPopup>();
 		level.guildEmblemCollection = Emblems(level.transform);

@@ -221,7 +221,6 @@ public class AllianceTests : GameTest
 		EditAlliancePopup edit = EnginePlayer.FindActive<EditAlliancePopup>().Single();
 		edit.descriptionInput.text = "We hunt at night";
 		edit.minLevelSlider.value = 9;
-		edit.OnReplaySliderValueChanged(9);
 		edit.SaveClicked();
 		Settle();
 
