@@ -128,9 +128,8 @@ public class NanoMeta : MonoBehaviour {
 			return;
 		}
 		if (forcedUpdatePending) {
-			// pending until shown here: a message that something else closed is shown again
+			// kept pending: whatever closes the message, it is shown again
 			if (!loop.popups.IsActive(PopupId.motd)) {
-				forcedUpdatePending = false;
 				loop.ForcedUpdate();
 			}
 		} else if (loop.pdata.shouldSerialize) {

@@ -38,7 +38,7 @@ public class NavigationTests : GameTest
 	}
 
 	// J1: a forced update stops the game at the message, with no way on, even once the genuine-app
-	// check has popped it.
+	// check or the back key has closed it.
 	[Fact]
 	public void ForcedUpdateHoldsTheGameAtTheMessage()
 	{
@@ -49,6 +49,8 @@ public class NavigationTests : GameTest
 		MotdPopup motd = EnginePlayer.FindActive<MotdPopup>().Single();
 		motd.ContinueClicked();
 		Frames(90);
+		Back();
+		Frames(30);
 
 		Assert.Equal(PopupId.motd, loop.popups.ActiveId());
 		Assert.False(motd.continueButton.activeSelf);

@@ -216,26 +216,42 @@ namespace NanoServer
 			return config;
 		}
 
-		// The game's unscaled time at this process's last reading of the clock; an earlier time
-		// means the game started anew.
+		// The game's unscaled time at this process's last reading of the clock (an earlier time means
+		// the game started anew), and the file that keeps it.
 		static float clockReadAt = -1f;
+		static string clockFile;
+
+		static Backend()
+		{
+			// Where the clock stands when the player ends is kept for its next start.
+			AppDomain.CurrentDomain.ProcessExit += (sender, e) => {
+				if (clockFile != null && File.Exists(clockFile))
+					Clock(clockFile);
+			};
+		}
+
+		static int Now()
+		{
+			return (int)Clock(PathOf("clock"));
+		}
 
 		/// <summary>
 		/// The clock runs with the game's unscaled time as the player runs it, and never steps back: a
-		/// new start goes on from the later of the wall clock and the last time given (kept in the
-		/// data folder).
+		/// new start goes on from the later of the wall clock and where the clock last stood.
 		/// </summary>
-		static int Now()
+		static double Clock(string path)
 		{
-			JsonObject clock = Read("clock");
+			JsonObject clock = File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)).AsObject() : new JsonObject();
 			float at = Time.unscaledTime;
 			double last = clock["time"] != null ? (double)clock["time"] : 0;
 			double now = clockReadAt >= 0 && at >= clockReadAt && clock["at"] != null
 				? last + at - (double)clock["at"]
 				: Math.Max(DateTimeOffset.UtcNow.ToUnixTimeSeconds(), last);
 			clockReadAt = at;
-			Write("clock", new JsonObject { ["time"] = now, ["at"] = at });
-			return (int)now;
+			clockFile = path;
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllText(path, new JsonObject { ["time"] = now, ["at"] = at }.ToJsonString());
+			return now;
 		}
 
 		/// <summary>Seasons follow each other from the config's epoch, each the config's length in days.</summary>
