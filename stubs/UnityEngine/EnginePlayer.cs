@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): the player loop. EnginePlayer is the control API for the host and
-// the tests; Engine holds the live objects and runs lifecycle messages, Invoke, coroutines, destroys, scene loads,
+// the tests; Engine holds the live objects and runs lifecycle messages, Invoke, coroutines, animators, destroys, scene loads,
 // the placeholder fill (scene and prefab contents that do not exist) and Instantiate.
 using System;
 using System.Collections;

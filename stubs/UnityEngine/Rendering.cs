@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): renderers, camera, lights, particles, physics and animation.
-// Nothing is drawn or simulated; the components keep the values the scripts give them.
+// Nothing is drawn or simulated; the components keep the values the scripts give them, and animators
+// call their clips' events as frames pass.
 using System.Collections.Generic;
 
 namespace UnityEngine
