@@ -251,9 +251,10 @@ public static class Scenes
 		// scroll through the animated object's relay.
 		WarpEntryScreen warp = loop.popups.GetComponentInChildren<WarpEntryScreen>();
 		warp.warpScroll = Add<WarpScroll>("warpScroll", warp.transform);
-		warp.warpScroll.goalReachedAnim = Add<WarpGoalRelay>("goalReachedAnim", warp.warpScroll.transform).gameObject;
-		warp.warpScroll.goalReachedAnim.GetComponent<WarpGoalRelay>().scroll = warp.warpScroll;
-		Animate(warp.warpScroll.goalReachedAnim, "warp/goalReached", Clip("warp/goalReached", ("AnimEventGoalAnimationDone", 1f)));
+		WarpGoalRelay goal = Add<WarpGoalRelay>("goalReachedAnim", warp.warpScroll.transform);
+		goal.scroll = warp.warpScroll;
+		warp.warpScroll.goalReachedAnim = goal.gameObject;
+		Animate(goal.gameObject, "warp/goalReached", Clip("warp/goalReached", ("AnimEventGoalAnimationDone", 1f)));
 		// The trader's rows, each with its part icon.
 		ShopWindow shop = loop.popups.GetComponentInChildren<ShopWindow>();
 		shop.merchantItemCollection = Add<Collection>("merchantItems", shop.transform);

@@ -81,7 +81,6 @@ public class NanoMeta : MonoBehaviour {
 	JSONObject savegame;
 	int savegameVersion;
 	bool ownAllianceAsked;
-	bool forcedUpdatePending;
 
 	void Awake () {
 		instance = this;
@@ -127,8 +126,8 @@ public class NanoMeta : MonoBehaviour {
 		if (loading || loop == null || loop.state != NanoMainLoop.State.running) {
 			return;
 		}
-		if (forcedUpdatePending) {
-			// kept pending: whatever closes the message, it is shown again
+		if (forcedUpdate) {
+			// whatever closes the message, it is shown again
 			if (!loop.popups.IsActive(PopupId.motd)) {
 				loop.ForcedUpdate();
 			}
@@ -309,7 +308,6 @@ public class NanoMeta : MonoBehaviour {
 		if (debugLogging) Debug.Log(hadSaveGame ? "Save in use, version " + savegameVersion : "New player");
 		savegame = null;
 		ownAllianceAsked = false;
-		forcedUpdatePending = forcedUpdate;
 		loading = false;
 	}
 
