@@ -4,8 +4,9 @@ using UnityEngine;
 
 /// <summary>
 /// The part catalogue and the player's part inventory. Every part has a number:
-/// - core items 20 to 70 (Core); metal 1, nanopaste 5, tokens 50 and xp 60 are chest and shop
-///   rewards only;
+/// - core items 20 to 70 (Core) are owned, and nanopaste 5 (PASTE) until the save is next loaded,
+///   which turns it into cash (NanoPlayerData.ParsePartItem); metal 1, tokens 50 and xp 60 are chest
+///   and shop rewards only;
 /// - hacks 1000 + effect * 10 + level (HackEffect, level 1 to MAX_HACK_LEVEL); 1000 is the empty
 ///   hack slot;
 /// - gear 10000 + level * 1000 + slot - 1, level 1 to LAST_TIER. Slots 1 to 5 are the elite bots'
@@ -37,6 +38,7 @@ public static class NanoPart {
 		public int partCountB;
 	}
 
+	static readonly int PASTE = 5;
 	static readonly int HACK_BASE = 1000;
 	static readonly int HACK_SPAN = 1000;
 	static readonly int MAX_HACK_LEVEL = 3;
@@ -146,7 +148,7 @@ public static class NanoPart {
 			return effect != HackEffect.none && Enum.IsDefined(typeof(HackEffect), effect)
 				&& level >= 1 && level <= MAX_HACK_LEVEL;
 		}
-		return Enum.IsDefined(typeof(Core), partNo);
+		return partNo == PASTE || Enum.IsDefined(typeof(Core), partNo);
 	}
 
 	#region gear
@@ -437,12 +439,13 @@ public static class NanoPart {
 	}
 
 	/// <summary>
-	/// What fitting the gear gives, e.g. "+12%" attack; a drop gives its description.
+	/// What fitting the gear gives, e.g. "+12%" attack; a drop and the nanobots' chip (no skill
+	/// point: only titans take them) give their description.
 	/// </summary>
 	public static string EquipBonusName(int partNo) {
 		if (!IsGear(partNo) || BonusClass(partNo) == Bonus.none)
 			return string.Empty;
-		if (IsDrop(partNo))
+		if (IsDrop(partNo) || (BotGear(partNo) && BonusClass(partNo) == Bonus.skill))
 			return Description(partNo);
 		return LS.Format("part.bonus." + BonusClass(partNo), BonusValueText(partNo));
 	}

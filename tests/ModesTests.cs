@@ -132,6 +132,34 @@ public class ModesTests : GameTest
 		Assert.Equal(TitanMission.State.fresh, mission.state);
 	}
 
+	// J22: nanopaste shot from a chest is the player's: in the save, and in the part inventory, where
+	// a tap tells what it is; the next start's load turns it into cash.
+	[Fact]
+	public void ChestNanopasteIsSavedAndListed()
+	{
+		NanoMainLoop loop = MissionsShown();
+		CompletedMission().CollectClicked();
+		HiddenButton[] targets = Targets();
+		ChestItem paste = ChestItem.Final(LootChest.opened, ChestItem.Type.paste, false);
+		LootChest.opened.contents[0] = paste;
+		targets[0].Clicked();
+		RunUntil(() => LootChest.opened.visuallyPicked.Count == 1);
+		TitanMissionCombatWindow.instance.ExitClicked();
+		Save(loop);
+		Assert.Equal(paste.count, Server("save-" + NanoMeta.instance.playerId)["save"]["pdata"]["parts"]["5"].GetValue<int>());
+
+		loop.popups.Show(PopupId.partInventory);
+		Frames(10);
+		PartInventoryPopup.instance.partCollection.GetCollection<PartIcon>().Single(p => p.partId == paste.partNo).OnPointerClick(null);
+		Frames(10);
+		Assert.Equal(LS.ToMyUpper(NanoPart.Name(paste.partNo)), loop.infoOverlay.partTitle.text);
+
+		int cash = loop.pdata.cash;
+		loop = Restart();
+		Assert.Equal(0, NanoPart.PartCount(paste.partNo));
+		Assert.Equal(cash + 50 * paste.count, loop.pdata.cash);
+	}
+
 	// J22: with the shots spent, a target offers more for tokens, and a chest left open is opened
 	// again from the main menu's missions tile with its picks kept.
 	[Fact]

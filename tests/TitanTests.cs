@@ -65,6 +65,27 @@ public class TitanTests : GameTest
 		Assert.True(loop.popups.ActiveOnStack(PopupId.inventory));
 	}
 
+	// The chip's skill point is a titan's alone: the nanobots' chip shows what it is.
+	[Fact]
+	public void OnlyATitansChipPromisesASkillPoint()
+	{
+		NanoMainLoop loop = StartPastTraining();
+		NanoBotModel titan = OpenInventory(loop);
+		string skillPoint = LS.ToMyUpper(LS.Format("part.bonus.skill", "+1"));
+		Assert.Equal(skillPoint, GearLabel(GearSlot(titan, true)));
+
+		Inventory.instance.SelectItem(NanoBotModel.basicModel);
+		int chip = GearSlot(NanoBotModel.basicModel, true);
+		Assert.Equal(LS.ToMyUpper(NanoPart.Description(NanoBotModel.basicModel.GearToSlot(NanoBotModel.basicModel.level, chip))), GearLabel(chip));
+		Assert.NotEqual(skillPoint, GearLabel(chip));
+	}
+
+	// What the inventory's gear slot says its gear gives.
+	static string GearLabel(int slot)
+	{
+		return Inventory.instance.details.partContainers[slot].transform.GetChild(0).GetComponent<PartIcon>().upgradeBonusText.text;
+	}
+
 	[Fact]
 	public void TitanMissingGearCannotRise()
 	{
