@@ -381,8 +381,10 @@ public class GameMap : MonoBehaviour {
 			return;
 		}
 		if (master.popups.IsActive(PopupId.gamePlanning)) {
-			// already shown (e.g. the arena's next target): shown anew for this map
-			PlanningWindow.instance.FullRefresh();
+			// already shown (the map loading under it, or the arena's next target): its header
+			// refreshed and the loaded map handed on
+			PlanningWindow.instance.Refresh();
+			PlanningWindow.MapRootLoaded();
 		} else {
 			master.popups.Show(PopupId.gamePlanning);
 		}

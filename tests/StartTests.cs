@@ -13,6 +13,10 @@ public class StartTests : GameTest
 		Assert.False(NanoMeta.instance.hadSaveGame);
 		Assert.Equal(1, loop.map.activeMap.no);
 		Assert.Equal("training", loop.map.activeWorld.worldId);
+		// The map loaded under the planning window is handed to it: the minimap in place of the overlay.
+		RunUntil(() => loop.map.MapLoaded());
+		Assert.True(PlanningWindow.instance.miniMap.gameObject.activeSelf);
+		Assert.False(PlanningWindow.instance.loadingMapOverlay.activeSelf);
 	}
 
 	[Fact]
