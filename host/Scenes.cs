@@ -219,6 +219,14 @@ public static class Scenes
 		MissionWindow missions = loop.popups.GetComponentInChildren<MissionWindow>();
 		missions.dailyMissions = Add<Collection>("dailyMissions", missions.transform);
 		Children<MissionRow>(Config.MetaBalance.maxOpenDailyMissions, missions.dailyMissions.transform, "mission");
+		// The settings' Play Games buttons with their labels (SignInButtonRefresh shows the one that fits).
+		SettingsWindow settings = loop.popups.GetComponentInChildren<SettingsWindow>();
+		UnityEngine.UI.Text signIn = Add<UnityEngine.UI.Text>("googleSignIn", settings.transform);
+		UnityEngine.UI.Text signOut = Add<UnityEngine.UI.Text>("googleSignOut", settings.transform);
+		signIn.text = "SIGN IN";
+		signOut.text = "SIGN OUT";
+		settings.googleSignIn = signIn.gameObject;
+		settings.googleSignOut = signOut.gameObject;
 
 		// The lists of bot and part icons: planning's hero slots (one a hero), enemies, hack and
 		// drops; the summary's skills and part; the picker's items (each with its icon) and hacks;

@@ -49,31 +49,42 @@ public class SettingsTests : GameTest
 	}
 
 	[Fact]
-	public void PlayGamesStaysSignedOutAndItsButtonsLeadToSignIn()
+	public void PlayGamesSignsInKeepsTheReportsAndSignsOut()
 	{
 		const string autoSignIn = "AndroidSocialResponse";
 		NanoMainLoop loop = StartPlayerWithSave();
-		// The main menu tried the automatic sign-in once; it failed, so later starts skip it.
-		Assert.Equal(0, PlayerPrefs.GetInt(autoSignIn, -1));
+		// The main menu signed in once and keeps that choice for later starts.
+		Assert.True(CloudHub.instance.ReadyForReporting());
+		Assert.Equal(1, PlayerPrefs.GetInt(autoSignIn, -1));
 		SettingsWindow settings = ShowSettings(loop);
+		Assert.True(settings.googleSignOut.activeSelf);
+		Assert.False(settings.googleSignIn.activeSelf);
+		Assert.Equal(LS.ToMyUpper(LS.Get("w.missions.title.achievements")), MissionWindow.instance.GoogleButtonText.text);
+		Assert.Equal(LS.ToMyUpper(LS.Get("w.warp.button.googleplay")), WarpEntryScreen.instance.GoogleButtonText.text);
+
+		// A warp run's shards reported, with the shard achievements they advance: their screens show them.
+		Achievement.WarpShardsGained(120);
+		CloudHub.instance.ReportWarpResult(120);
+		Assert.Contains("leaderboard YOUR_LEADERBOARD_ID: best score 120", Logged(ShowAnd(loop, PopupId.warpEntry, WarpEntryScreen.instance.GPGSLeaderboardClicked)));
+		string achievements = Logged(ShowAnd(loop, PopupId.achievements, MissionWindow.instance.GPGSAchievementsClicked));
+		Assert.All(Achievement.achievements.Where(a => a.stringId.StartsWith("a.gain_warp_shards")), a => Assert.Contains(a.androidId, achievements));
+
+		settings = ShowSettings(loop);
+		settings.SignOutClicked();
 		Assert.True(settings.googleSignIn.activeSelf);
 		Assert.False(settings.googleSignOut.activeSelf);
-
-		// Each button tries a sign-in (which clears the stored choice), fails and stores 0 again,
-		// showing neither the achievements nor the leaderboard.
-		Action[] buttons = { settings.SignInClicked, settings.SignOutClicked, ShowAnd(loop, PopupId.achievements, MissionWindow.instance.GPGSAchievementsClicked),
-			ShowAnd(loop, PopupId.warpEntry, WarpEntryScreen.instance.GPGSLeaderboardClicked) };
-		foreach (Action button in buttons)
-		{
-			PlayerPrefs.SetInt(autoSignIn, 1);
-			string log = Logged(button);
-			Assert.Equal(0, PlayerPrefs.GetInt(autoSignIn, -1));
-			Assert.DoesNotContain("achievements UI", log);
-			Assert.DoesNotContain("leaderboard", log);
-		}
-		Assert.False(CloudHub.instance.ReadyForReporting());
 		Assert.Equal("SIGN IN", MissionWindow.instance.GoogleButtonText.text);
 		Assert.Equal("SIGN IN", WarpEntryScreen.instance.GoogleButtonText.text);
+		// Signed out, the achievements button signs in instead of showing them.
+		Assert.DoesNotContain("achievements:", Logged(ShowAnd(loop, PopupId.achievements, MissionWindow.instance.GPGSAchievementsClicked)));
+		Assert.True(CloudHub.instance.ReadyForReporting());
+		Assert.Equal(LS.ToMyUpper(LS.Get("w.missions.title.achievements")), MissionWindow.instance.GoogleButtonText.text);
+
+		// A player who signed out is not signed in at the next start.
+		ShowSettings(loop).SignOutClicked();
+		Restart();
+		Assert.False(CloudHub.instance.ReadyForReporting());
+		Assert.Equal(0, PlayerPrefs.GetInt(autoSignIn, -1));
 	}
 
 	// The window that holds the button, then the button.

@@ -153,6 +153,7 @@ namespace UnityEngine
 			EnginePlayer.QuitRequested = false;
 			PlayerPrefs.Unload();
 			Resources.Unload();
+			GooglePlayGames.PlayGamesPlatform.Reset();
 		}
 
 		// ---- lifecycle ----

@@ -1,5 +1,7 @@
-// Stand-in for the Unity engine's social API (UnityEngine.SocialPlatforms): nobody is ever signed in.
+// Stand-in for the Unity engine's social API (UnityEngine.SocialPlatforms): the platform that
+// PlayGamesPlatform.Activate makes active, the Google Play Games stand-in, answers its calls.
 using System;
+using GooglePlayGames;
 using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine
@@ -12,24 +14,24 @@ namespace UnityEngine
 
 		public static void ReportScore(long score, string board, Action<bool> callback)
 		{
-			if (callback != null) callback(false);
+			PlayGamesPlatform.Instance.ReportScore(score, board, callback);
 		}
 
 		public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
 		{
-			if (callback != null) callback(false);
+			PlayGamesPlatform.Instance.ReportProgress(achievementID, progress, callback);
 		}
 
 		public static void ShowAchievementsUI()
 		{
-			Debug.Log("Social: achievements UI (not signed in)");
+			PlayGamesPlatform.Instance.ShowAchievementsUI();
 		}
 
 		sealed class LocalUser : ILocalUser
 		{
 			public void Authenticate(Action<bool> callback)
 			{
-				if (callback != null) callback(false);
+				PlayGamesPlatform.Instance.Authenticate(callback);
 			}
 		}
 	}
