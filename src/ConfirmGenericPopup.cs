@@ -24,9 +24,11 @@ public class ConfirmGenericPopup : PanelWindow
 		CloseMeClick();
 		if (cb != null)
 		{
-			cb();
-			// Cleared after use so a second confirm does nothing.
+			// Cleared before use so a second confirm does nothing, and a callback that opens
+			// another confirmation keeps that one's callback.
+			Action confirmed = cb;
 			cb = null;
+			confirmed();
 		}
 	}
 

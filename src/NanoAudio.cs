@@ -222,6 +222,13 @@ public class NanoAudio : MonoBehaviour
         {
             source.volume = Mathf.Max (0f, source.volume - initialVol / (time / refreshTime));
             yield return new WaitForSeconds (refreshTime);
+            // A new song that took this source over meanwhile (the ring came round to it) keeps it,
+            // at full volume.
+            if (source == channelGroups [ChannelType.Music].GetCurrentSource ())
+            {
+                source.volume = 1f;
+                yield break;
+            }
         }
 
         // Clears the source and resets it to full volume so the next Play on it is not silent.

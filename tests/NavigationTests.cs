@@ -156,6 +156,20 @@ public class NavigationTests : GameTest
 		Assert.True(EnginePlayer.QuitRequested);
 	}
 
+	// J1, J4: a map opened while the start's menu music still fades the last song out gets its planning
+	// music, and keeps it.
+	[Fact]
+	public void PlanningMusicOfAMapOpenedRightAfterTheStartKeepsPlaying()
+	{
+		SaveProgress();
+		NanoMainLoop loop = StartGame();
+		loop.map.LoadMap(NanoWorld.FindMapByNo(loop.pdata.lastOpenMapNo));
+		RunUntil(() => loop.map.MapLoaded() && loop.popups.IsActive(PopupId.gamePlanning));
+		Frames(90);
+
+		Assert.Contains(loop.nanoAudio.GetComponents<AudioSource>(), source => source.clip == loop.nanoAudio.music.planning && source.volume == 1f);
+	}
+
 	// J3: in a battle the back key pauses and resumes it; on the results it leads to the main menu.
 	[Fact]
 	public void BackKeyPausesAndResumesTheBattleAndLeavesTheResultsForTheMainMenu()
@@ -214,6 +228,12 @@ public class NavigationTests : GameTest
 		ConfirmGenericPopup.instance.ConfirmClicked();
 
 		Assert.Equal(1, confirmed);
+		Assert.Equal(PopupId.settings, loop.popups.ActiveId());
+		// An action that asks again: the second confirmation runs its own action.
+		ConfirmGenericPopup.instance.Activate("Sure?", "Really?", () => ConfirmGenericPopup.instance.Activate("Sure?", "Really?", () => confirmed++));
+		ConfirmGenericPopup.instance.ConfirmClicked();
+		ConfirmGenericPopup.instance.ConfirmClicked();
+		Assert.Equal(2, confirmed);
 		Assert.Equal(PopupId.settings, loop.popups.ActiveId());
 
 		CannotBeDoneGenericPopup.instance.Activate("No", "Not now");
