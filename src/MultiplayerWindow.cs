@@ -128,6 +128,7 @@ public class MultiplayerWindow : PanelWindow
             }
             else
             {
+                claimingLastSeason = false;
                 if (!refreshed)
                 {
                     Refresh();
@@ -729,10 +730,10 @@ public class MultiplayerWindow : PanelWindow
                 var match = matchHistory[i];
                 if (!match.seen)
                 {
-                    // A match counts each attack; every attack except one is counted as a defense
-                    // won, and one more loss is added if any attack got stars. Example: 3 attacks
-                    // with best result 2 gives 2 wins and 1 loss.
-                    master.pdata.pvpDefensesWon += (match.attacks - 1);
+                    // A match counts each attack; every attack is counted as a defense won, except
+                    // one loss if any attack got stars. Example: 3 attacks with best result 2 gives
+                    // 2 wins and 1 loss; with no stars, 3 wins.
+                    master.pdata.pvpDefensesWon += match.attacks - (match.bestResult > 0 ? 1 : 0);
                     if (match.bestResult > 0)
                     {
                         master.pdata.pvpDefensesLost++;

@@ -208,6 +208,24 @@ public class ArenaTests : GameTest
 		Assert.Equal(0, match["trophies"].GetValue<int>());
 	}
 
+	// J27: each season that ends while the arena is open, the second one in the same session too, is
+	// claimed through its popup once the pool is reloaded; a new defense joins the next season.
+	[Fact]
+	public void EverySeasonThatEndsInTheSessionIsClaimed()
+	{
+		NanoMainLoop loop = NewArenaPlayer();
+		SaveDefense(loop);
+
+		for (int season = 1; season <= 2; season++) {
+			string pool = Server("players")[NanoMeta.instance.playerId]["poolId"].GetValue<string>();
+			EditServer("pools", pools => pools[pool]["end"] = NanoMeta.instance.ServerTimeNow());
+			RunUntil(() => loop.popups.IsActive(PopupId.pvpSeasonEnd), 10000);
+			Assert.Equal(season, loop.pdata.pvpSeasonsClaimed);
+			((PvpSeasonEndPopup)loop.popups.activePopup).ClaimClicked();
+			SaveDefense(loop);
+		}
+	}
+
 	[Fact]
 	public void PoolRowsRankThePlayersAndShowAnotherPlayersDetails()
 	{
