@@ -15,8 +15,7 @@ public class BaseInventory : MonoBehaviour
     #region Awake/Update
     private void Awake()
     {
-        // The object hides itself on Awake unless ShowBase already ran, because ShowBase only sets
-        // the flag.
+        // The object hides itself on Awake unless ShowBase already ran.
         if (!initialized)
         {
             gameObject.SetActive(false);
@@ -28,5 +27,6 @@ public class BaseInventory : MonoBehaviour
     public void ShowBase()
     {
         initialized = true;
+        gameObject.SetActive(true);
     }
 }

@@ -10,6 +10,7 @@ public class CollapseTransparency : MonoBehaviour {
 	public MeshRenderer quadMesh;
 
 	private int framesRendered;
+	private RenderTexture tmptex;
 
 	public CollapseTransparency() {
 	}
@@ -28,7 +29,10 @@ public class CollapseTransparency : MonoBehaviour {
 		float yscale = transform.localScale.y;
 		// Stretches the quad width to the screen aspect so the captured texture is not distorted.
 		transform.localScale = new Vector3(yscale * aspect, yscale, 1);
-		RenderTexture tmptex = new RenderTexture(Screen.width, Screen.height, 16);
+		// The texture of an earlier draw is freed before a new one takes its place.
+		if (tmptex != null)
+			Destroy(tmptex);
+		tmptex = new RenderTexture(Screen.width, Screen.height, 16);
 		quadMesh.material.mainTexture = tmptex;
 		cam.targetTexture = tmptex;
 		framesRendered = 0;

@@ -51,9 +51,11 @@ public class DifficultyIndicator : MonoBehaviour
                 // green
                 this.indicator.color = master.styles.greenThreatColor;
                 // The green band fills the bottom third of the slider. Example: green 50 gives a
-                // ceiling of 100; power 75 gives (1/3)*25/50 ≈ 0.167.
+                // ceiling of 100; power 75 gives (1/3)*25/50 ≈ 0.167. A green threshold at or past
+                // the ceiling of 160 leaves no band, so the slider is at the bottom.
                 float maxExpectedPowerLevel = Mathf.Min(greenThreshold * 2.0f, 160.0f);
-                proportion = (1.0f / 3.0f) * (maxExpectedPowerLevel - powerLevel) / (maxExpectedPowerLevel - greenThreshold);
+                if (maxExpectedPowerLevel > greenThreshold)
+                    proportion = (1.0f / 3.0f) * (maxExpectedPowerLevel - powerLevel) / (maxExpectedPowerLevel - greenThreshold);
             }
             else if (powerLevel < redThreshold)
             {

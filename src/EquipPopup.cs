@@ -140,8 +140,8 @@ public class EquipPopup : PanelWindow {
 			}
 			var count = mapNodeCollection.GetCount();
 			// Scrolls so the focused node sits about one slot from the left; e.g. focused 3 of 6
-			// nodes gives 2/6. With no matching maps count is 0 and this divides by zero.
-			mapNodesScrollRect.horizontalNormalizedPosition = Mathf.Clamp(focusedNodeIndex - 1, 0, count) / (float)count;
+			// nodes gives 2/6. With no matching maps the view stays at the start.
+			mapNodesScrollRect.horizontalNormalizedPosition = Mathf.Clamp(focusedNodeIndex - 1, 0, count) / (float)Mathf.Max(count, 1);
 		}
 		else {
 			wantedPartNo = 0;

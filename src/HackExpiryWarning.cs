@@ -23,7 +23,10 @@ public class HackExpiryWarning : MonoBehaviour
             bool hasHacks = NanoPart.HasAnyHacks();
             // When turnOffWhenNoHacks is false, the widget is shown even with no hacks.
             this.shown = hasHacks || !turnOffWhenNoHacks;
-            gameObject.SetActive(this.shown);
+            // Only the contents are hidden, so Update keeps running and shows them again once
+            // hacks come.
+            foreach (Transform child in transform)
+                child.gameObject.SetActive(this.shown);
 
             // The label is rebuilt only when the server second changes.
             if (this.shown && now > lastTs)

@@ -74,8 +74,8 @@ public class HeroSkillRow : MonoBehaviour {
 			if (NanoMeta.debugLogging) Debug.Log("---- cannot upgrade");
 			failedUpgradeAnimator.gameObject.SetActive(true);
 			failedUpgradeAnimator.SetTrigger("play");
-			// Below the bot's cap the missing piece is skill points, otherwise the bot itself must
-			// be upgraded first.
+			// Below the cap the missing piece is skill points, which come with the bot's upgrades;
+			// at the cap (two above the lowest skill) the other skills must be upgraded first.
 			if (skillLevel < bot.MaxSkillLevel()) {
 				failedLabel.text = LS.ToMyUpper(LS.Format("w.skills.text.requires_bot_upgrade"));
 			} else {

@@ -74,7 +74,7 @@ public class InventoryItemDetails : MonoBehaviour
 		// 0.
 		foreach (Image img in evolveLevelImages)
 		{
-			img.sprite = evolveLevelSprites[Mathf.Clamp(lvl, 0, evolveLevelSprites.Length)];
+			img.sprite = evolveLevelSprites[Mathf.Clamp(lvl, 0, evolveLevelSprites.Length - 1)];
 		}
 
 		skillAlertIndicator.SetActive(model.metaSkillUpgrades > 0);

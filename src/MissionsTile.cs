@@ -21,7 +21,8 @@ public class MissionsTile : MenuTile
 	/// </summary>
 	void Update()
 	{
-		int stampNow = master.meta.ServerTimeNow ();
+		// A locked tile (as one enabled before the main loop exists) reads no time.
+		int stampNow = locked ? last : master.meta.ServerTimeNow ();
 
 		if (! locked && stampNow > last) {
 			master.pdata.RefreshDailyMissions (stampNow);

@@ -161,7 +161,7 @@ public class NewMapNode : MonoBehaviour
 				master.infoOverlay.InitForTip(gameObject, LS.Get("w.starmap.text.locked_map"));
 			}
 		}
-		else if (lmap.no > master.pdata.lastOpenMapNo)
+		else if (!lmap.IsSpecial() && lmap.no > master.pdata.lastOpenMapNo)
 		{
 			master.infoOverlay.InitForTip(gameObject, LS.Get("w.starmap.text.locked_map"));
 		}

@@ -186,8 +186,8 @@ public class PartIcon : MonoBehaviour, IPointerClickHandler
 	public void UpdateCountAndPunch(int count)
 	{
 		countLabel.text = count.ToString();
-		// Resets the scale so a punch cut short by a new one does not leave the label enlarged.
-		countLabel.transform.localScale = Vector3.one;
+		// Resets the scale so a punch cut short by a new one does not leave the badge enlarged.
+		moreThanOne.transform.localScale = Vector3.one;
 		iTween.PunchScale(moreThanOne, Vector3.one * 1.8f, 0.8f);
 	}
 

@@ -63,6 +63,8 @@ public class PartInventoryPopup : PanelWindow {
 		{
 			// Close to the top end of a vertical ScrollRect rather than exactly 1.
 			mainScrollRect.verticalNormalizedPosition = 0.99f;
+			// Only the first fill after showing jumps; later refreshes keep the user's place.
+			jumpToStart = false;
 		}
 	}
 

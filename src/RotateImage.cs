@@ -16,9 +16,9 @@ public class RotateImage : MonoBehaviour
 
 	void Update()
 	{
-		// Uses the direction field nowhere, so rotation always follows the sign of
-		// fullRoundInSeconds; scaled time stops it while paused.
-		float amount = 360f * Time.deltaTime / fullRoundInSeconds;
+		// The direction's value (1, -1 or 0) gives the sense of the turn, or none; scaled time
+		// stops it while paused.
+		float amount = (int)direction * 360f * Time.deltaTime / fullRoundInSeconds;
 
 		transform.Rotate(new Vector3(0,0, amount));
 	}

@@ -49,8 +49,8 @@ public class SubtitledItem : MonoBehaviour, IPointerClickHandler {
 
         inventoryIcon.InitForSubtitled(item, warp, this);
 
-        // An item with a negative level gets no subtitle.
-        subtitleText.text = (item.level < 0 ? string.Empty : item.Name());
+        // No item, or one with a negative level, gets no subtitle.
+        subtitleText.text = (item == null || item.level < 0 ? string.Empty : item.Name());
     }
 
     public void Clicked() {

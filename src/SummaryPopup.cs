@@ -91,6 +91,7 @@ public class SummaryPopup: PanelWindow
             youHaveCountLabel.text = LS.ToMyUpper(LS.Format("w.shop.text.have_X_pieces", 
                 new object[] { item.pieces, item.piecesNeeded }));
             youHaveInfo.SetActive(true);
+            youHaveCountLabel.color = master.styles.neutralAmountText;
             skillInventoryIconCollection.gameObject.SetActive(false);
             botDescriptionLabel.text = item.LongInfo();
         }

@@ -126,7 +126,7 @@ public class TrainerOverlay : MonoBehaviour
 			if (hideTemporally)
 			{
 				hideTemporally = false;
-				trainerBox.SetActive(true);
+				trainerBox.SetActive(state != State.hidden && state != State.transparent);
 			}
 
 			// appearAt of 0 means nothing is pending; Hide resets it.

@@ -18,7 +18,7 @@ public class WarpTile : MenuTile {
     }
 	
 	void Update() {
-        if (master.pdata.WarpOpen()) {
+        if (!locked && master.pdata.WarpOpen()) {
             newWarpReadyIndicator.SetActive(false);
             timerContent.SetActive(false);
             warpInProgressContainer.SetActive(true);
@@ -29,6 +29,7 @@ public class WarpTile : MenuTile {
                 int secondsToWarpOpen = master.pdata.SecondsToWarpOpen(ts);
                 newWarpReadyIndicator.SetActive(secondsToWarpOpen == 0);
                 timerContent.SetActive(true);
+                warpInProgressContainer.SetActive(false);
                 timeToNextWarp.text = (secondsToWarpOpen > 0) ?
                     PUtils.CooldownToString(secondsToWarpOpen, false, false) :
                     LS.Get("wt.warpzone.text.now");
