@@ -210,6 +210,7 @@ public class NanoBot : FieldEntity
         nextActionAt = map.turn;
         scrapPile = 1;
         dragLinked = null;
+        tumbling = false;
         if (tmap == null)
         {
             tmap = new TargetMap();

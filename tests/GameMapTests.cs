@@ -56,6 +56,29 @@ public class GameMapTests : GameTest
 	}
 
 	[Fact]
+	public void CorpseInTheSlotOfABotBlownOffTheFieldLiesStill()
+	{
+		GameMap map = StartBattle(field => {
+			AddBuilding(field, Building.MainType.playerHome, 20, 10, 60);
+			AddBuilding(field, Building.MainType.weakEnemy, 20, 50, 0);
+		});
+		while (map.turn < 2)
+			Frame(map);
+		// an enemy blast south of the home throws the bots beside it off the field
+		map.ExplodeAt(new Pos(20, 12), 15f, 1, true);
+		while (map.turn < 14)
+			Frame(map);
+		Pos at = new Pos(38, 40);
+		Assert.True(map.TryToAddCorpseTo(at));
+		NanoBot corpse = map.CorpseOrBotIn(at);
+		while (map.turn < 20)
+			Frame(map);
+		Assert.Equal(Entity.corpse, corpse.type);
+		Assert.Equal(at, corpse.pos);
+		Assert.Same(corpse, map.CorpseOrBotIn(at));
+	}
+
+	[Fact]
 	public void BattleIsLostWhenTheHomeFalls()
 	{
 		GameMap map = StartBattle(field => {
