@@ -1229,12 +1229,12 @@ public class NanoBot : FieldEntity
     // Immediate, use only when fading away etc.
     public void Remove()
     {
-        // Counts the kill only if Die did not already do so.
+        // Counts the kill only of a live bot: Die has counted a dying one, and a corpse is no kill.
         if (IsHero() && type != Entity.dyingBot)
         {
             map.HeroKilled(this);
         }
-        if (type != Entity.dyingBot)
+        if (IsBot())
         {
             map.master.pdata.BotKilled(isEnemy, IsHero(), map.turn);
         }

@@ -56,7 +56,7 @@ public class GameMapTests : GameTest
 	}
 
 	[Fact]
-	public void CorpseInTheSlotOfABotBlownOffTheFieldLiesStill()
+	public void CorpseInTheSlotOfABotBlownOffTheFieldLiesStillAndLeavesWithoutAKill()
 	{
 		GameMap map = StartBattle(field => {
 			AddBuilding(field, Building.MainType.playerHome, 20, 10, 60);
@@ -76,6 +76,12 @@ public class GameMapTests : GameTest
 		Assert.Equal(Entity.corpse, corpse.type);
 		Assert.Equal(at, corpse.pos);
 		Assert.Same(corpse, map.CorpseOrBotIn(at));
+
+		Achievement kills = Achievement.achievements.Single(a => a.stringId == "a.killed_bots_total");
+		int killed = kills.progress;
+		map.ExplodeAt(at, 0.5f, 5000, false);
+		Assert.Equal(Entity.none, corpse.type);
+		Assert.Equal(killed, kills.progress);
 	}
 
 	[Fact]
