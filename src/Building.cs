@@ -1057,6 +1057,7 @@ public class Building : FieldEntity
 		enemyTurretShooting.SetActive (false);
 		if (buildingType == MainType.corpseImprovement) {
 			map.Controller (this.isEnemy).changeCorpseProduction (BuildingArcheTypeData.corpseProductionImprovement);
+			map.Controller (!this.isEnemy).changeCorpseProduction (-BuildingArcheTypeData.corpseProductionImprovement);
 		}
 	}
 	

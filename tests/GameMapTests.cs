@@ -85,6 +85,28 @@ public class GameMapTests : GameTest
 	}
 
 	[Fact]
+	public void RecyclerRaisesTheScrapOfTheSideHoldingItOnly()
+	{
+		GameMap map = StartBattle(field => {
+			AddBuilding(field, Building.MainType.playerHome, 20, 10, 0);
+			AddBuilding(field, Building.MainType.weakEnemy, 20, 50, 0);
+			AddBuilding(field, Building.MainType.corpseImprovement, 30, 30, 0);
+		});
+		Building recycler = map.buildings.Single(b => b.buildingType == Building.MainType.corpseImprovement);
+		recycler.TakeDamage(recycler.hpLeft);
+		Assert.False(recycler.isEnemy);
+		Assert.Equal(1.25f, map.player.extraCorpseProduction);
+		Assert.Equal(1f, map.enemy.extraCorpseProduction);
+		// taken back, and again
+		recycler.TakeDamage(recycler.hpLeft);
+		Assert.Equal(1f, map.player.extraCorpseProduction);
+		Assert.Equal(1.25f, map.enemy.extraCorpseProduction);
+		recycler.TakeDamage(recycler.hpLeft);
+		Assert.Equal(1.25f, map.player.extraCorpseProduction);
+		Assert.Equal(1f, map.enemy.extraCorpseProduction);
+	}
+
+	[Fact]
 	public void BattleIsLostWhenTheHomeFalls()
 	{
 		GameMap map = StartBattle(field => {
