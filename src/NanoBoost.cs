@@ -130,10 +130,10 @@ public class NanoBoost : NanoItem
             cooldownTurns = PlayerCooldownTurns();
             if (cooldownMultiplier > 1f)
             {
-                // A multiplier above 1 moves turnUsed below zero so the first cooldown lasts
-                // longer. For example, 10 turns with a 1.5 multiplier sets turnUsed to -5, giving
+                // A multiplier above 1 moves turnUsed above zero so the first cooldown lasts
+                // longer. For example, 10 turns with a 1.5 multiplier sets turnUsed to 5, giving
                 // 15 turns before ready.
-                turnUsed = -PUtils.RoundToInt(cooldownTurns * (cooldownMultiplier - 1f));
+                turnUsed = PUtils.RoundToInt(cooldownTurns * (cooldownMultiplier - 1f));
             }
         }
     }
