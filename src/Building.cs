@@ -844,9 +844,9 @@ public class Building : FieldEntity
 			} else if (targetRange [priority] == s) {
 				// Reservoir sampling among equally near bots of one priority: the k-th tie
 				// replaces the current pick with chance 1/k, so each tied bot ends up chosen with
-				// equal odds. Next(n) for n=1 always returns 0, so the second bot at that range
-				// always takes over (1/2 overall).
-				if (map.rnd.Next (targetHits [priority] ++) == 0) {
+				// equal odds. The count is raised first, so the second bot at that range takes
+				// over with chance 1/2.
+				if (map.rnd.Next (++ targetHits [priority]) == 0) {
 					shootTarget[priority] = bot;
 				}
 			}
