@@ -79,7 +79,7 @@ public class CheckForGridOccupier : MonoBehaviour {
 				Pos pos = go.gridPositions[q];
 				Vector3 pos3 = new Vector3(transform.position.x+pos.x, transform.position.y+pos.y);
 
-				if(pos.x-1 > 0) {
+				if(pos.x-1 >= 0) {
 					if(!occupy[pos.x-1, pos.y]) {
 						Gizmos.DrawLine(pos3, pos3 + Vector3.up);
 					}
@@ -91,7 +91,7 @@ public class CheckForGridOccupier : MonoBehaviour {
 					}
 				}
 				
-				if(pos.y-1 > 0) {
+				if(pos.y-1 >= 0) {
 					if(!occupy[pos.x, pos.y-1]) {
 						Gizmos.DrawLine(pos3, pos3 + Vector3.right);
 					}
