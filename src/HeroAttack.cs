@@ -216,8 +216,8 @@ public class HeroAttack : MonoBehaviour
 			e.particleContainer.transform.position = epos;
 			e.particleContainer.SetActive(true);
 
-			e.particle.Play(true);
-			if (e.dynamicParticleDuration)
+			if (e.particle != null) e.particle.Play(true);
+			if (e.particle != null && e.dynamicParticleDuration)
 			{
 				// GetDuration is in turns; e.g. 30 turns at 10 turns per second stops the looping
 				// particle after 3 seconds.
