@@ -1096,7 +1096,6 @@ public class Building : FieldEntity
 		if (buildingType == MainType.bonusBuilding) {
 			if (!timeout && bonusBuildingNo > 0) {
 				map.BonusBuildingCaptured (bonusBuildingNo);
-				BlowUpFxs ();
 			}
 		} else if (IsSpawnPoint () && isEnemy) {
 			map.EnemySpawnPointCaptured ();
