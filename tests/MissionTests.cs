@@ -53,11 +53,12 @@ public class MissionTests : GameTest
 		Row(LS.ToMyUpper(mission.mission.Name())).ReplaceClicked();
 		Frames(10);
 		EnginePlayer.FindActive<ConfirmGenericPopup>().Single().ConfirmClicked();
+		// read in the frame of the swap: the server's second may tick over in the frames after it
+		Assert.Equal(Config.MetaBalance.dailyMissionsRecreateTime, loop.pdata.SecondsToNextDaily(NanoMeta.instance.ServerTimeNow()));
 		Frames(10);
 
 		Assert.DoesNotContain(mission, loop.pdata.openDailyMissions);
 		Assert.Equal(Config.MetaBalance.maxOpenDailyMissions - 1, loop.pdata.openDailyMissions.Count);
-		Assert.Equal(Config.MetaBalance.dailyMissionsRecreateTime, loop.pdata.SecondsToNextDaily(NanoMeta.instance.ServerTimeNow()));
 		// the empty slot counts down to it
 		Assert.True(MissionWindow.instance.dailyMissions.GetCollection<MissionRow>()[Config.MetaBalance.maxOpenDailyMissions - 1].timerContent.activeSelf);
 	}
