@@ -312,9 +312,10 @@ public class NanoPlayerData
         this.UpdateEnergies(serverTs);
         if (this.energy > 0)
         {
-            // The timer starts only on the first spend from full. Later spends must not reset it,
-            // or partial progress toward the next point would be lost.
-            if (this.energyReplenishStartedAt == 0)
+            // The timer starts anew on a spend from full, as one left from before the cap was
+            // reached is stale. Later spends must not reset it, or partial progress toward the
+            // next point would be lost.
+            if (this.HasMaxEnergy())
             {
                 this.energyReplenishStartedAt = serverTs;
             }
@@ -327,7 +328,7 @@ public class NanoPlayerData
         this.UpdateEnergies(serverTs);
         if (this.pvpEnergy > 0)
         {
-            if (this.pvpEnergyReplenishStartedAt == 0)
+            if (this.HasMaxPvpEnergy())
             {
                 this.pvpEnergyReplenishStartedAt = serverTs;
             }
@@ -358,7 +359,7 @@ public class NanoPlayerData
             {
                 // Reaching the cap clears the timer so the next spend starts a fresh period. If
                 // the cap is reached exactly as the loop condition fails, the timer is left
-                // running; the next call clears it or SecondsToNext* ignores it.
+                // running; SecondsToNext* ignores it and the next spend from full restarts it.
                 if (e == max)
                 {
                     replenishStart = 0;

@@ -273,6 +273,26 @@ public class CampaignTests : GameTest
 		Assert.Equal(energy, loop.pdata.energy);
 	}
 
+	// J6: energy and PvP energy refilled (as the HUD's updates refill them) and then left full for
+	// hours come back a whole period after the next spend, not at once.
+	[Fact]
+	public void EnergySpentAfterLongFullComesBackAPeriodLater()
+	{
+		NanoPlayerData pdata = StartGame().pdata;
+		int now = NanoMeta.instance.ServerTimeNow();
+		pdata.UseEnergy(now);
+		pdata.UsePvpEnergy(now);
+		pdata.UpdateEnergies(now + Config.Multiplayer.secondsToReplenishPvpEnergy);
+		Assert.True(pdata.HasMaxEnergy() && pdata.HasMaxPvpEnergy());
+
+		now += 36000;
+		pdata.UseEnergy(now);
+		pdata.UsePvpEnergy(now);
+		pdata.UpdateEnergies(now + 1);
+		Assert.Equal(Config.MetaBalance.maxEnergy - 1, pdata.energy);
+		Assert.Equal(Config.Multiplayer.maxPvpEnergy - 1, pdata.pvpEnergy);
+	}
+
 	// A battle that the home, without bots, loses to a tough enemy's cloud.
 	static NanoMainLoop LosingBattle()
 	{
