@@ -284,7 +284,7 @@ public class LootChest {
 		int jackpot = PUtils.Rnd(0, 7);
 		// While forceGear is set, rerolls until the chosen item is cash. This only ends if some
 		// shuffled item among the candidates is cash.
-		while (forceGear && stuff[jackpot + 1].ltype != ChestItem.Type.cash) { // IDX 0 is always already chose, so this is an extra item insted, which is going from index1 to index8 - full page
+		while (forceGear && stuff[jackpot].ltype != ChestItem.Type.cash) { // IDX 0 is always already chose, so stuff[jackpot] becomes contents[jackpot + 1], an extra item going from index1 to index8 - full page
 			jackpot = PUtils.Rnd(0, 7);
 		}
 

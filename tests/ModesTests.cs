@@ -132,6 +132,20 @@ public class ModesTests : GameTest
 		Assert.Equal(TitanMission.State.fresh, mission.state);
 	}
 
+	// J22: the first mission's chest forces its part in and puts its jackpot on a cash item (paid
+	// in tokens), whatever its shuffle.
+	[Fact]
+	public void FirstMissionsChestPutsItsJackpotOnCash()
+	{
+		NanoMainLoop loop = MissionsShown();
+		TitanMission mission = Row().mission;
+		for (int i = 0; i < 30; i++) {
+			LootChest chest = LootChest.GetNewChest(mission, loop.pdata);
+			Assert.Contains(chest.contents, c => c.lrarity == ChestItem.Rarity.jackpot && c.partNo == 50);
+			chest.Close();
+		}
+	}
+
 	// J22: nanopaste shot from a chest is the player's: in the save, and in the part inventory, where
 	// a tap tells what it is; the next start's load turns it into cash.
 	[Fact]
