@@ -202,10 +202,10 @@ public class MetaMission {
 
 			// For win-with-hero, a random leveled bot not already in a win-with-hero mission is
 			// tried up to 100 times. The chosen model is written onto the shared static mission
-			// object.
+			// object, so a mission already open is not drawn again.
 			bool isNew = true;
 			if (n.mtype == Type.winWithHero) {
-				if (elitesUnlocked < 3)
+				if (elitesUnlocked < 3 || oldMissions.Exists(p => p.mission == n))
 					continue;
 
 				for (int k = 0; k < 100; k++) {

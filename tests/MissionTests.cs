@@ -63,6 +63,28 @@ public class MissionTests : GameTest
 		Assert.True(MissionWindow.instance.dailyMissions.GetCollection<MissionRow>()[Config.MetaBalance.maxOpenDailyMissions - 1].timerContent.activeSelf);
 	}
 
+	// J31: an open win-with-hero daily keeps its hero while new dailies are drawn beside it, and is
+	// not drawn a second time.
+	[Fact]
+	public void WinWithHeroDailyKeepsItsHeroAsNewOnesAreDrawn()
+	{
+		NanoMainLoop loop = Start();
+		var open = loop.pdata.openDailyMissions;
+		open.Clear();
+		for (int i = 0; i < 100 && !open.Any(p => p.mission.mtype == MetaMission.Type.winWithHero); i++) {
+			open.Clear();
+			MetaMission.AddDailyMission(loop.pdata, open, loop.pdata.lastOpenMapNo);
+		}
+		MissionProgress hero = open.Single(p => p.mission.mtype == MetaMission.Type.winWithHero);
+		NanoBotModel model = hero.mission.botModel;
+		for (int i = 0; i < 200; i++) {
+			MetaMission.AddDailyMission(loop.pdata, open, loop.pdata.lastOpenMapNo);
+			Assert.Same(model, hero.mission.botModel);
+			Assert.Single(open, p => p.mission == hero.mission);
+			open.RemoveRange(1, open.Count - 1);
+		}
+	}
+
 	// A player past the tutorial with progress (achievements fulfilled, daily missions open), started
 	// anew on its save.
 	static NanoMainLoop Start()
