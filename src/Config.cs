@@ -678,10 +678,10 @@ public static class Config {
                 emod *= (10f-Mathf.Min(defeats,9))/10;
             }
 
-            // The attacker's change is signed by result; the defender always loses the same
-            // rounded amount, whatever the result sign.
+            // The attacker's change is signed by result; the defender's is that rounded amount
+            // once, against the result's sign: lost on an attacker's win, gained on a loss.
             forAttacker=(10*emod).RoundToInt()*result;
-            forDefender=(-10*emod).RoundToInt();
+            forDefender=(-10*emod).RoundToInt()*Math.Sign(result);
         }
 
 
