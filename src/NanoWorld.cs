@@ -92,7 +92,7 @@ public class NanoWorld {
 
     /// <summary>
     /// Can be called more than once. The lists are created only on the first call, and later calls
-    /// append to them.
+    /// append to them, numbering on from the worlds and maps already there.
     /// </summary>
     public static void Init(NanoMeta.MapRawData[] rawMaps) {
         if (worlds == null) {
@@ -100,8 +100,8 @@ public class NanoWorld {
             allMaps = new List<NanoLevelMap>();
         }
 
-        int worldNo = 0;
-        int mapNo = 1;
+        int worldNo = worlds.Count;
+        int mapNo = lastMapNo + 1;
         for (int i = 0; i < rawMaps.Length; i++) {
             // The scene part is split at the colon. The world name is the text after the first '_'
             // found from index 6 on, so scene names shorter than that would throw.
