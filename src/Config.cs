@@ -741,8 +741,8 @@ public static class Config {
         public static readonly int maxChestItemSlots = 10;
 
         /// <summary>
-        /// The argument order must follow the ChestRatios constructor; the array index it builds
-        /// differs from the one BaseChestItem reads.
+        /// The argument order must follow the ChestRatios constructor; the array it builds is in
+        /// the index order BaseChestItem reads.
         /// </summary>
         public static ChestRatios chestRatio= new ChestRatios(
               4 /*cash*/ ,
@@ -841,7 +841,7 @@ public static class Config {
         public struct ChestRatios{
             public int[] ratios;
             public ChestRatios(int cash, int paste, int xp, int tokens, int lowerGear){
-                ratios= new int[]{cash, paste, xp, tokens, lowerGear};
+                ratios= new int[]{cash, xp, paste, tokens, lowerGear};
             }
         }
     }
