@@ -510,10 +510,10 @@ public class NanoBotModel
 			int num2 = GearToSlot(level, i);
 			if (fittedParts[i] == 0 && num2 > 0)
 			{
-				// num is incremented twice per candidate, so the k-th candidate replaces the
-				// result with chance 1 in (2k-1) rather than a uniform reservoir pick; the first
-				// candidate always wins its Rnd(0,0).
-				if (PUtils.Rnd(0, num++) == 0)
+				// num counts the candidates before this one, so the k-th candidate replaces the
+				// result with chance 1 in k, a uniform reservoir pick; the first candidate always
+				// wins its Rnd(0,0).
+				if (PUtils.Rnd(0, num) == 0)
 				{
 					result = num2;
 				}
