@@ -446,7 +446,7 @@ public class LootChest {
 		JSONArray arr = new JSONArray();
 		// Layout: level, planet, maxPicks, 9×4 item numbers, then whatever visual indexes are
 		// already picked. Deserialize reads everything after the items as picks.
-		if (!HasOpen() || opened.PicksToAdd() == 0) return arr;
+		if (!HasOpen() || opened.visuallyPicked.Count == CHEST_SIZE) return arr;
 		
 		arr.Add(opened.level);
 		arr.Add(opened.planetNo);
