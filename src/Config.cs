@@ -881,7 +881,8 @@ public class ItemsInUse {
             heroes[xx]= NanoBotModel.none;
         }
         heroesInUse=0;
-        hack= NanoPart.emptyHack;
+        if(!spareHacks)
+            hack= NanoPart.emptyHack;
     }
 
     /// <summary>
