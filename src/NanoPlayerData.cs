@@ -1493,6 +1493,7 @@ public class NanoPlayerData
         }
         if (this.playerLevel > oldLevel)
         {
+            result = true;
             AnalyticsHub.TrackUnlockEvent(AnalyticsHub.UNLOCK_TYPE_XP, "playerLevel", this.playerLevel);
         }
         return result;
