@@ -26,12 +26,7 @@ public class GameMapTests : GameTest
 	[Fact]
 	public void ExplosionHurtsOnlyTheOtherSidesBotsWithinItsRadius()
 	{
-		GameMap map = StartBattle(field => {
-			AddBuilding(field, Building.MainType.playerHome, 20, 10, 60);
-			AddBuilding(field, Building.MainType.weakEnemy, 20, 50, 0);
-		});
-		while (map.turn < 2)
-			Frame(map);
+		GameMap map = BotsOutAroundTheHome();
 		Pos center = new Pos(map.player.home.pos.x, map.player.home.pos.y + 5);
 		NanoBot[] bots = map.nanoBots.Where(b => b.IsBot()).ToArray();
 		Pos[] posBefore = bots.Select(b => b.pos).ToArray();
@@ -58,12 +53,7 @@ public class GameMapTests : GameTest
 	[Fact]
 	public void CorpseInTheSlotOfABotBlownOffTheFieldLiesStillAndLeavesWithoutAKill()
 	{
-		GameMap map = StartBattle(field => {
-			AddBuilding(field, Building.MainType.playerHome, 20, 10, 60);
-			AddBuilding(field, Building.MainType.weakEnemy, 20, 50, 0);
-		});
-		while (map.turn < 2)
-			Frame(map);
+		GameMap map = BotsOutAroundTheHome();
 		// an enemy blast south of the home throws the bots beside it off the field
 		map.ExplodeAt(new Pos(20, 12), 15f, 1, true);
 		while (map.turn < 14)
@@ -149,6 +139,18 @@ public class GameMapTests : GameTest
 		RunUntil(() => loop.map.InPlanning());
 		Deploy(loop);
 		return loop.map;
+	}
+
+	// A home with a cloud of 60 bots and an enemy spawn point without bots, two turns into the battle.
+	static GameMap BotsOutAroundTheHome()
+	{
+		GameMap map = StartBattle(field => {
+			AddBuilding(field, Building.MainType.playerHome, 20, 10, 60);
+			AddBuilding(field, Building.MainType.weakEnemy, 20, 50, 0);
+		});
+		while (map.turn < 2)
+			Frame(map);
+		return map;
 	}
 
 	// One frame; the trainer's hints, which pause the battle, are dismissed.
