@@ -152,9 +152,9 @@ public class LootWindow : PanelWindow
 			if (rec.won)
 			{
 
-				var sharesWon = Config.MetaBalance.WarpShardsFromWin(master.pdata.warpMapsWonThisTime, rec.stars);
-				NanoPart.AddPart(NanoPart.Core.warp_shard, sharesWon);
-				InitRewardIcon(totalRewardsShown++, 40 /* NanoPart.Core.warp_shard */, sharesWon);
+				var shardsWon = Config.MetaBalance.WarpShardsFromWin(master.pdata.warpMapsWonThisTime, rec.stars);
+				NanoPart.AddPart(NanoPart.Core.warp_shard, shardsWon);
+				InitRewardIcon(totalRewardsShown++, (int)NanoPart.Core.warp_shard, shardsWon);
 			}
 		}
 		else if (isMultiplayer)
@@ -165,7 +165,7 @@ public class LootWindow : PanelWindow
 				{
 					// A PvP win records the map, and the trophy change is shown as a reward.
 					master.pdata.WinMap(rec.world, rec.lmap, rec.stars, false);
-					InitRewardIcon(totalRewardsShown++, 70 /*NanoPart.Core.trophies */, master.map.activeDefense.lastAttackerTrophyMod);
+					InitRewardIcon(totalRewardsShown++, (int)NanoPart.Core.trophies, master.map.activeDefense.lastAttackerTrophyMod);
 				}
 
 				cashGain = Config.MetaBalance.CashFromPvpMatch(fullThreat, rec.stars);
@@ -240,13 +240,13 @@ public class LootWindow : PanelWindow
 			Achievement.AttackOver(rec, master.pdata);
 		}
 
-		var hideNextButton =
+		var nextAfterWarpOrPvp =
 			warpLoot || isMultiplayer && !defense &&
 			(rec.won || master.map.activeDefense.IsRevenge());
 		
 		// Next appears for warp, for PvP attacks that were won or were a revenge match, or when
 		// the trainer sends a winning player back to the dashboard.
-		bool showNextButton = hideNextButton || gettingLoot && rec.won && TrainerOverlay.ShouldGoToDashboardAsNextInLoot(rec.mapNo);
+		bool showNextButton = nextAfterWarpOrPvp || gettingLoot && rec.won && TrainerOverlay.ShouldGoToDashboardAsNextInLoot(rec.mapNo);
 		nextButton.gameObject.SetActive(showNextButton);
 
 		var showEquipButtons = EquipPopup.instance.wantedPartNo > 0;
