@@ -90,8 +90,8 @@ public class PartIcon : MonoBehaviour, IPointerClickHandler
 		// Items that are neither gear nor hack show their count in the big counter instead of the
 		// small badge.
 		bool hideMoreThanOneThing = !gear && !hack;
-		// Part 70 gets a signed count in the big counter.
-		bool tokenShards = partId == 70;
+		// Trophies get a signed count in the big counter.
+		bool trophies = partId == (int)NanoPart.Core.trophies;
 
 		moreThanOne.SetActive(showMoreThanOne && !hideMoreThanOneThing);
 		if (showMoreThanOne && !hideMoreThanOneThing)
@@ -102,7 +102,7 @@ public class PartIcon : MonoBehaviour, IPointerClickHandler
 		bigCountContainer.SetActive(showMoreThanOne && hideMoreThanOneThing);
 		if (showMoreThanOne && hideMoreThanOneThing)
 		{
-			bigCountLabel.text = tokenShards ? count.SignedInt() : count.ToString();
+			bigCountLabel.text = trophies ? count.SignedInt() : count.ToString();
 		}
 
 		equipBaseModel = null;
@@ -124,11 +124,11 @@ public class PartIcon : MonoBehaviour, IPointerClickHandler
 		bool missingParts = showEquipInfo && NanoPart.PartCount(partId) < minPartsNeeded;
 		// Equip info always grays the icon, even when the part is available.
 		bool grayOut = showEquipInfo;
-		bool crafteable = missingParts && NanoPart.CanBeCrafted(partId);
+		bool craftable = missingParts && NanoPart.CanBeCrafted(partId);
 
 		equipIndicator.SetActive(showEquipInfo && !missingParts);
-		craftAvailableIndicator.SetActive(crafteable);
-		notAvailableIndicator.SetActive(missingParts && !crafteable);
+		craftAvailableIndicator.SetActive(craftable);
+		notAvailableIndicator.SetActive(missingParts && !craftable);
 		partImage.image.material = (grayOut ? grayShaderMaterial : null);
 		backgroundImage.material = (grayOut ? grayShaderMaterial : null);
 
