@@ -367,7 +367,7 @@ public class MultiplayerWindow : PanelWindow
     /// </summary>
     private NanoLevelMap PickRandomMap()
     {
-        int c = 0;
+        int candidates = 0;
         NanoLevelMap lmap = PUtils.PickRandom(NanoWorld.multiplayerWorld.maps);
         for (int i = 0; i < NanoWorld.multiplayerWorld.maps.Count; i++)
         {
@@ -386,7 +386,7 @@ public class MultiplayerWindow : PanelWindow
 
             if (!HasUsed(map))
             {
-                if (PUtils.Rnd(0, c++) == 0)
+                if (PUtils.Rnd(0, candidates++) == 0)
                     lmap = map;
             }
         }
@@ -479,7 +479,7 @@ public class MultiplayerWindow : PanelWindow
 
             prevPositionTrophies = 0;
 
-            var pTrophies = 0;
+            var aheadTrophies = 0;
 
             for (int i = 0; i < poolSize; i++)
             {
@@ -493,13 +493,13 @@ public class MultiplayerWindow : PanelWindow
                         master.pdata.pvpTrophies = trophies;
                         // The pool is ordered by rank, so this holds the trophies of the player
                         // just ahead; a win that reaches it triggers a pool reload.
-                        prevPositionTrophies = pTrophies;
+                        prevPositionTrophies = aheadTrophies;
                     }
                     playerBracket = PUtils.GetInt(plr, "bracket");
                     playerPosition = PUtils.GetInt(plr, "position");
                 }
 
-                pTrophies = trophies;
+                aheadTrophies = trophies;
 
                 if (!poolOver)
                 {
@@ -588,14 +588,14 @@ public class MultiplayerWindow : PanelWindow
 
         for (int i = 0; i < matches.Length; i++)
         {
-            var m = matches[i].Obj;
-            var def = PlayerDefense.Deserialize(m.GetObject("defense"));
+            var matchJson = matches[i].Obj;
+            var def = PlayerDefense.Deserialize(matchJson.GetObject("defense"));
             if (def != null)
             {
-                var plr = new NanoOtherPlayer(m.GetObject("playerSubState"));
+                var plr = new NanoOtherPlayer(matchJson.GetObject("playerSubState"));
                 if (string.IsNullOrEmpty(plr.pid))
                 {
-                    Debug.LogWarning("Got defense with player without player: " + m);
+                    Debug.LogWarning("Got defense with player without player: " + matchJson);
                     continue;
                 }
                 def.ts = ts;
@@ -625,8 +625,8 @@ public class MultiplayerWindow : PanelWindow
         unseen = 0;
         for (int i = 0; i < history.Length; i++)
         {
-            var jm = history[i].Obj;
-            MultiplayerHistoryMatch match = new MultiplayerHistoryMatch(jm);
+            var matchJson = history[i].Obj;
+            MultiplayerHistoryMatch match = new MultiplayerHistoryMatch(matchJson);
             // A local revenge wins over server data, since the server may not have applied it yet.
             // Only the last 10 ids are kept.
             if (revengedMatchIds.Contains(match.matchId))
@@ -808,15 +808,15 @@ public class MultiplayerWindow : PanelWindow
             rankBadges.gameObject.SetActive(false);
             poolRows.gameObject.SetActive(false);
 
-            var rnk = master.pdata.pvpRank;
+            var rank = master.pdata.pvpRank;
 
             RankIcon icon = currentRankIconCollection.Create<RankIcon>(1)[0];
-            icon.Init(rnk, rnk);
+            icon.Init(rank, rank);
 
-            string s = LS.Get("w.pvp.text.rank_" + rnk);
-            rankTitle.text = LS.ToMyUpper(s);
+            string rankName = LS.Get("w.pvp.text.rank_" + rank);
+            rankTitle.text = LS.ToMyUpper(rankName);
             rankSubtitle.text = LS.Get("w.pvp.text.subtitle_rank_X");
-            if (rnk == 1 && string.IsNullOrEmpty(master.pdata.lastPvpPoolScored))
+            if (rank == 1 && string.IsNullOrEmpty(master.pdata.lastPvpPoolScored))
             {
                 rankHint.text = LS.Get("w.pvp.text.arrive_rank_1");
             }
