@@ -103,15 +103,15 @@ public class PlanningWindow : PanelWindow
 
 	public void Refresh() {
 		InventoryIcon[] boostIcons = botsAndBoostsCollection.GetCollection<InventoryIcon>();
-		NanoBotModel[] hm = master.pdata.activeItems.HeroesAsArray();
+		NanoBotModel[] heroes = master.pdata.activeItems.HeroesAsArray();
 		for(int i = 0; i < boostIcons.Length; i++) {
 			// Slots past the player's allowed bot count show as locked, empty ones as open.
 			if (i >= master.pdata.MaxBotModelsInUse()) {
                 boostIcons[i].InitAsBotSlot(true, false);
-            } else if (hm[i] == NanoBotModel.none) {
+            } else if (heroes[i] == NanoBotModel.none) {
                 boostIcons[i].InitAsBotSlot(false, false);
             } else {
-                boostIcons[i].Init(hm[i], false, false, master.map.inWarp, 0, 0);
+                boostIcons[i].Init(heroes[i], false, false, master.map.inWarp, 0, 0);
             }
 		}
 
@@ -120,12 +120,12 @@ public class PlanningWindow : PanelWindow
 		hackIcon.InitAsHackInPlanningOrPicking(selectedHack, true);
 
 
-		NanoLevelMap m = master.map.activeMap;
-		bool multiplayer = m.IsMultiplayer();
+		NanoLevelMap map = master.map.activeMap;
+		bool multiplayer = map.IsMultiplayer();
 
 		mapNodeCollection.gameObject.SetActive(!multiplayer);
 		
-		planetGraphics.Init(m.world.no);
+		planetGraphics.Init(map.world.no);
 		warp = master.map.inWarp;
 
 		multiplayerContent.SetActive(multiplayer);
@@ -160,8 +160,8 @@ public class PlanningWindow : PanelWindow
             arenaRewards.Show();
         } else
         {
-			mapName.text = LS.ToMyUpper(m.Name());
-			mapNode.Init(m, false, null);
+			mapName.text = LS.ToMyUpper(map.Name());
+			mapNode.Init(map, false, null);
 
 			int metalFromDrop = 0;
 
@@ -169,10 +169,10 @@ public class PlanningWindow : PanelWindow
 			if(!warp)
             {
 				deployButton.SetHighlighted(!master.pdata.MustSelectToActive());
-				metalFromDrop = NanoPart.CommonDrop(m.no);
-				rareDrop = NanoPart.RareDrop(m.no);
+				metalFromDrop = NanoPart.CommonDrop(map.no);
+				rareDrop = NanoPart.RareDrop(map.no);
 				int farmTickets = NanoPart.PartCount(NanoPart.Core.farm_ticket);
-				autorunButton.SetHighlighted(m.CanFarm() && farmTickets > 0);
+				autorunButton.SetHighlighted(map.CanFarm() && farmTickets > 0);
 				autorunCountLabel.text = farmTickets.ToString();
             } else
             {
@@ -181,7 +181,7 @@ public class PlanningWindow : PanelWindow
 				warpRewardByStars.text = Config.MetaBalance.WarpShardsFromWin(master.pdata.warpMapsWonThisTime, 1).ToString();
 			}
 
-			int metalOnMapWin = Config.MetaBalance.CashFromMapPlay(m.RewardTier(), 1, false);
+			int metalOnMapWin = Config.MetaBalance.CashFromMapPlay(map.RewardTier(), 1, false);
 
 			// Icons are the win cash, then the common drop, and a rare drop only if a common drop
 			// exists.
@@ -193,15 +193,15 @@ public class PlanningWindow : PanelWindow
 				}
 			}
 
-			PartIcon[] picons = dropPartCollection.Create<PartIcon>(count, false);
+			PartIcon[] icons = dropPartCollection.Create<PartIcon>(count, false);
 
 			int i = 0;
 			// Part id 1 carries the win cash amount as its count.
-			picons[i++].Init(1, false, metalOnMapWin, false, 1, 1);
+			icons[i++].Init(1, false, metalOnMapWin, false, 1, 1);
 			if(metalFromDrop > 0) {
-				picons[i++].Init(metalFromDrop, false, 0, false, 1, 1);
+				icons[i++].Init(metalFromDrop, false, 0, false, 1, 1);
 				if(rareDrop > 0) {
-					picons[i].Init(rareDrop, false, 0, false, 1, 1);
+					icons[i].Init(rareDrop, false, 0, false, 1, 1);
 				}
 			}
 		}
@@ -238,19 +238,19 @@ public class PlanningWindow : PanelWindow
 
 		for(int i=0; i<master.map.enemyHeroDeploys.Length; ++i)
 		{
-			EnemyHeroDeploy e = master.map.enemyHeroDeploys[i];
+			EnemyHeroDeploy enemyHero = master.map.enemyHeroDeploys[i];
 			
 			// On-demand heroes get no building marker because they have no fixed drop point.
-			if(!e.dropOnDemand)
+			if(!enemyHero.dropOnDemand)
 			{
-				var gb = buildingIcons.GetNewObject<PlanningBuildingIcon>();
-				gb.Init(e);
+				var icon = buildingIcons.GetNewObject<PlanningBuildingIcon>();
+				icon.Init(enemyHero);
 			}
 			
 			newHero = enemyBotsCollection.GetNewObject<InventoryIcon>();
 
-			NanoBotModel m = NanoBotModel.Find(e.botModelType);
-			newHero.InitAsBot(m, true, false);
+			NanoBotModel model = NanoBotModel.Find(enemyHero.botModelType);
+			newHero.InitAsBot(model, true, false);
 		}
 
 	    PlayerDefense defense = master.map.activeDefense;
@@ -267,9 +267,9 @@ public class PlanningWindow : PanelWindow
 	        }
 		    else
 		    {
-	            NanoLevelMap m = master.map.activeMap;
-		        greenPow = m.GreenPowerThreshold();
-		        redPow = m.RedPowerThreshold();
+	            NanoLevelMap map = master.map.activeMap;
+		        greenPow = map.GreenPowerThreshold();
+		        redPow = map.RedPowerThreshold();
 		    }
 
 			difficultyIndicator.Init(master.pdata.MaxPowerLevel(), greenPow, redPow);
@@ -335,9 +335,9 @@ public class PlanningWindow : PanelWindow
 
     public void FarmClicked()
     {
-        NanoLevelMap m = master.map.activeMap;
+        NanoLevelMap map = master.map.activeMap;
 
-        if (!m.CanFarm())
+        if (!map.CanFarm())
         {
 			CannotBeDoneGenericPopup.instance.Activate(LS.Get("w.plan.title.cannot_farm"), LS.Get("w.plan.text.cannot_farm_stars"));
         }
