@@ -72,25 +72,25 @@ public class PickItemPopup : PanelWindow {
 		items = itemCollection.Create<SubtitledItem>(NanoBotModel.maxModels-1, false);
 
 		for(int i = 0; i<items.Length; i++) {
-			NanoBotModel m = NanoBotModel.models[NanoBotModel.FIRST_BASIC+1+i];
-			bool isOld = old == m;
+			NanoBotModel model = NanoBotModel.models[NanoBotModel.FIRST_BASIC+1+i];
+			bool isOld = old == model;
 			bool usable;
 
             if(pickType == PickType.configure)
             {
-                usable = master.map.mapConfigure.UsableBotModelForDefense(m);
+                usable = master.map.mapConfigure.UsableBotModelForDefense(model);
             }
             else
             {
                 // An owned model is usable unless another slot holds it; the model being replaced
                 // stays usable.
-                usable = m.level > 0 && (isOld || !master.pdata.activeItems.InUse(m));
-                if(warp && !m.CanBeUsedInWarp())
+                usable = model.level > 0 && (isOld || !master.pdata.activeItems.InUse(model));
+                if(warp && !model.CanBeUsedInWarp())
                 {
                     usable = false;
                 }
             }
-			items[i].InitForPicking(m, usable, isOld, warp);
+			items[i].InitForPicking(model, usable, isOld, warp);
 		}
 
 		itemCollection.gameObject.SetActive(true);
@@ -105,11 +105,11 @@ public class PickItemPopup : PanelWindow {
 
 	    if (hacks > 0)
 	    {
-	        PartIcon[] picons = hackPartCollection.Create<PartIcon>(partsForPicking.Count, false);
+	        PartIcon[] icons = hackPartCollection.Create<PartIcon>(partsForPicking.Count, false);
 
-	        for (int i = 0; i < picons.Length; i++)
+	        for (int i = 0; i < icons.Length; i++)
 	        {
-	            picons[i].InitAsHackInPlanningOrPicking(partsForPicking[i], false);
+	            icons[i].InitAsHackInPlanningOrPicking(partsForPicking[i], false);
 	        }
 	    }
 
@@ -157,11 +157,11 @@ public class PickItemPopup : PanelWindow {
 		InitPicks(PickType.hacks);
 	}
 
-	public void ActivateForConfigure(EnemyHeroDeploy ed)
+	public void ActivateForConfigure(EnemyHeroDeploy enemyHero)
 	{
-		old = NanoBotModel.Find(ed.botModelType);
-		configured = ed;
-		dropOnDemandToggle.isOn = ed.dropOnDemand;
+		old = NanoBotModel.Find(enemyHero.botModelType);
+		configured = enemyHero;
+		dropOnDemandToggle.isOn = enemyHero.dropOnDemand;
 
         SetZoomInOrigin(null);
 
