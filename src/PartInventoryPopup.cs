@@ -44,14 +44,14 @@ public class PartInventoryPopup : PanelWindow {
 	private IEnumerator FillData()
 	{
 		List<int> ids = NanoPart.IdsForListing();
-		PartIcon[] picons = partCollection.Create<PartIcon>(ids.Count, false);
+		PartIcon[] icons = partCollection.Create<PartIcon>(ids.Count, false);
 
 		int i = 0;
 		for(; i<ids.Count;++i)
 		{
 			var id = ids[i];
-            int pCount = NanoPart.PartCount(id);
-            picons[i].Init(id, false, pCount, false, 0, 1);
+            int count = NanoPart.PartCount(id);
+            icons[i].Init(id, false, count, false, 0, 1);
 			// Yields once per 50 icons, at 2, 52, 102…, to spread the fill over frames.
 			if(i%50 == 2)
 				yield return null;
