@@ -44,9 +44,9 @@ public class PausePopup : PanelWindow {
 
 	public void InitItems()
 	{
-		NanoLevelMap m = master.map.activeMap;
+		NanoLevelMap map = master.map.activeMap;
 
-		if(m.IsMultiplayer())
+		if(map.IsMultiplayer())
 		{
 			if(master.map.TestingOwnDefense())
 			{
@@ -55,12 +55,12 @@ public class PausePopup : PanelWindow {
 			{
 				mapNameLabel.text = master.map.activeDefense.defender.alias;
 			}
-		} else if(m.IsSpecial()) {
+		} else if(map.IsSpecial()) {
 			// Special maps pass an empty string where other maps pass a map number.
 			mapNameLabel.text = LS.Format("w.pause.mapname", string.Empty, master.map.activeMap.Name());
-		} else if(m.IsTraining()) {
+		} else if(map.IsTraining()) {
 			// Training shows a 1-based position, e.g. index 2 of 5 maps reads 3 of 5.
-			mapNameLabel.text = LS.Format("w.pause.mapname_training", m.indexInWorld+1, m.world.maps.Count);
+			mapNameLabel.text = LS.Format("w.pause.mapname_training", map.indexInWorld+1, map.world.maps.Count);
 		} else if(master.map.inWarp) {
 			// In warp the number is the count of warp maps won plus one, not the map number.
 			mapNameLabel.text = LS.Format("w.pause.mapname", master.pdata.warpMapsWonThisTime+1, master.map.activeMap.Name());
