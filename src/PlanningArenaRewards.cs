@@ -19,11 +19,11 @@ public class PlanningArenaRewards : MonoBehaviour
 	public void Show()
 	{
 		NanoMainLoop master = NanoMainLoop.instance;
-		PlayerDefense pd = master.map.activeDefense;
-		int timesTried = pd.timesTriedToWin;
+		PlayerDefense defense = master.map.activeDefense;
+		int timesTried = defense.timesTriedToWin;
 		// Own defenses give neither trophies nor reinforcements.
-		reward = pd.IsOwn() ? 0 : Config.Multiplayer.AttackerTrophyMod(master.pdata.pvpTrophies, pd.defender.pvpTrophies, 1, timesTried);
-		reinforcement = pd.IsOwn() ? 0 : Config.Multiplayer.ExtraOwnBots(timesTried);
+		reward = defense.IsOwn() ? 0 : Config.Multiplayer.AttackerTrophyMod(master.pdata.pvpTrophies, defense.defender.pvpTrophies, 1, timesTried);
+		reinforcement = defense.IsOwn() ? 0 : Config.Multiplayer.ExtraOwnBots(timesTried);
 
 		rewardLabel.transform.localScale = Vector3.one;
 		reinforcementLabel.transform.localScale = Vector3.one;
@@ -34,8 +34,8 @@ public class PlanningArenaRewards : MonoBehaviour
 		{
 			// Clamped at 0 for the trophy call, while ExtraOwnBots receives timesTried - 1
 			// unclamped.
-			int victoryTimesTried = Mathf.Max(0, timesTried - 1);
-			int previousReward = Config.Multiplayer.AttackerTrophyMod(master.pdata.pvpTrophies, pd.defender.pvpTrophies, 1, victoryTimesTried);
+			int previousTimesTried = Mathf.Max(0, timesTried - 1);
+			int previousReward = Config.Multiplayer.AttackerTrophyMod(master.pdata.pvpTrophies, defense.defender.pvpTrophies, 1, previousTimesTried);
 			int previousReinforcement = Config.Multiplayer.ExtraOwnBots(timesTried - 1);
 			rewardLabel.text = previousReward.ToString();
 			reinforcementLabel.text = previousReinforcement.ToString();
