@@ -126,10 +126,10 @@ public class MapSelection : PanelWindow
 		}
 
 		// Locked view only for worlds that are neither open nor the one being unlocked right now.
-		bool active = !world.IsOpen() && !(world == master.pdata.WorldToUnlock());
-		mapNodesCollection.gameObject.SetActive(!active);
-		lockedContent.SetActive(active);
-		if(active)
+		bool showLocked = !world.IsOpen() && !(world == master.pdata.WorldToUnlock());
+		mapNodesCollection.gameObject.SetActive(!showLocked);
+		lockedContent.SetActive(showLocked);
+		if(showLocked)
 		{
 			int unlockCash = Config.MetaBalance.CashFromWorldUnlock(world.no);
 			unlockRewardIcon.Init(1, false, unlockCash);
@@ -173,10 +173,10 @@ public class MapSelection : PanelWindow
 
 	void SetMapNodes()
 	{
-		int number = world.maps.Count;
+		int nodeCount = world.maps.Count;
 		// The last world gets one extra node with no map behind it.
-		if(world.IsLast()) number++;
-		NewMapNode[] nodes = mapNodesCollection.Create<NewMapNode>(number);
+		if(world.IsLast()) nodeCount++;
+		NewMapNode[] nodes = mapNodesCollection.Create<NewMapNode>(nodeCount);
 
 		List<NanoOtherPlayer> friends = Alliance.Friends();
 
