@@ -16,7 +16,7 @@ public class MissionWindow : PanelWindow
 	public Collection dailyMissions;
 	public Collection achievements;
 
-	MissionRow[] aRows;
+	MissionRow[] achievementRows;
 
 	public GameObject GooglePlayButton;
 	public Text GoogleButtonText;
@@ -58,7 +58,7 @@ public class MissionWindow : PanelWindow
 		achievements.gameObject.SetActive(false);
 
 		// Achievement rows are created once and reused on later opens.
-		if(aRows == null) aRows = achievements.Create<MissionRow>(Achievement.achievements.Length);
+		if(achievementRows == null) achievementRows = achievements.Create<MissionRow>(Achievement.achievements.Length);
 
 		yield return null;
 		Refresh();
@@ -73,10 +73,10 @@ public class MissionWindow : PanelWindow
 		for(int i=0; i<Config.MetaBalance.maxOpenDailyMissions; i++)
 			rows[i].Init(i < master.pdata.openDailyMissions.Count ? master.pdata.openDailyMissions[i] : null, i == master.pdata.openDailyMissions.Count);
 
-		int aPointer = 0;
+		int nextRow = 0;
 		// Fills rows in three passes: fulfilled, then in progress, then claimed. The outer loop
 		// only ends when every row is filled, so each achievement must match one of the stages.
-		for(int stage=0; aPointer < aRows.Length; stage++)
+		for(int stage=0; nextRow < achievementRows.Length; stage++)
 		{
 			for(int i=0; i<Achievement.achievements.Length; i++)
 			{
@@ -85,7 +85,7 @@ public class MissionWindow : PanelWindow
 						|| (stage == 1 && a.CanProgress())
 						|| (stage == 2 && a.Claimed()))
 				{
-					aRows[aPointer++].Init(a);
+					achievementRows[nextRow++].Init(a);
 				}
 			}
 		}
