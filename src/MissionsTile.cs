@@ -6,11 +6,11 @@ public class MissionsTile : MenuTile
 	public GameObject missionsReadyIndicator;
 	public Text missionsReadyCountLabel;
 
-	int last;
+	int lastStamp;
 
 	void OnEnable()
 	{
-		last = 0;
+		lastStamp = 0;
 		missionsReadyIndicator.SetActive (false);
 		SetLocked (master == null || master.pdata.MissionsLocked ());
 	}
@@ -22,9 +22,9 @@ public class MissionsTile : MenuTile
 	void Update()
 	{
 		// A locked tile (as one enabled before the main loop exists) reads no time.
-		int stampNow = locked ? last : master.meta.ServerTimeNow ();
+		int stampNow = locked ? lastStamp : master.meta.ServerTimeNow ();
 
-		if (! locked && stampNow > last) {
+		if (! locked && stampNow > lastStamp) {
 			master.pdata.RefreshDailyMissions (stampNow);
 
 			int numDone = master.pdata.FulfilledMissions ();
@@ -32,7 +32,7 @@ public class MissionsTile : MenuTile
 			// Shows the number of finished missions, or "!" when there are only fresh ones.
 			missionsReadyCountLabel.text = numDone > 0 ? numDone.ToString() : "!";
 
-			last = stampNow;
+			lastStamp = stampNow;
 		}
 	}
 
