@@ -58,21 +58,21 @@ public class NanoAudio : MonoBehaviour
         {
             // Pool size per channel: Music 2, Ui 3, Fx 6, FxStream 2. A new sound takes over the
             // oldest source, so at most that many clips of one channel overlap.
-            int num = 3;
+            int sourceCount = 3;
             if (item.Key == ChannelType.Music)
             {
-                num = 2;
+                sourceCount = 2;
             }
             else if (item.Key == ChannelType.Fx)
             {
-                num = 6;
+                sourceCount = 6;
             }
             else if (item.Key == ChannelType.FxStream)
             {
-                num = 2;
+                sourceCount = 2;
             }
 
-            item.Value.sources = new AudioSource[num];
+            item.Value.sources = new AudioSource[sourceCount];
             for (int i = 0; i < item.Value.sources.Length; i++)
             {
                 item.Value.sources[i] = gameObject.AddComponent<AudioSource> ();
