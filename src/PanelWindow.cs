@@ -95,16 +95,16 @@ public class PanelWindow : MonoBehaviour
 		}
 		else {
 			// pushed it
-			Vector2 posInW = PUtils.CenterOfRectInWorld(pointed);
+			Vector2 worldPos = PUtils.CenterOfRectInWorld(pointed);
 			// Screen positions are converted to a 1136-high reference space; 568 is half of it, so
 			// the origin is measured from screen centre.
 			float scale = 1136f / Screen.height;
-			float screenWidthHdPs = (Screen.width/2) * scale;
+			float halfScreenWidth = (Screen.width/2) * scale;
 
 			// edge to origin
 			zoomInOrigin = new Vector2(
-					posInW.x*scale - screenWidthHdPs,
-					posInW.y*scale - 568f);
+					worldPos.x*scale - halfScreenWidth,
+					worldPos.y*scale - 568f);
 			if(NanoMeta.debugLogging) Debug.Log("zoomIn origin set to " + zoomInOrigin);
 		}
 
