@@ -39,8 +39,8 @@ public class MerchantItem : MonoBehaviour {
 			titleLabel.text = NanoPart.Name(merchandise.id);
 		}
 		// Part item
-    	PartIcon p = partIconCollection.Create<PartIcon>()[0];
-        p.Init(merchandise.id, false, merchandise.count, false, 2, 1);
+    	PartIcon icon = partIconCollection.Create<PartIcon>()[0];
+        icon.Init(merchandise.id, false, merchandise.count, false, 2, 1);
     }
     
     public void Init(Merchandise merchandise) {
