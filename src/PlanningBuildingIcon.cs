@@ -47,9 +47,9 @@ public class PlanningBuildingIcon : MonoBehaviour
 	{
 		master = NanoMainLoop.instance;
 
-		RectTransform rt = (RectTransform)transform;
+		RectTransform rect = (RectTransform)transform;
 		// Grid cells are turned into minimap pixels, with a 5-pixel upward offset on y.
-		rt.anchoredPosition = new Vector2(pos.x * PlanningWindow.miniMapGridSize, pos.y * PlanningWindow.miniMapGridSize + 5);
+		rect.anchoredPosition = new Vector2(pos.x * PlanningWindow.miniMapGridSize, pos.y * PlanningWindow.miniMapGridSize + 5);
 
 		bonusBuildingContent.SetActive(building != null && building.buildingType == Building.MainType.bonusBuilding);
 		turretContent.SetActive(building != null && building.buildingType == Building.MainType.lightTurret);
