@@ -3,7 +3,7 @@ using Boomlagoon.JSON;
 using UnityEngine;
 using Xunit;
 
-// J28-J30: alliances, from the alliance window (the main menu that leads there pops itself: not genuine).
+// Alliances, from the alliance window (the main menu that leads there pops itself: not genuine).
 // Each test's players share the backend stand-in's data folder; a player is started again by its number.
 public class AllianceTests : GameTest
 {

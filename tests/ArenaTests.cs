@@ -5,7 +5,7 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
-// J24-J26, the arena. Behind the genuine-app check, so each starts from the arena window. The
+// The arena. Behind the genuine-app check, so each starts from the arena window. The
 // backend offers as targets the defenses that other players saved, so a test first makes another
 // player (a start with no player id kept on the device) who sets up a defense.
 public class ArenaTests : GameTest
@@ -208,7 +208,7 @@ public class ArenaTests : GameTest
 		Assert.Equal(0, match["trophies"].GetValue<int>());
 	}
 
-	// J27: each season that ends while the arena is open, the second one in the same session too, is
+	// Each season that ends while the arena is open, the second one in the same session too, is
 	// claimed through its popup once the pool is reloaded; a new defense joins the next season.
 	[Fact]
 	public void EverySeasonThatEndsInTheSessionIsClaimed()

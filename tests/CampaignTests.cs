@@ -3,11 +3,11 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J4-J8: the campaign, from the star map through planning and the battle to its results, on maps
+// The campaign, from the star map through planning and the battle to its results, on maps
 // the tests lay out (a home and an enemy spawn point; no level layouts exist).
 public class CampaignTests : GameTest
 {
-	// J4: the star map (its main menu tile is behind the genuine-app check) shows the world the
+	// The star map (its main menu tile is behind the genuine-app check) shows the world the
 	// player has earned, unlocking it, and a map node of it loads that map for planning.
 	[Fact]
 	public void StarMapUnlocksTheNextWorldAndItsFirstMapLoadsForPlanning()
@@ -29,7 +29,7 @@ public class CampaignTests : GameTest
 		RunUntil(() => loop.map.MapLoaded() && loop.map.InPlanning());
 	}
 
-	// J4: a node past the last map won only tells so; worlds are picked by icon or by sweeping,
+	// A node past the last map won only tells so; worlds are picked by icon or by sweeping,
 	// and a locked world shows what opens it instead of its maps.
 	[Fact]
 	public void StarMapKeepsLockedMapsClosedAndSweepsBetweenWorlds()
@@ -53,7 +53,7 @@ public class CampaignTests : GameTest
 		Assert.False(MapSelection.instance.CanProceed(1));
 	}
 
-	// J5: an open titan slot in planning leads through the picker and the titan's summary to the
+	// An open titan slot in planning leads through the picker and the titan's summary to the
 	// loadout; the hack icon likewise to the hack picked.
 	[Fact]
 	public void PlanningPutsThePickedTitanAndHackIntoTheLoadout()
@@ -86,7 +86,7 @@ public class CampaignTests : GameTest
 		Assert.True(loop.popups.IsActive(PopupId.gamePlanning));
 	}
 
-	// J5: a titan that another slot already holds is only shown, not put in; and with a slot left
+	// A titan that another slot already holds is only shown, not put in; and with a slot left
 	// open the battle does not start.
 	[Fact]
 	public void PlanningNeitherTakesATitanTwiceNorDeploysWithAnOpenSlot()
@@ -110,7 +110,7 @@ public class CampaignTests : GameTest
 		Assert.Equal(energy, loop.pdata.energy);
 	}
 
-	// J6, J7: deploy starts the battle after the countdown; a titan button drops that titan where
+	// Deploy starts the battle after the countdown; a titan button drops that titan where
 	// the field is touched; once ready, its special (here the tank's EMP, through its look's
 	// animation event) is aimed the same way and freezes the enemy bots there. The battle is won
 	// when the enemy spawn point falls, and the results award the map's cash and star and open
@@ -174,7 +174,7 @@ public class CampaignTests : GameTest
 		Assert.Equal(played.no + 1, loop.map.activeMap.no);
 	}
 
-	// J6: the pause window stops the battle clock and resumes it; abort ends the battle without
+	// The pause window stops the battle clock and resumes it; abort ends the battle without
 	// results, back to the star map.
 	[Fact]
 	public void PausedBattleResumesOrIsAbortedToTheStarMap()
@@ -202,7 +202,7 @@ public class CampaignTests : GameTest
 		Assert.Equal(played.no, loop.pdata.lastOpenMapNo);
 	}
 
-	// J6: with the home nearly down the battle stops for the last chance; the nuke clears the
+	// With the home nearly down the battle stops for the last chance; the nuke clears the
 	// enemy bots, heals the home and goes on.
 	[Fact]
 	public void LastChanceNukeClearsTheEnemyBotsAndHealsTheHome()
@@ -220,7 +220,7 @@ public class CampaignTests : GameTest
 		Assert.True(loop.map.OnNukeAftermath());
 	}
 
-	// J6, J7: forfeiting the last chance loses the battle; the lose window hands on to the
+	// Forfeiting the last chance loses the battle; the lose window hands on to the
 	// results, which give no star and leave the map to win.
 	[Fact]
 	public void ForfeitedBattleIsLostAndItsResultsGiveNoStar()
@@ -244,7 +244,7 @@ public class CampaignTests : GameTest
 		Assert.True(loop.map.InPlanning());
 	}
 
-	// J8: a map won before is farmed with a ticket: the ticket is spent and the results give the
+	// A map won before is farmed with a ticket: the ticket is spent and the results give the
 	// farm's cash without a battle; without a ticket, or on a map not won, it cannot be done.
 	[Fact]
 	public void FarmTicketWinsAWonMapWithoutABattle()
@@ -273,7 +273,7 @@ public class CampaignTests : GameTest
 		Assert.Equal(energy, loop.pdata.energy);
 	}
 
-	// J6: energy and PvP energy refilled (as the HUD's updates refill them) and then left full for
+	// Energy and PvP energy refilled (as the HUD's updates refill them) and then left full for
 	// hours come back a whole period after the next spend, not at once.
 	[Fact]
 	public void EnergySpentAfterLongFullComesBackAPeriodLater()

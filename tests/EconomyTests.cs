@@ -3,7 +3,7 @@ using System.Linq;
 using Prime31;
 using Xunit;
 
-// J15-J20: the trader, its video ad, the token packs, the daily chest, the shortfall windows and the
+// The trader, its video ad, the token packs, the daily chest, the shortfall windows and the
 // coupon. They sit behind the genuine-app check, so each starts from the window its job starts from.
 public class EconomyTests : GameTest
 {
@@ -26,7 +26,7 @@ public class EconomyTests : GameTest
 		return PremiumShopWindow.instance.premiumItems.GetCollection<PremiumItem>()[i];
 	}
 
-	// J15: a new player is offered the tank's piece for cash; buying it through the summary pays it
+	// A new player is offered the tank's piece for cash; buying it through the summary pays it
 	// and, the piece being the last one missing, unlocks the tank.
 	[Fact]
 	public void BuyingATraderOfferPaysItsPriceAndGivesIt()
@@ -54,7 +54,7 @@ public class EconomyTests : GameTest
 		Assert.Equal(PopupId.titanUnlockedPopup, loop.popups.ActiveId());
 	}
 
-	// J15: the trader sells no more farm tickets to a player who holds more than the reserve.
+	// The trader sells no more farm tickets to a player who holds more than the reserve.
 	[Fact]
 	public void TheTraderSellsNoTicketsAboveTheReserve()
 	{
@@ -73,7 +73,7 @@ public class EconomyTests : GameTest
 		Assert.Equal(1, loop.pdata.merchandise[i].left);
 	}
 
-	// J15: the early restock costs the tokens its label shows and starts a new period.
+	// The early restock costs the tokens its label shows and starts a new period.
 	[Fact]
 	public void RestockingTheTraderEarlyCostsTokens()
 	{
@@ -95,7 +95,7 @@ public class EconomyTests : GameTest
 		Assert.Equal(Config.MetaBalance.shopRefreshFrequency, loop.pdata.SecondsToNextMerchandiseBatch(NanoMeta.instance.ServerTimeNow(), out due));
 	}
 
-	// J16: the blank ad plays to its end on a later frame; only then is the free metal given.
+	// The blank ad plays to its end on a later frame; only then is the free metal given.
 	[Fact]
 	public void WatchingTheVideoAdGivesTheFreeMetal()
 	{
@@ -114,7 +114,7 @@ public class EconomyTests : GameTest
 		Assert.Equal(Config.MetaBalance.videoAdsPerTrader - 1, ad.left);
 	}
 
-	// J16: the offer ends after its views; a click on the sold-out offer plays nothing.
+	// The offer ends after its views; a click on the sold-out offer plays nothing.
 	[Fact]
 	public void TheVideoOfferEndsAfterItsViews()
 	{
@@ -133,7 +133,7 @@ public class EconomyTests : GameTest
 		Assert.True(rows[0].soldOutOverlay.activeSelf);
 	}
 
-	// J17: a paid pack is checked by the backend, credited, saved, and its order consumed.
+	// A paid pack is checked by the backend, credited, saved, and its order consumed.
 	[Fact]
 	public void APaidTokenPackCreditsItsTokens()
 	{
@@ -156,7 +156,7 @@ public class EconomyTests : GameTest
 		Assert.Equal(StoreHub.State.ready, StoreHub.instance.state);
 	}
 
-	// J17: the billing stand-in answers unpaid: the purchase fails and nothing is credited.
+	// The billing stand-in answers unpaid: the purchase fails and nothing is credited.
 	[Fact]
 	public void AnUnpaidPurchaseFailsAndCreditsNothing()
 	{
@@ -174,7 +174,7 @@ public class EconomyTests : GameTest
 		Assert.Empty(StoreHub.instance.usedTransactionIds);
 	}
 
-	// J17: daily chests stack only after the player agrees; once bought, today's chest is offered.
+	// Daily chests stack only after the player agrees; once bought, today's chest is offered.
 	[Fact]
 	public void BuyingMoreDailyChestsAsksFirst()
 	{
@@ -197,7 +197,7 @@ public class EconomyTests : GameTest
 		Assert.Equal(PopupId.dailyReward, loop.popups.ActiveId());
 	}
 
-	// J18: a chest gives its tokens once per server day.
+	// A chest gives its tokens once per server day.
 	[Fact]
 	public void TheDailyChestGivesItsTokensOncePerDay()
 	{
@@ -222,7 +222,7 @@ public class EconomyTests : GameTest
 		Assert.Equal(shown, loop.popups.ActiveId());
 	}
 
-	// J19: deploying without energy offers a full refill for tokens, back on the planning window.
+	// Deploying without energy offers a full refill for tokens, back on the planning window.
 	[Fact]
 	public void OutOfEnergyARefillIsBoughtWithTokens()
 	{
@@ -243,7 +243,7 @@ public class EconomyTests : GameTest
 		Assert.Equal(PopupId.gamePlanning, loop.popups.ActiveId());
 	}
 
-	// J19: short of tokens for a PvP energy refill, the player is sent on to the token shop.
+	// Short of tokens for a PvP energy refill, the player is sent on to the token shop.
 	[Fact]
 	public void ShortOfTokensTheRefillLeadsToTheTokenShop()
 	{
@@ -264,7 +264,7 @@ public class EconomyTests : GameTest
 		Assert.Equal(PopupId.premiumShop, loop.popups.ActiveId());
 	}
 
-	// J19: short of cash at the trader, tokens make up the difference and the purchase goes on.
+	// Short of cash at the trader, tokens make up the difference and the purchase goes on.
 	[Fact]
 	public void ShortOfCashTokensCoverTheDifference()
 	{
@@ -290,7 +290,7 @@ public class EconomyTests : GameTest
 		Assert.Equal(0, offer.left);
 	}
 
-	// J20: the trader's coupon button opens the coupon window; every number is rejected after the
+	// The trader's coupon button opens the coupon window; every number is rejected after the
 	// check's wait (its prize is always 0), and nothing is given.
 	[Fact]
 	public void EveryCouponCodeIsRejected()
@@ -317,7 +317,7 @@ public class EconomyTests : GameTest
 		Assert.Equal(PopupId.shop, loop.popups.ActiveId());
 	}
 
-	// J20: a code that is no number is turned away at once.
+	// A code that is no number is turned away at once.
 	[Fact]
 	public void ACouponThatIsNoNumberIsRefusedAtOnce()
 	{

@@ -25,7 +25,7 @@ public class HostTests : GameTest
 		return printed.ToString();
 	}
 
-	// J5, J20, J4: the planning's hack slot tapped (its PointerEventData given), a code typed and sent, and the second
+	// The planning's hack slot tapped (its PointerEventData given), a code typed and sent, and the second
 	// of the star map's nodes picked, on a new player's first screens.
 	[Fact]
 	public void TapsTypingAndOneAmongSeveralReachTheGame()
@@ -41,7 +41,7 @@ public class HostTests : GameTest
 		Assert.Contains("PlanningWindow/mapName: DRILL 2", screens[3]);
 	}
 
-	// J21, J2: a development build's pause window skips the training; a titan dragged onto a
+	// A development build's pause window skips the training; a titan dragged onto a
 	// mission's first slot sets the mission up, and it starts.
 	[Fact]
 	public void DevelopmentBuildAndATitanDraggedOntoAMission()

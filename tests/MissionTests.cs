@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J31: achievements and daily missions, from the missions window (the main menu that leads there pops
+// Achievements and daily missions, from the missions window (the main menu that leads there pops
 // itself: not genuine).
 public class MissionTests : GameTest
 {
@@ -63,7 +63,7 @@ public class MissionTests : GameTest
 		Assert.True(MissionWindow.instance.dailyMissions.GetCollection<MissionRow>()[Config.MetaBalance.maxOpenDailyMissions - 1].timerContent.activeSelf);
 	}
 
-	// J31: an open win-with-hero daily keeps its hero while new dailies are drawn beside it, and is
+	// An open win-with-hero daily keeps its hero while new dailies are drawn beside it, and is
 	// not drawn a second time.
 	[Fact]
 	public void WinWithHeroDailyKeepsItsHeroAsNewOnesAreDrawn()

@@ -5,11 +5,11 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
-// J21-J23 and J27: titan missions, their loot chests, warp and the arena season's end. Behind the
+// Titan missions, their loot chests, warp and the arena season's end. Behind the
 // genuine-app check, so each starts from the window the job starts from.
 public class ModesTests : GameTest
 {
-	// J21: a mission row's setup opens the setup window; a titan placed there meets the power asked,
+	// A mission row's setup opens the setup window; a titan placed there meets the power asked,
 	// the start spends the mission's cash, and the running mission's timer is skipped for tokens.
 	[Fact]
 	public void MissionIsSetUpStartedForCashAndItsTimerSkippedForTokens()
@@ -39,7 +39,7 @@ public class ModesTests : GameTest
 		Assert.True(row.completedStateContainer.activeSelf);
 	}
 
-	// J21: a mission does not start before its titans meet the power asked, nor without the cash.
+	// A mission does not start before its titans meet the power asked, nor without the cash.
 	[Fact]
 	public void MissionStartsNeitherWithoutTitansNorWithoutCash()
 	{
@@ -61,7 +61,7 @@ public class ModesTests : GameTest
 		Assert.Equal(mission.cost - 1, loop.pdata.cash);
 	}
 
-	// J21: a running mission's timer is not skipped without the tokens it costs.
+	// A running mission's timer is not skipped without the tokens it costs.
 	[Fact]
 	public void MissionTimerIsNotSkippedWithoutTokens()
 	{
@@ -77,7 +77,7 @@ public class ModesTests : GameTest
 		Assert.True(row.mission.GetTimeLeft(NanoMeta.instance.ServerTimeNow()) > 0);
 	}
 
-	// J21: a fresh mission above the free-discard cost is replaced by a new one for a token.
+	// A fresh mission above the free-discard cost is replaced by a new one for a token.
 	[Fact]
 	public void FreshMissionIsRecreatedForAToken()
 	{
@@ -99,7 +99,7 @@ public class ModesTests : GameTest
 		Assert.True(row.freshStateContainer.activeSelf);
 	}
 
-	// J22: a completed mission's chest opens on the mission's planet; each of its shots at a target
+	// A completed mission's chest opens on the mission's planet; each of its shots at a target
 	// claims one item of the chest, and leaving closes the chest and puts a new mission in its place.
 	[Fact]
 	public void CompletedMissionsChestIsOpenedByShootingItsTargets()
@@ -132,7 +132,7 @@ public class ModesTests : GameTest
 		Assert.Equal(TitanMission.State.fresh, mission.state);
 	}
 
-	// J22: the first mission's chest forces its part in and puts its jackpot on a cash item (paid
+	// The first mission's chest forces its part in and puts its jackpot on a cash item (paid
 	// in tokens), whatever its shuffle.
 	[Fact]
 	public void FirstMissionsChestPutsItsJackpotOnCash()
@@ -146,7 +146,7 @@ public class ModesTests : GameTest
 		}
 	}
 
-	// J22: nanopaste shot from a chest is the player's: in the save, and in the part inventory, where
+	// Nanopaste shot from a chest is the player's: in the save, and in the part inventory, where
 	// a tap tells what it is; the next start's load turns it into cash.
 	[Fact]
 	public void ChestNanopasteIsSavedAndListed()
@@ -174,7 +174,7 @@ public class ModesTests : GameTest
 		Assert.Equal(cash + 50 * paste.count, loop.pdata.cash);
 	}
 
-	// J22: with the shots spent, a target offers more for tokens, and a chest left open is opened
+	// With the shots spent, a target offers more for tokens, and a chest left open is opened
 	// again from the main menu's missions tile with its picks kept.
 	[Fact]
 	public void MoreShotsAreBoughtForTokensAndAnOpenChestIsReturnedTo()
@@ -204,7 +204,7 @@ public class ModesTests : GameTest
 		Assert.Equal(LootChest.CHEST_SIZE - 4, EnginePlayer.FindActive<TitanMissionMapRoot>().Single().positions.Count(p => p.activeSelf));
 	}
 
-	// J23: the warp opens on its entry screen with full lives; its map is played in warp, where a
+	// The warp opens on its entry screen with full lives; its map is played in warp, where a
 	// win earns shards and moves the run on to a further map; closing the run pays its reward and
 	// starts the wait for the next one.
 	[Fact]
@@ -240,7 +240,7 @@ public class ModesTests : GameTest
 		Assert.Equal(Config.MetaBalance.warpClosedTime, loop.pdata.SecondsToWarpOpen(NanoMeta.instance.ServerTimeNow()));
 	}
 
-	// J23: the main menu's warp tile stays locked until the first world's last map is won, then
+	// The main menu's warp tile stays locked until the first world's last map is won, then
 	// opens the warp's entry screen.
 	[Fact]
 	public void WarpTileOpensTheWarpOnceTheFirstWorldIsWon()
@@ -261,7 +261,7 @@ public class ModesTests : GameTest
 		Assert.True(loop.pdata.WarpOpen());
 	}
 
-	// J23: a closed warp is opened before its time for tokens, as many as the wait left asks.
+	// A closed warp is opened before its time for tokens, as many as the wait left asks.
 	[Fact]
 	public void ClosedWarpIsOpenedEarlyForTokens()
 	{
@@ -281,7 +281,7 @@ public class ModesTests : GameTest
 		Assert.True(WarpEntryScreen.instance.normalContent.activeSelf);
 	}
 
-	// J27: when the arena shows after the player's season has ended, its rewards for the bracket
+	// When the arena shows after the player's season has ended, its rewards for the bracket
 	// reached are awarded and the season is marked claimed, so a later start awards nothing again.
 	[Fact]
 	public void EndedSeasonsRewardsAreAwardedOnceWhenTheArenaShows()
@@ -309,7 +309,7 @@ public class ModesTests : GameTest
 		Assert.Equal(tokens, loop.pdata.tokens);
 	}
 
-	// J27: while the season runs, the arena counts down to its end and awards nothing.
+	// While the season runs, the arena counts down to its end and awards nothing.
 	[Fact]
 	public void RunningSeasonCountsDownAndAwardsNothing()
 	{

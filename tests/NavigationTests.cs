@@ -5,8 +5,8 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// J1 the first screen's message of the day, J2 staying connected, J3 the back key and the generic
-// dialogs, J9 the tutorial and hints: the game started through host's scene builders.
+// The first screen's message of the day, staying connected, the back key and the generic
+// dialogs, the tutorial and hints: the game started through host's scene builders.
 public class NavigationTests : GameTest
 {
 	static readonly string config = Path.Combine(AppContext.BaseDirectory, "Data", "ServerConfig.json");
@@ -19,7 +19,7 @@ public class NavigationTests : GameTest
 		base.Dispose();
 	}
 
-	// J1: a player with progress gets the backend's message over the main menu, then the daily chest.
+	// A player with progress gets the backend's message over the main menu, then the daily chest.
 	[Fact]
 	public void MessageOfTheDayShowsOverTheMainMenuAndTheDailyChestAfterIt()
 	{
@@ -37,7 +37,7 @@ public class NavigationTests : GameTest
 		Assert.True(loop.popups.ActiveOnStack(PopupId.mainMenu));
 	}
 
-	// J1: a forced update stops the game at the message, with no way on, even once the genuine-app
+	// A forced update stops the game at the message, with no way on, even once the genuine-app
 	// check or the back key has closed it.
 	[Fact]
 	public void ForcedUpdateHoldsTheGameAtTheMessage()
@@ -57,7 +57,7 @@ public class NavigationTests : GameTest
 		Assert.False(loop.map.InPlanning());
 	}
 
-	// J2: a request that gets no answer waits on the connecting window, then asks to reconnect.
+	// A request that gets no answer waits on the connecting window, then asks to reconnect.
 	[Fact]
 	public void FailedRequestAsksToReconnectUntilARetryGetsThrough()
 	{
@@ -79,7 +79,7 @@ public class NavigationTests : GameTest
 		Assert.Equal(PopupId.gamePlanning, loop.popups.ActiveId());
 	}
 
-	// J2: a battle that loses the backend stops while the game waits, and goes on paused.
+	// A battle that loses the backend stops while the game waits, and goes on paused.
 	[Fact]
 	public void BattleStopsWhileTheGameWaitsForTheBackendAndGoesOnPaused()
 	{
@@ -99,7 +99,7 @@ public class NavigationTests : GameTest
 		Assert.False(loop.map.Running());
 	}
 
-	// J2: the first load waits while the backend is away, then goes on to the first screen.
+	// The first load waits while the backend is away, then goes on to the first screen.
 	[Fact]
 	public void FirstLoadWaitsForTheBackendAndGoesOnOnceItAnswers()
 	{
@@ -118,7 +118,7 @@ public class NavigationTests : GameTest
 		Assert.False(NanoMeta.instance.InOfflineMode());
 	}
 
-	// J2: a development build may leave the first load and play offline.
+	// A development build may leave the first load and play offline.
 	[Fact]
 	public void DevelopmentBuildGoesOfflineWhileTheFirstLoadWaits()
 	{
@@ -135,7 +135,7 @@ public class NavigationTests : GameTest
 		Assert.True(NanoMeta.instance.ServerTimeNow() > 0);
 	}
 
-	// J3: the back key closes the dialog on top, then goes back from the window to the main menu,
+	// The back key closes the dialog on top, then goes back from the window to the main menu,
 	// and quits the game from there.
 	[Fact]
 	public void BackKeyClosesTheDialogOnTopThenGoesBackToTheMainMenuAndQuitsThere()
@@ -156,7 +156,7 @@ public class NavigationTests : GameTest
 		Assert.True(EnginePlayer.QuitRequested);
 	}
 
-	// J1, J4: a map opened while the start's menu music still fades the last song out gets its planning
+	// A map opened while the start's menu music still fades the last song out gets its planning
 	// music, and keeps it.
 	[Fact]
 	public void PlanningMusicOfAMapOpenedRightAfterTheStartKeepsPlaying()
@@ -170,7 +170,7 @@ public class NavigationTests : GameTest
 		Assert.Contains(loop.nanoAudio.GetComponents<AudioSource>(), source => source.clip == loop.nanoAudio.music.planning && source.volume == 1f);
 	}
 
-	// J3: in a battle the back key pauses and resumes it; on the results it leads to the main menu.
+	// In a battle the back key pauses and resumes it; on the results it leads to the main menu.
 	[Fact]
 	public void BackKeyPausesAndResumesTheBattleAndLeavesTheResultsForTheMainMenu()
 	{
@@ -191,7 +191,7 @@ public class NavigationTests : GameTest
 		Assert.Equal(PopupId.mainMenu, loop.popups.ActiveId());
 	}
 
-	// J3: popups that cannot be closed are left by their own buttons only: the back key takes the
+	// Popups that cannot be closed are left by their own buttons only: the back key takes the
 	// rate prompt's "no thanks" and leaves the daily chest up.
 	[Fact]
 	public void BackKeyTakesTheWayOutThatAPopupOffersOrNone()
@@ -210,7 +210,7 @@ public class NavigationTests : GameTest
 		Assert.Equal(PopupId.dailyReward, loop.popups.ActiveId());
 	}
 
-	// J3: a confirmation runs its action once, on confirm only; it and the notices return to the
+	// A confirmation runs its action once, on confirm only; it and the notices return to the
 	// window under them.
 	[Fact]
 	public void ConfirmationRunsItsActionOnlyOnConfirmAndDialogsReturnToTheWindowUnderThem()
@@ -245,7 +245,7 @@ public class NavigationTests : GameTest
 		Assert.Equal(PopupId.settings, loop.popups.ActiveId());
 	}
 
-	// J9: the first battle's hints pause it until dismissed: the base at 2 s, and at 8 s, while the
+	// The first battle's hints pause it until dismissed: the base at 2 s, and at 8 s, while the
 	// bots still gather at home, how to move them.
 	[Fact]
 	public void FirstBattleHintsPauseItUntilDismissed()
@@ -268,7 +268,7 @@ public class NavigationTests : GameTest
 		Assert.True(loop.map.Running());
 	}
 
-	// J9: a window's hint comes after a moment, or at once on a tap on the dimmed screen; the back
+	// A window's hint comes after a moment, or at once on a tap on the dimmed screen; the back
 	// key closes a tip before the hint, and the hint before the window.
 	[Fact]
 	public void WindowHintComesAfterAMomentOrOnATapAndTheBackKeyClosesTipThenHint()
@@ -304,7 +304,7 @@ public class NavigationTests : GameTest
 		Assert.Equal(PopupId.mapSelection, loop.popups.ActiveId());
 	}
 
-	// J9: the killer's first skill point, from a chip, is spent through the hint's own button.
+	// The killer's first skill point, from a chip, is spent through the hint's own button.
 	[Fact]
 	public void KillerSkillHintSpendsTheFirstSkillPoint()
 	{
@@ -333,7 +333,7 @@ public class NavigationTests : GameTest
 		Assert.True(trainer.continueButton.gameObject.activeSelf);
 	}
 
-	// J9: deploying on the first world's last map with one titan slot only stops at a hint whose
+	// Deploying on the first world's last map with one titan slot only stops at a hint whose
 	// dismissal opens the trader.
 	[Fact]
 	public void TankHintStopsTheLastMapOfTheFirstWorldAndOpensTheTrader()

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J32-J36: Play Games, settings, name and e-mail, help, developer tools. All sit behind the
+// Play Games, settings, name and e-mail, help, developer tools. All sit behind the
 // genuine-app check (the main menu pops itself), so each starts from its own window.
 public class SettingsTests : GameTest
 {

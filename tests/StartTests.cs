@@ -1,6 +1,6 @@
 using Xunit;
 
-// J1: the game started through host's scene builders reaches the first screen NanoMainLoop.StartAfterInit picks;
+// The game started through host's scene builders reaches the first screen NanoMainLoop.StartAfterInit picks;
 // a player's save (NanoMeta against the backend stand-in) comes back whole on the next start.
 public class StartTests : GameTest
 {

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J10-J14: titans, their gear and skills, the part inventory and the team level. These windows sit
+// Titans, their gear and skills, the part inventory and the team level. These windows sit
 // behind the genuine-app check, so each test starts from the window its job starts from.
 public class TitanTests : GameTest
 {
