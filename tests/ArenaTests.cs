@@ -389,9 +389,9 @@ public class ArenaTests : GameTest
 
 	static void Place<T>(Transform field, int x, int y, Action<T> set) where T : Component
 	{
-		T c = new GameObject(typeof(T).Name).AddComponent<T>();
-		c.transform.SetParent(field);
-		c.transform.localPosition = new Vector3(x, y, 0);
-		set(c);
+		T placed = new GameObject(typeof(T).Name).AddComponent<T>();
+		placed.transform.SetParent(field);
+		placed.transform.localPosition = new Vector3(x, y, 0);
+		set(placed);
 	}
 }

@@ -189,11 +189,11 @@ public abstract class GameTest : IDisposable
 	// A building of a map's layout on square (x, y), with its cloud of bots.
 	protected static Building AddBuilding(Transform field, Building.MainType type, int x, int y, int botCloud)
 	{
-		Building b = new GameObject(type.ToString()).AddComponent<Building>();
-		b.transform.SetParent(field);
-		b.transform.localPosition = new Vector3(x, y, 0);
-		b.buildingType = type;
-		b.initialBotCloudSize = botCloud;
-		return b;
+		Building building = new GameObject(type.ToString()).AddComponent<Building>();
+		building.transform.SetParent(field);
+		building.transform.localPosition = new Vector3(x, y, 0);
+		building.buildingType = type;
+		building.initialBotCloudSize = botCloud;
+		return building;
 	}
 }
