@@ -160,12 +160,12 @@ namespace UnityEngine
 
 		internal static void Register(GameObject go) { s_Objects.Add(go); }
 
-		internal static void ComponentAdded(Component c, bool fill)
+		internal static void ComponentAdded(Component component, bool fill)
 		{
-			var mb = c as MonoBehaviour;
+			var mb = component as MonoBehaviour;
 			if (mb != null) s_Behaviours.Add(mb);
-			if (s_Building) { s_Deferred.Add(new KeyValuePair<Component, int>(c, fill ? s_Depth : -1)); return; }
-			if (fill) Fill(c, s_Depth);
+			if (s_Building) { s_Deferred.Add(new KeyValuePair<Component, int>(component, fill ? s_Depth : -1)); return; }
+			if (fill) Fill(component, s_Depth);
 			if (mb != null) Activate(mb);
 		}
 
@@ -221,15 +221,15 @@ namespace UnityEngine
 
 		static object Call(MonoBehaviour mb, Msg msg)
 		{
-			var m = Messages(mb.GetType())[(int)msg];
-			return m == null ? null : Run(mb, m);
+			var method = Messages(mb.GetType())[(int)msg];
+			return method == null ? null : Run(mb, method);
 		}
 
-		static object Run(MonoBehaviour mb, MethodInfo m)
+		static object Run(MonoBehaviour mb, MethodInfo method)
 		{
 			try
 			{
-				return m.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, null, null);
+				return method.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, null, null);
 			}
 			catch (Exception e)
 			{
@@ -252,8 +252,8 @@ namespace UnityEngine
 		{
 			for (var t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
 			{
-				var m = t.GetMethod(name, Declared, null, Type.EmptyTypes, null);
-				if (m != null) return m;
+				var method = t.GetMethod(name, Declared, null, Type.EmptyTypes, null);
+				if (method != null) return method;
 			}
 			return null;
 		}
@@ -276,10 +276,10 @@ namespace UnityEngine
 				if (inv.owner.m_Destroyed) continue;
 				var type = inv.owner.GetType();
 				string key = type.FullName + "." + inv.method;
-				MethodInfo m;
-				if (!s_Invokables.TryGetValue(key, out m)) s_Invokables[key] = m = FindMethod(type, inv.method);
-				if (m == null) Debug.LogError("Trying to Invoke method: " + key + " couldn't be called.");
-				else Run(inv.owner, m);
+				MethodInfo method;
+				if (!s_Invokables.TryGetValue(key, out method)) s_Invokables[key] = method = FindMethod(type, inv.method);
+				if (method == null) Debug.LogError("Trying to Invoke method: " + key + " couldn't be called.");
+				else Run(inv.owner, method);
 			}
 		}
 
@@ -324,17 +324,17 @@ namespace UnityEngine
 			while (!co.m_Done)
 			{
 				if (co.m_Stack.Count == 0) { co.m_Done = true; break; }
-				var e = co.m_Stack.Peek();
+				var routine = co.m_Stack.Peek();
 				bool more;
-				try { more = e.MoveNext(); }
+				try { more = routine.MoveNext(); }
 				catch (Exception ex) { Debug.LogError(ex); co.m_Done = true; break; }
 				if (co.m_Done) break;
 				if (!more) { co.m_Stack.Pop(); continue; }
-				object y = e.Current;
+				object yielded = routine.Current;
 				co.m_Frame = s_FrameCount;
-				if (y is IEnumerator) { co.m_Stack.Push((IEnumerator)y); continue; }
-				if (y is WaitForSeconds) co.m_WaitUntil = Time.s_Time + ((WaitForSeconds)y).m_Seconds;
-				else if (y is Coroutine) co.m_WaitFor = (Coroutine)y;
+				if (yielded is IEnumerator) { co.m_Stack.Push((IEnumerator)yielded); continue; }
+				if (yielded is WaitForSeconds) co.m_WaitUntil = Time.s_Time + ((WaitForSeconds)yielded).m_Seconds;
+				else if (yielded is Coroutine) co.m_WaitFor = (Coroutine)yielded;
 				break;
 			}
 		}
@@ -364,7 +364,7 @@ namespace UnityEngine
 		{
 			if (obj.m_Destroyed) return;
 			var go = obj as GameObject;
-			var c = obj as Component;
+			var component = obj as Component;
 			if (go != null)
 			{
 				var tree = new List<GameObject>();
@@ -379,16 +379,16 @@ namespace UnityEngine
 					foreach (var comp in g.m_Components) comp.m_Destroyed = true;
 				}
 			}
-			else if (c != null)
+			else if (component != null)
 			{
-				var mb = c as MonoBehaviour;
+				var mb = component as MonoBehaviour;
 				if (mb != null)
 				{
 					Disable(mb);
 					if (mb.m_Awoken) Call(mb, Msg.OnDestroy);
 				}
-				c.m_Destroyed = true;
-				c.m_GameObject.m_Components.Remove(c);
+				component.m_Destroyed = true;
+				component.m_GameObject.m_Components.Remove(component);
 			}
 			else obj.m_Destroyed = true;
 		}
@@ -414,9 +414,9 @@ namespace UnityEngine
 		{
 			var go = target as GameObject ?? (target is Component ? ((Component)target).gameObject : null);
 			if (go == null) return;
-			var t = go.transform;
-			while ((object)t.m_Parent != null) t = t.m_Parent;
-			t.m_GameObject.m_Kept = true;
+			var root = go.transform;
+			while ((object)root.m_Parent != null) root = root.m_Parent;
+			root.m_GameObject.m_Kept = true;
 		}
 
 		static void ProcessLoad()
@@ -447,12 +447,12 @@ namespace UnityEngine
 
 		// ---- placeholder fill ----
 
-		static bool IsEngineType(Type t) { return t.Namespace != null && t.Namespace.StartsWith("UnityEngine", StringComparison.Ordinal); }
+		static bool IsEngineType(Type type) { return type.Namespace != null && type.Namespace.StartsWith("UnityEngine", StringComparison.Ordinal); }
 
-		static bool IsSerializableClass(Type t)
+		static bool IsSerializableClass(Type type)
 		{
-			return t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && !typeof(Delegate).IsAssignableFrom(t) && !typeof(Object).IsAssignableFrom(t)
-				&& t.Namespace != "System" && !(t.Namespace ?? "").StartsWith("System.", StringComparison.Ordinal) && !IsEngineType(t);
+			return type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && !type.IsAbstract && !typeof(Delegate).IsAssignableFrom(type) && !typeof(Object).IsAssignableFrom(type)
+				&& type.Namespace != "System" && !(type.Namespace ?? "").StartsWith("System.", StringComparison.Ordinal) && !IsEngineType(type);
 		}
 
 		static IEnumerable<FieldInfo> SerializedFields(Type type)
@@ -462,9 +462,9 @@ namespace UnityEngine
 					if (f.IsPublic && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false)) yield return f;
 		}
 
-		static void Fill(Component c, int depth)
+		static void Fill(Component component, int depth)
 		{
-			if (depth < FillDepth) FillFields(c, c, depth, 0);
+			if (depth < FillDepth) FillFields(component, component, depth, 0);
 		}
 
 		static void FillFields(object target, Component owner, int depth, int nesting)
@@ -502,9 +502,9 @@ namespace UnityEngine
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
 			if (IsSerializableClass(type) && nesting < 5 && type.GetConstructor(Type.EmptyTypes) != null)
 			{
-				object o = Activator.CreateInstance(type);
-				FillFields(o, owner, depth, nesting + 1);
-				return o;
+				object instance = Activator.CreateInstance(type);
+				FillFields(instance, owner, depth, nesting + 1);
+				return instance;
 			}
 			return null;
 		}
@@ -547,10 +547,10 @@ namespace UnityEngine
 			foreach (var c in src.m_Components)
 			{
 				if (c.m_Destroyed || c is Transform) continue;
-				var nc = (Component)Activator.CreateInstance(c.GetType(), true);
-				nc.m_GameObject = go;
-				go.m_Components.Add(nc);
-				map[c] = nc;
+				var copy = (Component)Activator.CreateInstance(c.GetType(), true);
+				copy.m_GameObject = go;
+				go.m_Components.Add(copy);
+				map[c] = copy;
 			}
 			foreach (var child in src.transform.m_Children) CopyTree(child.m_GameObject, go.transform, map);
 			return go;

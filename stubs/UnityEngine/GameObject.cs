@@ -56,11 +56,11 @@ namespace UnityEngine
 		{
 			foreach (RequireComponentAttribute req in componentType.GetCustomAttributes(typeof(RequireComponentAttribute), true))
 				if (req.m_Type0 != null && GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
-			var c = (Component)Activator.CreateInstance(componentType, true);
-			c.m_GameObject = this;
-			m_Components.Add(c);
-			Engine.ComponentAdded(c, true);
-			return c;
+			var component = (Component)Activator.CreateInstance(componentType, true);
+			component.m_GameObject = this;
+			m_Components.Add(component);
+			Engine.ComponentAdded(component, true);
+			return component;
 		}
 
 		internal Component GetComponent(Type type)
@@ -72,8 +72,8 @@ namespace UnityEngine
 
 		public T GetComponent<T>()
 		{
-			object c = GetComponent(typeof(T));
-			return c == null ? default(T) : (T)c;
+			object component = GetComponent(typeof(T));
+			return component == null ? default(T) : (T)component;
 		}
 
 		public T[] GetComponents<T>()
