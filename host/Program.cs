@@ -192,8 +192,8 @@ public static class Program
 			return null;
 		object[] values = new object[parameters.Length];
 		for (int i = 0, a = 0; i < parameters.Length; i++) {
-			Type t = parameters[i].ParameterType;
-			if (t == typeof(PointerEventData)) {
+			Type type = parameters[i].ParameterType;
+			if (type == typeof(PointerEventData)) {
 				values[i] = new PointerEventData();
 				continue;
 			}
@@ -202,15 +202,15 @@ public static class Program
 				continue;
 			}
 			string arg = args[a++];
-			if (t == typeof(string))
+			if (type == typeof(string))
 				values[i] = arg;
-			else if (t == typeof(int) && int.TryParse(arg, NumberStyles.Integer, CultureInfo.InvariantCulture, out int n))
+			else if (type == typeof(int) && int.TryParse(arg, NumberStyles.Integer, CultureInfo.InvariantCulture, out int n))
 				values[i] = n;
-			else if (t == typeof(float) && float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out float f))
+			else if (type == typeof(float) && float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out float f))
 				values[i] = f;
-			else if (t == typeof(bool) && bool.TryParse(arg, out bool b))
+			else if (type == typeof(bool) && bool.TryParse(arg, out bool b))
 				values[i] = b;
-			else if (t.IsEnum && Enum.TryParse(t, arg, out object e))
+			else if (type.IsEnum && Enum.TryParse(type, arg, out object e))
 				values[i] = e;
 			else
 				return null;
