@@ -188,11 +188,11 @@ namespace NanoServer
 		/// <summary>What other players see of one player.</summary>
 		static JsonObject SubState(JsonObject players, string pid)
 		{
-			JsonNode p = players[pid];
-			JsonNode stats = p != null ? p["stats"] : null;
+			JsonNode player = players[pid];
+			JsonNode stats = player != null ? player["stats"] : null;
 			return new JsonObject {
 				["playerId"] = pid,
-				["playerAlias"] = Str(p, "alias"),
+				["playerAlias"] = Str(player, "alias"),
 				["lastOpenMapNo"] = Int(stats, "lastOpenMapNo"),
 				["totalStars"] = Int(stats, "totalStars"),
 				["teamLevel"] = Int(stats, "teamLevel"),
@@ -294,8 +294,8 @@ namespace NanoServer
 
 		static string Str(JsonNode obj, string key)
 		{
-			JsonNode v = obj != null ? obj[key] : null;
-			return v != null && v.GetValueKind() == JsonValueKind.String ? v.GetValue<string>() : string.Empty;
+			JsonNode node = obj != null ? obj[key] : null;
+			return node != null && node.GetValueKind() == JsonValueKind.String ? node.GetValue<string>() : string.Empty;
 		}
 
 		static int Int(JsonNode obj, string key)
@@ -303,17 +303,17 @@ namespace NanoServer
 			return Num(obj != null ? obj[key] : null);
 		}
 
-		static int Num(JsonNode v)
+		static int Num(JsonNode node)
 		{
-			if (v == null || v.GetValueKind() != JsonValueKind.Number)
+			if (node == null || node.GetValueKind() != JsonValueKind.Number)
 				return 0;
-			return (int)double.Parse(v.ToJsonString(), CultureInfo.InvariantCulture);
+			return (int)double.Parse(node.ToJsonString(), CultureInfo.InvariantCulture);
 		}
 
 		static bool Bool(JsonNode obj, string key)
 		{
-			JsonNode v = obj != null ? obj[key] : null;
-			return v != null && v.GetValueKind() == JsonValueKind.True;
+			JsonNode node = obj != null ? obj[key] : null;
+			return node != null && node.GetValueKind() == JsonValueKind.True;
 		}
 		#endregion
 	}

@@ -27,8 +27,8 @@ namespace NanoServer
 				if (gid.Length == 0)
 					return new JsonObject();
 			}
-			JsonObject g = Read("guilds")[gid] as JsonObject;
-			return g == null ? Fail(600) : new JsonObject { ["guild"] = Detail(g, players) };
+			JsonObject guild = Read("guilds")[gid] as JsonObject;
+			return guild == null ? Fail(600) : new JsonObject { ["guild"] = Detail(guild, players) };
 		}
 
 		static JsonObject GuildCreate(JsonObject a, JsonObject players, string pid, JsonObject me)
@@ -38,58 +38,58 @@ namespace NanoServer
 			if (Str(me, "guildId").Length > 0 || !NameFree(guilds, name))
 				return Fail(610);
 			string gid = Guid.NewGuid().ToString("N");
-			var g = new JsonObject {
+			var guild = new JsonObject {
 				["id"] = gid, ["name"] = name, ["description"] = Str(a, "description"), ["language"] = string.Empty,
 				["status"] = 0, ["minLevel"] = Math.Max(1, Int(a, "minLevel")), ["points"] = 0,
 				["members"] = new JsonArray(), ["logs"] = new JsonArray()
 			};
-			guilds[gid] = g;
-			return Enter(guilds, g, players, pid, me, 2);
+			guilds[gid] = guild;
+			return Enter(guilds, guild, players, pid, me, 2);
 		}
 
 		static JsonObject GuildJoin(JsonObject a, JsonObject players, string pid, JsonObject me)
 		{
-			JsonObject g = Read("guilds")[Str(a, "guildId")] as JsonObject;
-			if (g == null)
+			JsonObject guild = Read("guilds")[Str(a, "guildId")] as JsonObject;
+			if (guild == null)
 				return Fail(600);
-			if (Str(me, "guildId") == Str(g, "id"))
+			if (Str(me, "guildId") == Str(guild, "id"))
 				return Fail(610);
-			if (g["members"].AsArray().Count >= Int(ServerConfig()["guildConfig"], "guildMaxMembers"))
+			if (guild["members"].AsArray().Count >= Int(ServerConfig()["guildConfig"], "guildMaxMembers"))
 				return Fail(640);
-			if (TeamLevel(me) < Int(g, "minLevel"))
+			if (TeamLevel(me) < Int(guild, "minLevel"))
 				return Fail(650);
 			// A player in another alliance leaves it (the game has asked to).
 			if (Str(me, "guildId").Length > 0)
 				GuildLeave(players, pid, me);
 			JsonObject guilds = Read("guilds");
-			return Enter(guilds, guilds[Str(g, "id")].AsObject(), players, pid, me, 0);
+			return Enter(guilds, guilds[Str(guild, "id")].AsObject(), players, pid, me, 0);
 		}
 
-		static JsonObject Enter(JsonObject guilds, JsonObject g, JsonObject players, string pid, JsonObject me, int rank)
+		static JsonObject Enter(JsonObject guilds, JsonObject guild, JsonObject players, string pid, JsonObject me, int rank)
 		{
-			g["members"].AsArray().Add(new JsonObject {
+			guild["members"].AsArray().Add(new JsonObject {
 				["playerId"] = pid, ["rank"] = rank, ["joinedAt"] = Now(), ["lastPoints"] = 0, ["totalPoints"] = 0, ["currentPoints"] = 0
 			});
-			me["guildId"] = Str(g, "id");
+			me["guildId"] = Str(guild, "id");
 			me.Remove("kickedFrom");
-			Log(g, Joined, players, pid, null, string.Empty);
+			Log(guild, Joined, players, pid, null, string.Empty);
 			Write("guilds", guilds);
 			Write("players", players);
-			return new JsonObject { ["guild"] = Detail(g, players) };
+			return new JsonObject { ["guild"] = Detail(guild, players) };
 		}
 
 		static JsonObject GuildEdit(JsonObject a, JsonObject players, string pid, JsonObject me)
 		{
 			JsonObject guilds = Read("guilds");
-			JsonObject g = guilds[Str(me, "guildId")] as JsonObject;
-			if (g == null)
+			JsonObject guild = guilds[Str(me, "guildId")] as JsonObject;
+			if (guild == null)
 				return Fail(600);
-			if (Int(Member(g, pid), "rank") != 2)
+			if (Int(Member(guild, pid), "rank") != 2)
 				return Fail(630);
-			g["description"] = Str(a, "description");
-			g["minLevel"] = Math.Max(1, Int(a, "minLevel"));
+			guild["description"] = Str(a, "description");
+			guild["minLevel"] = Math.Max(1, Int(a, "minLevel"));
 			Write("guilds", guilds);
-			return new JsonObject { ["guild"] = Detail(g, players) };
+			return new JsonObject { ["guild"] = Detail(guild, players) };
 		}
 
 		static bool NameFree(JsonObject guilds, string name)
@@ -119,15 +119,15 @@ namespace NanoServer
 		{
 			JsonObject guilds = Read("guilds");
 			string gid = Str(me, "guildId");
-			JsonObject g = guilds[gid] as JsonObject;
+			JsonObject guild = guilds[gid] as JsonObject;
 			me.Remove("guildId");
-			if (g == null) {
+			if (guild == null) {
 				Write("players", players);
 				return Ok();
 			}
-			JsonArray members = g["members"].AsArray();
-			members.Remove(Member(g, pid));
-			Log(g, Left, players, pid, null, string.Empty);
+			JsonArray members = guild["members"].AsArray();
+			members.Remove(Member(guild, pid));
+			Log(guild, Left, players, pid, null, string.Empty);
 			if (members.Count == 0) {
 				guilds.Remove(gid);
 			} else if (!members.Any(m => Int(m, "rank") == 2)) {
@@ -144,10 +144,10 @@ namespace NanoServer
 		static JsonObject GuildMember(JsonObject a, JsonObject players, string pid, JsonObject me)
 		{
 			JsonObject guilds = Read("guilds");
-			JsonObject g = guilds[Str(me, "guildId")] as JsonObject;
+			JsonObject guild = guilds[Str(me, "guildId")] as JsonObject;
 			string sid = Str(a, "subjectId");
-			JsonNode actor = g != null ? Member(g, pid) : null;
-			JsonNode subject = g != null && sid != pid ? Member(g, sid) : null;
+			JsonNode actor = guild != null ? Member(guild, pid) : null;
+			JsonNode subject = guild != null && sid != pid ? Member(guild, sid) : null;
 			if (subject == null)
 				return Fail(600);
 			int actorRank = Int(actor, "rank");
@@ -156,11 +156,11 @@ namespace NanoServer
 			case "kick":
 				if (actorRank <= subjectRank)
 					return Fail(630);
-				g["members"].AsArray().Remove(subject);
+				guild["members"].AsArray().Remove(subject);
 				JsonObject kicked = players[sid].AsObject();
 				kicked.Remove("guildId");
-				kicked["kickedFrom"] = Str(g, "id");
-				Log(g, Kicked, players, pid, sid, string.Empty);
+				kicked["kickedFrom"] = Str(guild, "id");
+				Log(guild, Kicked, players, pid, sid, string.Empty);
 				break;
 			case "promote":
 				if (actorRank != 2 || subjectRank >= 2)
@@ -168,7 +168,7 @@ namespace NanoServer
 				subject["rank"] = subjectRank + 1;
 				if (subjectRank + 1 == 2)
 					actor["rank"] = 1;
-				Log(g, subjectRank + 1 == 2 ? MadeLeader : Promoted, players, pid, sid, string.Empty);
+				Log(guild, subjectRank + 1 == 2 ? MadeLeader : Promoted, players, pid, sid, string.Empty);
 				break;
 			case "demote":
 				if (actorRank != 2 || subjectRank == 0)
@@ -187,12 +187,12 @@ namespace NanoServer
 		static JsonObject GuildDonate(JsonObject a, JsonObject players, string pid, JsonObject me)
 		{
 			JsonObject guilds = Read("guilds");
-			JsonObject g = guilds[Str(me, "guildId")] as JsonObject;
-			if (g == null)
+			JsonObject guild = guilds[Str(me, "guildId")] as JsonObject;
+			if (guild == null)
 				return Fail(600);
-			Log(g, Donated, players, pid, null, Int(a, "partNo") + ":" + Int(a, "amount"));
+			Log(guild, Donated, players, pid, null, Int(a, "partNo") + ":" + Int(a, "amount"));
 			Write("guilds", guilds);
-			return new JsonObject { ["guild"] = Detail(g, players) };
+			return new JsonObject { ["guild"] = Detail(guild, players) };
 		}
 
 		static JsonObject GuildLeaderboard(JsonObject a, JsonObject players, JsonObject me)
@@ -208,19 +208,19 @@ namespace NanoServer
 		static void AddGuildPoints(JsonObject players, string pid, JsonObject me, int points)
 		{
 			JsonObject guilds = Read("guilds");
-			JsonObject g = guilds[Str(me, "guildId")] as JsonObject;
-			if (g == null || points <= 0)
+			JsonObject guild = guilds[Str(me, "guildId")] as JsonObject;
+			if (guild == null || points <= 0)
 				return;
-			JsonNode member = Member(g, pid);
+			JsonNode member = Member(guild, pid);
 			member["lastPoints"] = points;
 			member["currentPoints"] = Int(member, "currentPoints") + points;
 			member["totalPoints"] = Int(member, "totalPoints") + points;
-			int level = Level(g);
-			g["points"] = Int(g, "points") + points;
-			Log(g, ArenaPoints, players, pid, null, points.ToString());
-			int reached = Level(g);
+			int level = Level(guild);
+			guild["points"] = Int(guild, "points") + points;
+			Log(guild, ArenaPoints, players, pid, null, points.ToString());
+			int reached = Level(guild);
 			if (reached > level)
-				Log(g, LevelUp, players, null, null, reached.ToString());
+				Log(guild, LevelUp, players, null, null, reached.ToString());
 			Write("guilds", guilds);
 		}
 
@@ -230,14 +230,14 @@ namespace NanoServer
 			return Math.Max(1, Int(me["stats"], "teamLevel"));
 		}
 
-		static JsonNode Member(JsonObject g, string pid)
+		static JsonNode Member(JsonObject guild, string pid)
 		{
-			return g["members"].AsArray().FirstOrDefault(m => Str(m, "playerId") == pid);
+			return guild["members"].AsArray().FirstOrDefault(m => Str(m, "playerId") == pid);
 		}
 
-		static void Log(JsonObject g, int action, JsonObject players, string actorId, string subjectId, string message)
+		static void Log(JsonObject guild, int action, JsonObject players, string actorId, string subjectId, string message)
 		{
-			JsonArray logs = g["logs"].AsArray();
+			JsonArray logs = guild["logs"].AsArray();
 			logs.Add(new JsonObject {
 				["id"] = Guid.NewGuid().ToString("N"), ["action"] = action,
 				["actorId"] = actorId ?? string.Empty, ["actorName"] = Str(actorId != null ? players[actorId] : null, "alias"),
@@ -249,20 +249,20 @@ namespace NanoServer
 		}
 
 		/// <summary>The level whose point limit (config guildLevels) the alliance has reached; 1 at least.</summary>
-		static int Level(JsonObject g)
+		static int Level(JsonObject guild)
 		{
 			JsonArray limits = ServerConfig()["guildConfig"]["guildLevels"].AsArray();
 			int level = 1;
 			for (int i = 1; i < limits.Count; i++) {
-				if (Int(g, "points") >= Num(limits[i]))
+				if (Int(guild, "points") >= Num(limits[i]))
 					level = i;
 			}
 			return level;
 		}
 
-		static int Trophies(JsonObject g, JsonObject players)
+		static int Trophies(JsonObject guild, JsonObject players)
 		{
-			return g["members"].AsArray().Sum(m => Int(players[Str(m, "playerId")]?["stats"], "pvpTrophies"));
+			return guild["members"].AsArray().Sum(m => Int(players[Str(m, "playerId")]?["stats"], "pvpTrophies"));
 		}
 
 		static List<JsonObject> Ranked(JsonObject guilds, JsonObject players)
@@ -271,26 +271,26 @@ namespace NanoServer
 				.ThenByDescending(g => Trophies(g, players)).ToList();
 		}
 
-		static JsonObject Summary(JsonObject g, JsonObject players, int rank)
+		static JsonObject Summary(JsonObject guild, JsonObject players, int rank)
 		{
 			return new JsonObject {
-				["id"] = Str(g, "id"), ["name"] = Str(g, "name"), ["level"] = Level(g), ["trophies"] = Trophies(g, players),
-				["minLevel"] = Int(g, "minLevel"), ["membersSize"] = g["members"].AsArray().Count, ["rank"] = rank
+				["id"] = Str(guild, "id"), ["name"] = Str(guild, "name"), ["level"] = Level(guild), ["trophies"] = Trophies(guild, players),
+				["minLevel"] = Int(guild, "minLevel"), ["membersSize"] = guild["members"].AsArray().Count, ["rank"] = rank
 			};
 		}
 
-		static JsonObject Detail(JsonObject g, JsonObject players)
+		static JsonObject Detail(JsonObject guild, JsonObject players)
 		{
 			var subStates = new JsonArray();
-			foreach (JsonNode m in g["members"].AsArray())
+			foreach (JsonNode m in guild["members"].AsArray())
 				subStates.Add(SubState(players, Str(m, "playerId")));
 			return new JsonObject {
-				["id"] = Str(g, "id"), ["name"] = Str(g, "name"), ["level"] = Level(g), ["trophies"] = Trophies(g, players),
-				["description"] = Str(g, "description"), ["points"] = Int(g, "points"),
-				["guildRequirements"] = new JsonObject { ["minLevel"] = Int(g, "minLevel"), ["status"] = Int(g, "status"), ["language"] = Str(g, "language") },
+				["id"] = Str(guild, "id"), ["name"] = Str(guild, "name"), ["level"] = Level(guild), ["trophies"] = Trophies(guild, players),
+				["description"] = Str(guild, "description"), ["points"] = Int(guild, "points"),
+				["guildRequirements"] = new JsonObject { ["minLevel"] = Int(guild, "minLevel"), ["status"] = Int(guild, "status"), ["language"] = Str(guild, "language") },
 				["subStates"] = subStates,
-				["members"] = g["members"].DeepClone(),
-				["guildLogs"] = g["logs"].DeepClone()
+				["members"] = guild["members"].DeepClone(),
+				["guildLogs"] = guild["logs"].DeepClone()
 			};
 		}
 	}
