@@ -87,8 +87,8 @@ public class LSTests : IDisposable
 		}
 		foreach (MetaMission mission in MetaMission.dailyMissions)
 			Resolved(mission.Name());
-		foreach (Achievement a in Achievement.achievements)
-			Resolved(a.Description());
+		foreach (Achievement achievement in Achievement.achievements)
+			Resolved(achievement.Description());
 		foreach (TrainerOverlay.Id id in Enum.GetValues(typeof(TrainerOverlay.Id)))
 			Assert.True(id == TrainerOverlay.Id.none || LS.HasKey("trainer." + id), id.ToString());
 		Assert.Equal("Planet 7", new NanoWorld(7, "nowhere").Name());
