@@ -31,7 +31,7 @@ public class PlayerDetailsPopup : PanelWindow
 		this.allianceNameLabel.text = ((alliance == null) ? string.Empty : alliance.name);
 		this.playerLevelCollection.GetFirstObject<PlayerLevelBadge>().ShowLevel(this.player.teamLevel);
 		// True when the shown player is the local player, which gates the Leave button.
-		bool flag = plr == null || plr.pid == this.master.meta.playerId;
+		bool isSelf = plr == null || plr.pid == this.master.meta.playerId;
 		this.pvpRankContainer.SetActive(!hideRank);
 		if (!hideRank)
 		{
@@ -40,7 +40,7 @@ public class PlayerDetailsPopup : PanelWindow
 			this.rankImage.InitAsRankIcon(Mathf.Clamp(this.player.pvpRank, 1, Config.Multiplayer.pvpMaxRank));
 		}
 		this.pvpTrophiesLabel.text = plr.pvpTrophies.ToString();
-		bool flag2 = alliance != null && alliance.IsMine();
+		bool isMyAlliance = alliance != null && alliance.IsMine();
 		// The role label needs alliance details; without them the rank key would be built for an
 		// unknown role.
 		this.roleLabel.gameObject.SetActive(alliance != null && alliance.hasDetails);
@@ -50,9 +50,9 @@ public class PlayerDetailsPopup : PanelWindow
 			// localization entry.
 			this.roleLabel.text = LS.Get("w.alliance.text.rank_" + plr.allianceRank);
 		}
-		this.allianceDataContainer.SetActive(flag2);
-		this.buttonsContainer.SetActive(flag2);
-		if (flag2)
+		this.allianceDataContainer.SetActive(isMyAlliance);
+		this.buttonsContainer.SetActive(isMyAlliance);
+		if (isMyAlliance)
 		{
 			this.alliancePointsCurrentLabel.text = plr.currentPoints.ToString();
 			this.alliancePointsTotalLabel.text = plr.totalPoints.ToString();
@@ -64,7 +64,7 @@ public class PlayerDetailsPopup : PanelWindow
 			this.demotePlayerContainer.SetActive(Alliance.my.CanDemote(this.player));
 			// Set only inside the own-alliance branch; otherwise the whole buttons container is
 			// hidden anyway.
-			this.leaveContainer.SetActive(flag);
+			this.leaveContainer.SetActive(isSelf);
 		}
 	}
 
