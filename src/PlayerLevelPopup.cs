@@ -18,32 +18,32 @@ public class PlayerLevelPopup : PanelWindow
 
 	private void Fill()
 	{
-		int num = this.master.pdata.PlayerLevel();
+		int level = this.master.pdata.PlayerLevel();
 		// True when a level was reached but its reward is not yet granted; this picks which layout
 		// is shown.
 		this.reward = this.master.pdata.NeedPlayerLevelCatchup();
 		this.timeOpened = this.master.meta.ServerTimeNow();
-		this.playerLevelCollection.GetFirstObject<PlayerLevelBadge>().ShowLevel(num);
+		this.playerLevelCollection.GetFirstObject<PlayerLevelBadge>().ShowLevel(level);
 		this.newLevelIndicator.SetActive(this.reward);
 		this.oldLevelContent.SetActive(!this.reward);
-		int num2 = num;
+		int hpLevel = level;
 		if (this.reward)
 		{
-			this.newLevelTokenRewardLabel.text = Config.MetaBalance.TokensFromNewLevel(num).ToString();
+			this.newLevelTokenRewardLabel.text = Config.MetaBalance.TokensFromNewLevel(level).ToString();
 			// With a pending reward, the HP shown first is the previous level's, and the gain is
 			// shown separately.
-			num2--;
-			this.homeSpawnNewLevelExtraHpLabel.text = string.Format("+ {0}", Config.Map.PlayerSpawnHp(num) - Config.Map.PlayerSpawnHp(num2));
+			hpLevel--;
+			this.homeSpawnNewLevelExtraHpLabel.text = string.Format("+ {0}", Config.Map.PlayerSpawnHp(level) - Config.Map.PlayerSpawnHp(hpLevel));
 		}
 		else
 		{
-			int num3 = Config.MetaBalance.XpToNextLevel(num);
-			this.xpNeedLabel.text = LS.Format("w.playerlevel.text.need_X_of_Y", this.master.pdata.playerXp, num3);
+			int xpNeeded = Config.MetaBalance.XpToNextLevel(level);
+			this.xpNeedLabel.text = LS.Format("w.playerlevel.text.need_X_of_Y", this.master.pdata.playerXp, xpNeeded);
 			// Fill fraction is current XP over XP needed, e.g. 150 of 600 gives 0.25.
-			this.xpBarNeed.fillAmount = (float)this.master.pdata.playerXp / (float)num3;
+			this.xpBarNeed.fillAmount = (float)this.master.pdata.playerXp / (float)xpNeeded;
 			this.homeSpawnNewLevelExtraHpLabel.text = string.Empty;
 		}
-		this.homeSpawnHpLabel.text = Config.Map.PlayerSpawnHp(num2).ToString();
+		this.homeSpawnHpLabel.text = Config.Map.PlayerSpawnHp(hpLevel).ToString();
 		this.homeSpawnHpLabel.transform.localScale = Vector3.one;
 	}
 
