@@ -24,9 +24,9 @@ public class PopupManager : MonoBehaviour
 
 	public void Init()
 	{
-		// Indexed by the integer PopupId value; an id of 63 or above would fall outside this
+		// Indexed by the integer PopupId value; an id of lastNotInUse or above would fall outside this
 		// array.
-		windows = new PanelWindow[63];
+		windows = new PanelWindow[(int)PopupId.lastNotInUse];
 		previous = new List<PanelWindow>();
 
 		foreach(Transform ch in transform) 
@@ -71,7 +71,7 @@ public class PopupManager : MonoBehaviour
 		if(NanoMeta.debugLogging) Debug.Log("...Show popup " + id + ", with previous " + (orig != null ? orig.id.ToString() : "<none>"));
 		// Starts at 1, skipping index 0; showing an id with no registered window would fail on the
 		// null entry.
-		for(int i=1; i < 63; i++) 
+		for(int i=1; i < (int)PopupId.lastNotInUse; i++) 
 		{
 			if(i == (int)id) {
 				activePopup = windows[i];
