@@ -64,7 +64,7 @@ public class PremiumItem : MonoBehaviour {
 
     public void Clicked() {
         // If this call isn't active, ignore it: this a safe guard againt pressing the purchase button
-        // multiple times before all switches in the Iagp interface properly update.
+        // multiple times before all switches in the IAP interface properly update.
         if (!NanoMainLoop.instance.popups.IsActive(PopupId.premiumShop)) return;
         
         // Has the player already have a daily mine active? If so, give them a confirmation prompt because this purchase
