@@ -47,20 +47,20 @@ public class PremiumShopWindow : PanelWindow
 		this.cannotUseOverlay.SetActive(StoreHub.instance.CannotShop());
 		this.purchaseDoneOverlay.SetActive(this.oldState == StoreHub.State.donePurchase);
 		this.purchaseFailedOverlay.SetActive(this.oldState == StoreHub.State.failedPurchase);
-		bool active = StoreHub.instance.CanListProducts();
-		this.premiumItems.gameObject.SetActive(active);
-		if (active)
+		bool canList = StoreHub.instance.CanListProducts();
+		this.premiumItems.gameObject.SetActive(canList);
+		if (canList)
 		{
 			// The item count must equal the number of active definitions; the loop fills them in
 			// definition order, skipping inactive ones.
-			PremiumItem[] array = this.premiumItems.Create<PremiumItem>(StoreHub.instance.activeProducts, false);
-			int num = 0;
+			PremiumItem[] items = this.premiumItems.Create<PremiumItem>(StoreHub.instance.activeProducts, false);
+			int itemIndex = 0;
 			for (int i = 0; i < StoreHub.instance.definedProducts.Count; i++)
 			{
 				ProductDefinition productDefinition = StoreHub.instance.definedProducts[i];
 				if (productDefinition.active)
 				{
-					array[num++].Init(productDefinition);
+					items[itemIndex++].Init(productDefinition);
 				}
 			}
 		}
