@@ -16,9 +16,9 @@ public class PvpSeasonEndPopup : PanelWindow
 		// "1/50".
 		this.finalRankLabel.text = string.Format("{0}/{1}", this.master.pvp.playerPosition + 1, this.master.pvp.poolSize);
 		int playerBracket = this.master.pvp.playerBracket;
-		int num = Config.Multiplayer.SeasonTokenReward(playerBracket, this.master.pdata.pvpRank);
-		int num2 = Config.Multiplayer.SeasonCashReward(playerBracket, this.master.pdata.pvpRank);
-		int num3 = this.master.alliances.AlliancePointsFromBracket(playerBracket, this.master.pdata.pvpRank);
+		int tokens = Config.Multiplayer.SeasonTokenReward(playerBracket, this.master.pdata.pvpRank);
+		int cash = Config.Multiplayer.SeasonCashReward(playerBracket, this.master.pdata.pvpRank);
+		int alliancePoints = this.master.alliances.AlliancePointsFromBracket(playerBracket, this.master.pdata.pvpRank);
 		// Only bracket 0 raises the rank, by one step and never above pvpMaxRank.
 		if (playerBracket == 0 && this.master.pdata.pvpRank < Config.Multiplayer.pvpMaxRank)
 		{
@@ -30,24 +30,24 @@ public class PvpSeasonEndPopup : PanelWindow
 		{
 			this.rankGainedContainer.SetActive(false);
 		}
-		this.tokenReward.SetActive(num > 0);
-		if (num > 0)
+		this.tokenReward.SetActive(tokens > 0);
+		if (tokens > 0)
 		{
-			this.master.pdata.AwardTokens(num, AnalyticsHub.GAIN_PVP_SEASON_END);
-			this.tokenRewardLabel.text = num.ToString();
+			this.master.pdata.AwardTokens(tokens, AnalyticsHub.GAIN_PVP_SEASON_END);
+			this.tokenRewardLabel.text = tokens.ToString();
 		}
-		this.cashReward.SetActive(num2 > 0);
-		if (num2 > 0)
+		this.cashReward.SetActive(cash > 0);
+		if (cash > 0)
 		{
-			this.master.pdata.AwardCash(num2, AnalyticsHub.GAIN_PVP_SEASON_END);
-			this.cashRewardLabel.text = num2.ToString();
+			this.master.pdata.AwardCash(cash, AnalyticsHub.GAIN_PVP_SEASON_END);
+			this.cashRewardLabel.text = cash.ToString();
 		}
 		// Alliance points are only displayed here and only when the player is in an alliance.
-		bool active = num3 > 0 && Alliance.my != null;
-		this.alliancePointsReward.SetActive(active);
-		if (active)
+		bool showAlliancePoints = alliancePoints > 0 && Alliance.my != null;
+		this.alliancePointsReward.SetActive(showAlliancePoints);
+		if (showAlliancePoints)
 		{
-			this.alliancePointsRewardLabel.text = num3.ToString();
+			this.alliancePointsRewardLabel.text = alliancePoints.ToString();
 		}
 		// Marks the season claimed so showing again does not repeat these awards.
 		this.master.pvp.LastSeasonClaimed();
