@@ -35,10 +35,10 @@ public class ScrollingUI : MonoBehaviour {
     private void Init() {
         SetLabel(text);
         width = bg.sizeDelta.x;
-        var t = GetComponent<RectTransform>();
+        var viewport = GetComponent<RectTransform>();
         // Scroll only when the text is wider than this viewport; otherwise hide the copy and stay
         // still.
-        if (width > t.rect.width) {
+        if (width > viewport.rect.width) {
             if (bgCopy == null) {
                 var go = Instantiate(bg.gameObject);
                 // The clone must not run its own scroller, or it would make copies of itself.
