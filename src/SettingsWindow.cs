@@ -55,26 +55,26 @@ public class SettingsWindow : PanelWindow
 
 	public void Refresh()
 	{
-		NanoMeta instance = NanoMeta.instance;
-		this.debugOptionsContainer.SetActive(instance.DeveloperOptions());
-		this.reloadSavegameContainer.SetActive(instance.debugMode && !instance.InOfflineMode());
+		NanoMeta meta = NanoMeta.instance;
+		this.debugOptionsContainer.SetActive(meta.DeveloperOptions());
+		this.reloadSavegameContainer.SetActive(meta.debugMode && !meta.InOfflineMode());
 		// Overwritten a few lines later by the midgame map check, which decides the final
 		// visibility.
-		this.jumpToMidgameContainer.SetActive(!instance.debugMode);
-		this.switchToDebugContainer.SetActive(!instance.debugMode);
-		this.toggleDebugIndicatorContainer.SetActive(instance.debugMode);
+		this.jumpToMidgameContainer.SetActive(!meta.debugMode);
+		this.switchToDebugContainer.SetActive(!meta.debugMode);
+		this.toggleDebugIndicatorContainer.SetActive(meta.debugMode);
 		this.jumpToMidgameContainer.SetActive(this.master.pdata.lastOpenMapNo < NanoPlayerData.MIDGAME_MAPNO);
 		this.buildInfoLabel.text = this.master.meta.fullVersionString;
-		if (instance.DevelopmentBuild() || instance.developer || instance.debugMode)
+		if (meta.DevelopmentBuild() || meta.developer || meta.debugMode)
 		{
 			// Placeholders follow the array order, so {3} is the player id and {1}, {2} the group
 			// and developer flag.
 			this.developerInfoLabel.text = string.Format("uuid {0}\npid {3}\nGroup: {1} - Developer: {2}", new object[]
 			{
-				instance.MyIdentifier(),
-				instance.playerGroup,
-				instance.developer,
-				instance.playerId
+				meta.MyIdentifier(),
+				meta.playerGroup,
+				meta.developer,
+				meta.playerId
 			});
 		}
 		else
@@ -84,9 +84,9 @@ public class SettingsWindow : PanelWindow
 		this.soundToggle.isOn = this.master.nanoAudio.isFxOn;
 		this.musicToggle.isOn = this.master.nanoAudio.isMusicOn;
 		// Replay controls appear only in the macOS editor and only when the replay hub is usable.
-		bool flag = ReplayHub.Usable() && Application.platform == RuntimePlatform.OSXEditor;
-		this.replayControlsContainer.SetActive(flag);
-		if (flag)
+		bool showReplayControls = ReplayHub.Usable() && Application.platform == RuntimePlatform.OSXEditor;
+		this.replayControlsContainer.SetActive(showReplayControls);
+		if (showReplayControls)
 		{
 			this.replayMasterToggle.isOn = ReplayHub.instance.masterOn;
 		}
@@ -125,32 +125,32 @@ public class SettingsWindow : PanelWindow
 
 	private Dictionary<string, object> GetHelpShiftConfig()
 	{
-		Dictionary<string, object> dictionary = new Dictionary<string, object>();
-		Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
+		Dictionary<string, object> config = new Dictionary<string, object>();
+		Dictionary<string, object> metadata = new Dictionary<string, object>();
 		// Daily token purchases count one fifth, e.g. 500 bought plus 1000 daily gives 700, which
 		// is tier1.
-		int num = this.master.pdata.tokensBought + this.master.pdata.tokensBoughtAsDaily / 5;
-		string[] value;
+		int tokensCounted = this.master.pdata.tokensBought + this.master.pdata.tokensBoughtAsDaily / 5;
+		string[] tags;
 		// Tiers: above 2900 is tier3, above 1000 tier2, above 0 tier1, else tier0.
-		if (num > 2900)
+		if (tokensCounted > 2900)
 		{
-			value = new string[]
+			tags = new string[]
 			{
 				"robocide",
 				"tier3"
 			};
 		}
-		else if (num > 1000)
+		else if (tokensCounted > 1000)
 		{
-			value = new string[]
+			tags = new string[]
 			{
 				"robocide",
 				"tier2"
 			};
 		}
-		else if (num > 0)
+		else if (tokensCounted > 0)
 		{
-			value = new string[]
+			tags = new string[]
 			{
 				"robocide",
 				"tier1"
@@ -158,19 +158,19 @@ public class SettingsWindow : PanelWindow
 		}
 		else
 		{
-			value = new string[]
+			tags = new string[]
 			{
 				"robocide",
 				"tier0"
 			};
 		}
-		dictionary2.Add("hs-tags", value);
-		dictionary2.Add("group", this.master.meta.playerGroup.ToString());
-		dictionary2.Add("locale", LS.locale);
-		dictionary2.Add("xpLevel", this.master.pdata.PlayerLevel());
-		dictionary2.Add("playedSince", this.master.pdata.gameVersionWhenCreated);
-		dictionary.Add("hs-custom-metadata", dictionary2);
-		return dictionary;
+		metadata.Add("hs-tags", tags);
+		metadata.Add("group", this.master.meta.playerGroup.ToString());
+		metadata.Add("locale", LS.locale);
+		metadata.Add("xpLevel", this.master.pdata.PlayerLevel());
+		metadata.Add("playedSince", this.master.pdata.gameVersionWhenCreated);
+		config.Add("hs-custom-metadata", metadata);
+		return config;
 	}
 
 	/// <summary>
