@@ -110,12 +110,12 @@ public class SmallItemImage : MonoBehaviour {
     
     private void LoadImage(string typeName, string itemName, string placeholderText = "") {
         var imgName = MakeFileName(typeName, itemName, isMissingIcon);
-        var s = Resources.Load<Sprite>(imgName);
+        var sprite = Resources.Load<Sprite>(imgName);
         // Falls back to the type's default sprite, and the placeholder shows only when text was
         // given; if the default is missing too, the sprite becomes null.
-        if (s == null) {
+        if (sprite == null) {
             if (NanoMeta.debugLogging) Debug.Log("XXX cannot find '" + imgName + "'");
-            s = Resources.Load<Sprite>(MakeFileName(typeName, "default", isMissingIcon));
+            sprite = Resources.Load<Sprite>(MakeFileName(typeName, "default", isMissingIcon));
             if (placeholder != null) {
                 placeholder.gameObject.SetActive(! string.IsNullOrEmpty(placeholderText));
                 if (!string.IsNullOrEmpty(placeholderText)) placeholder.text = LS.ToMyUpper(placeholderText);
@@ -128,7 +128,7 @@ public class SmallItemImage : MonoBehaviour {
         }
         
         if (image == null) image = GetComponent<Image>();
-        image.sprite = s;
+        image.sprite = sprite;
     }
 
     /// <summary>
