@@ -190,8 +190,8 @@ public class SummaryPopup: PanelWindow
         partNo = nanoPartId;
         partIcon.Init(partNo, false, count);
         youHaveCountLabel.text = NanoPart.PartCount(partNo).ToString();
-        // Part 20 count turns red when no more tickets can be bought.
-        youHaveCountLabel.color = nanoPartId == 20 && !master.pdata.CanBuyMoreTickets()
+        // The ticket count turns red when no more tickets can be bought.
+        youHaveCountLabel.color = nanoPartId == (int)NanoPart.Core.farm_ticket && !master.pdata.CanBuyMoreTickets()
             ? master.styles.badAmountText : master.styles.neutralAmountText;
         RefreshRecycle();
         master.popups.Show(PopupId.summary, true);
