@@ -80,18 +80,18 @@ public class TitanMissionCombatWindow : PanelWindow
         loadingContainer.SetActive(true);
         backgroundContainer.SetActive(true);
         shotsLeftLabel.text = string.Empty;
-        LootChest.SpecialItem[] si = lootChest.SpecialItemsInChest();
+        LootChest.SpecialItem[] specials = lootChest.SpecialItemsInChest();
         rewardIconCollection.Clear(true);
         specialStuffLeft.Clear();
         // Cleared so an unlock from earlier does not show when a pick is processed.
         master.pdata.justUnlockedBot = null;
-        for( int i = 0; i < si.Length; i++ )
+        for( int i = 0; i < specials.Length; i++ )
         {
-            RewardTierIcon sti = rewardIconCollection.GetNewObject<RewardTierIcon>();
-            specialStuffLeft.Add(sti);
-            sti.InitAsChestItem(si[i].item, lootChest.level);
-            if( si[i].picked )
-                sti.RewardReceived();
+            RewardTierIcon icon = rewardIconCollection.GetNewObject<RewardTierIcon>();
+            specialStuffLeft.Add(icon);
+            icon.InitAsChestItem(specials[i].item, lootChest.level);
+            if( specials[i].picked )
+                icon.RewardReceived();
         }
         rewardIconCollection.gameObject.SetActive(false);
         StartCoroutine(LoadMapLevel());
@@ -102,25 +102,25 @@ public class TitanMissionCombatWindow : PanelWindow
         // Short delay lets the loading overlay render before the blocking scene load.
         yield return new WaitForSeconds(0.2f);
         string scene = "mission-mars";
-        int pn = lootChest.planetNo;
+        int planetNo = lootChest.planetNo;
         // Planet numbers outside 0 to 8 fall back to the Mars scene.
-        if( pn == 0 )
+        if( planetNo == 0 )
             scene = "mission-alphacentauri";
-        else if( pn == 1 )
+        else if( planetNo == 1 )
             scene = "mission-mars";
-        else if( pn == 2 )
+        else if( planetNo == 2 )
             scene = "mission-alphacentauri";
-        else if( pn == 3 )
+        else if( planetNo == 3 )
             scene = "mission-mars";
-        else if( pn == 4 )
+        else if( planetNo == 4 )
             scene = "mission-snowworld";
-        else if( pn == 5 )
+        else if( planetNo == 5 )
             scene = "mission-crystalworld";
-        else if( pn == 6 )
+        else if( planetNo == 6 )
             scene = "mission-alphacentauri";
-        else if( pn == 7 )
+        else if( planetNo == 7 )
             scene = "mission-snowworld";
-        else if( pn == 8 )
+        else if( planetNo == 8 )
             scene = "mission-crystalworld";
         Application.LoadLevel(scene);
     }
@@ -157,10 +157,10 @@ public class TitanMissionCombatWindow : PanelWindow
         {
             // Invisible UI buttons are placed over each target after the camera intro, when the
             // perspective projection is final.
-            HiddenButton go = PUtils.CleanInstantiate<HiddenButton>(hiddenButtomPrefab,
+            HiddenButton button = PUtils.CleanInstantiate<HiddenButton>(hiddenButtomPrefab,
                 rewardsAndButtonsContainer.transform, false);
-            go.Init(AttackAt, i);
-            go.gameObject.GetComponent<RectTransform>().anchoredPosition = WorldPosToUI(root.positions[i].transform.position);
+            button.Init(AttackAt, i);
+            button.gameObject.GetComponent<RectTransform>().anchoredPosition = WorldPosToUI(root.positions[i].transform.position);
         }
     }
 
