@@ -31,10 +31,9 @@ public class TitanMissionEndPopup: PanelWindow
 	protected override void ExtraShow()
 	{
 		state = State.closed;
-		int level = mission.level;
 		// The loot part is rolled every time the popup is shown, so it changes if reopened before
 		// claiming.
-		lootPartId = NanoPart.RandomGearPart(level);
+		lootPartId = NanoPart.RandomGearPart(mission.level);
 		box = rewardBoxCollection.Create<RewardBox>(1, true)[0];
 		RectTransform rt = box.gameObject.GetComponent<RectTransform>();
 		if( rt != null )
