@@ -37,10 +37,10 @@ public class TitanMissionsTile : MenuTile {
                     missionsReadyLabel.text = "!";
                 }
             }
-            int secondsToGo = TitanMission.NextMissionFinish();
-            timerContainer.SetActive(secondsToGo > 0);
-            if (secondsToGo > 0) {
-                timerLabel.text = PUtils.CooldownToString(secondsToGo - ts, false, false);
+            int nextFinish = TitanMission.NextMissionFinish();
+            timerContainer.SetActive(nextFinish > 0);
+            if (nextFinish > 0) {
+                timerLabel.text = PUtils.CooldownToString(nextFinish - ts, false, false);
             }
             missionsReady = readyNow;
             lastTs = ts;
