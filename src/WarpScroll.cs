@@ -127,13 +127,13 @@ public class WarpScroll : MonoBehaviour
     nextShardGoal = Config.MetaBalance.WarpNextThreshold(PUtils.RoundToInt(displayedShards));
 
     // Create my own best score node? 
-    WarpBestScoreNode myscoreNode;
+    WarpBestScoreNode scoreNode;
     // The player's own marker shows only after more than one warp and a best result above 5.
     if (NanoMainLoop.instance.pdata.warpsOpened > 1 && NanoMainLoop.instance.pdata.warpBestResult > 5)
     {
-      myscoreNode = PUtils.CleanInstantiate(bestScoreNodePrefab, bestScoresContainer.transform, true);
-      myscoreNode.Init(NanoMainLoop.instance.meta.playerAlias, NanoMainLoop.instance.pdata.PlayerLevel());
-      myscoreNode.transform.localPosition = new Vector2(0, GetScrollPosition(NanoMainLoop.instance.pdata.warpBestResult));
+      scoreNode = PUtils.CleanInstantiate(bestScoreNodePrefab, bestScoresContainer.transform, true);
+      scoreNode.Init(NanoMainLoop.instance.meta.playerAlias, NanoMainLoop.instance.pdata.PlayerLevel());
+      scoreNode.transform.localPosition = new Vector2(0, GetScrollPosition(NanoMainLoop.instance.pdata.warpBestResult));
     }
 
     // Create friend list of best scores
@@ -145,9 +145,9 @@ public class WarpScroll : MonoBehaviour
       if (friendList[i].warpBestResult == 0)
         continue;
 
-      myscoreNode = PUtils.CleanInstantiate(bestScoreNodePrefab, bestScoresContainer.transform, false);
-      myscoreNode.Init(friendList[i].alias, friendList[i].teamLevel);
-      myscoreNode.transform.localPosition = new Vector2(0, GetScrollPosition(friendList[i].warpBestResult));
+      scoreNode = PUtils.CleanInstantiate(bestScoreNodePrefab, bestScoresContainer.transform, false);
+      scoreNode.Init(friendList[i].alias, friendList[i].teamLevel);
+      scoreNode.transform.localPosition = new Vector2(0, GetScrollPosition(friendList[i].warpBestResult));
     }
 
     goalReachedAnim.SetActive(false);
