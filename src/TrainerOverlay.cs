@@ -433,7 +433,7 @@ public class TrainerOverlay : MonoBehaviour
 	void PositionCircle(Pos pos)
 	{
 		// The 145 offset matches the one added in GetBoxIngameY, so circle and box line up.
-		singleCircleHilite.GetComponent<RectTransform>().anchoredPosition = (Vector2)master.hud.IconPositionByGridPos(pos) + 145 * Vector2.up;
+		singleCircleHilite.GetComponent<RectTransform>().anchoredPosition = master.hud.IconPositionByGridPos(pos) + 145 * Vector2.up;
 	}
 
 	bool ShowTrainerWithCircle(Id id, Pos pos)
