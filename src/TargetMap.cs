@@ -102,8 +102,8 @@ public class TargetMap {
     // calculate valid, pick least
     int chosenIdx = -1;
     int chosenBadIdx = -1;
-    float see = 0f;
-    float see2 = 0f; //bad ones - all other blocked, fight best
+    float bestRange = 0f;
+    float bestBadRange = 0f; //bad ones - all other blocked, fight best
     // Do testing for all of them to get right per rnd - then nobody gets prefered randomly (take next same)
     for (int i = 0; i < 8; i++) {
       Square sq = targets [i];
@@ -123,7 +123,7 @@ public class TargetMap {
       }
       // An ok square counts only when it beats the best so far; bad squares are tracked separately
       // as a fallback.
-      if ((chosenIdx == -1 || testRange < see)) { // lower means closer to target -- leaves out unusable diagonal and same range direction (behind)
+      if ((chosenIdx == -1 || testRange < bestRange)) { // lower means closer to target -- leaves out unusable diagonal and same range direction (behind)
         
         bool okOrder = false;
         if (range < highest) {
@@ -171,11 +171,11 @@ public class TargetMap {
 
           if (tlev == TargetLevel.ok) {
             chosenIdx = i;
-            see = testRange;
+            bestRange = testRange;
           } else if (tlev == TargetLevel.bad) { //registered but not nice in any way - you loose one or get blocked
-            if (chosenBadIdx < 0 || testRange < see2) {
+            if (chosenBadIdx < 0 || testRange < bestBadRange) {
               chosenBadIdx = i;
-              see2 = testRange;
+              bestBadRange = testRange;
             }
           }
         }
