@@ -67,8 +67,8 @@ public class NanoBot : FieldEntity
             {
                 // Bots ease towards arriveToTargetAt, which RunStep copies from nextActionAt after
                 // each action; corpses and tumblers use nextActionAt directly.
-                float rangeToShow = IsBot() ? arriveToTargetAt : nextActionAt;
-                int turnsLeft = Mathf.Max(Mathf.CeilToInt(rangeToShow - map.turn), 0);
+                float arriveAt = IsBot() ? arriveToTargetAt : nextActionAt;
+                int turnsLeft = Mathf.Max(Mathf.CeilToInt(arriveAt - map.turn), 0);
                 // Example: 6 turns left at 30 turns per second gives a 0.2 second trip, so each
                 // frame covers deltaTime/0.2 of the remaining distance.
                 float secondsTrip = turnsLeft / (float)GameMap.TURNS_PER_SECOND;
@@ -703,13 +703,11 @@ public class NanoBot : FieldEntity
             b.TakeDamage(dmg);
             if (b.IsSpawnPoint())
             {
-                float scrap = Config.Map.scrapFromSingleSpawnPointHit;
-                home.GetScrap(scrap);
+                home.GetScrap(Config.Map.scrapFromSingleSpawnPointHit);
             }
             else if (b.IsBonusBuilding())
             {
-                float scrap = Config.Map.scrapFromSingleBonusBuildingHit;
-                home.GetScrap(scrap);
+                home.GetScrap(Config.Map.scrapFromSingleBonusBuildingHit);
             }
             bool towerAttack = b.IsSpawnPoint() || b.IsBonusBuilding();
             float backDamage = b.DamageVsAttackers(hpLeft);
@@ -731,8 +729,7 @@ public class NanoBot : FieldEntity
 
     private float DefenseMultiplier(bool eliteAttacker)
     {
-        float mul = 1;
-        return mul;
+        return 1;
     }
 
     /// <summary>
@@ -1446,9 +1443,9 @@ public class NanoBot : FieldEntity
             if (bestSpot.IsValid())
             {
                 // Save the old square first; the corpse is moved into it after the bot has left.
-                Pos tempCPos = pos;
+                Pos oldPos = pos;
                 MoveTo(bestSpot, true);
-                corpse.MoveTo(tempCPos);
+                corpse.MoveTo(oldPos);
                 SetDragDelays(corpse, true);
                 SetDrag(corpse);
                 return true;
@@ -1695,10 +1692,10 @@ public class NanoBot : FieldEntity
                 }
                 else if (newBots == targetBots)
                 {
-                    int tae = pos.SquaredRangeTo(target.pos);
-                    int tad = Mathf.Abs(64 - tae);
-                    int nae = Mathf.Abs(64 - srange);
-                    if (nae < tad)
+                    int targetSrange = pos.SquaredRangeTo(target.pos);
+                    int targetDiff = Mathf.Abs(64 - targetSrange);
+                    int newDiff = Mathf.Abs(64 - srange);
+                    if (newDiff < targetDiff)
                     {
                         target = bc;
                         return;
@@ -1719,8 +1716,8 @@ public class NanoBot : FieldEntity
             }
         }
         // Final tie-break: whichever is closer on the hero's aggro grid.
-        RangeGrid g = heroTargeting.aggroGrid;
-        if (g != null && g.RangeIn(bc.pos) < g.RangeIn(target.pos))
+        RangeGrid aggroGrid = heroTargeting.aggroGrid;
+        if (aggroGrid != null && aggroGrid.RangeIn(bc.pos) < aggroGrid.RangeIn(target.pos))
         {
             target = bc;
         }
@@ -1729,8 +1726,8 @@ public class NanoBot : FieldEntity
     // Criterias for immediate decisions
     private bool TargetPlayerBase(int maxRange, int minRange = 0)
     {
-        int rg = pos.SquaredRangeTo(map.player.home.pos);
-        return rg <= maxRange * maxRange && rg >= minRange * minRange;
+        int srange = pos.SquaredRangeTo(map.player.home.pos);
+        return srange <= maxRange * maxRange && srange >= minRange * minRange;
     }
 
 
