@@ -100,16 +100,16 @@ public class EntitySnapShot {
         if (asHero) {
             NanoBotModel.Type btype = (NanoBotModel.Type) (int) arr[i++].Number;
             ess.botModel = NanoBotModel.Find(btype);
-            int lvles = (int) arr[i++].Number;
-            ess.botLevel = lvles % 100;
-            ess.botEvolveLevel = lvles / 100;
+            int levels = (int) arr[i++].Number;
+            ess.botLevel = levels % 100;
+            ess.botEvolveLevel = levels / 100;
             // Only three skill levels are stored, whatever NanoBotModel.SKILLS is.
             ess.skillLevel = new int[3];
             ess.skillLevel[0] = (int) arr[i++].Number;
             ess.skillLevel[1] = (int) arr[i++].Number;
             ess.skillLevel[2] = (int) arr[i++].Number;
-            int dod = (int) arr[i++].Number;
-            ess.dropOnDemand = (dod & 1) == 1;
+            int dropOnDemand = (int) arr[i++].Number;
+            ess.dropOnDemand = (dropOnDemand & 1) == 1;
         } else {
             ess.botModel = null;
             // Skips the stored building index, because buildings are restored by their list
