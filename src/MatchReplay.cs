@@ -114,14 +114,14 @@ public class MatchReplay : MonoBehaviour
 		{
 			Frame f = new Frame();
 
-			string[] stuff = s.Split(new char[]{SEP});
+			string[] sections = s.Split(new char[]{SEP});
 
-			ParsePositionsFromString(f.playerBotsPos, stuff[0]);
-			ParsePositionsFromString(f.enemyBotsPos, stuff[1]);
-			ParsePositionsFromString(f.corpsesPos, stuff[2]);
+			ParsePositionsFromString(f.playerBotsPos, sections[0]);
+			ParsePositionsFromString(f.enemyBotsPos, sections[1]);
+			ParsePositionsFromString(f.corpsesPos, sections[2]);
 
 			// Entries must stay in map.buildings order, because DisplayFrame pairs them by index.
-			string[] buildings = stuff[3].Split(new char[]{SEP2});
+			string[] buildings = sections[3].Split(new char[]{SEP2});
 			for (int i = 0; i < buildings.Length; ++i)
 			{
 				string[] buildingData = buildings[i].Split(new char[]{'/'});
@@ -137,7 +137,7 @@ public class MatchReplay : MonoBehaviour
 				}
 			}
 
-			string[] heroes = stuff[4].Split(new char[]{SEP2});
+			string[] heroes = sections[4].Split(new char[]{SEP2});
 			for (int i = 0; i < heroes.Length; ++i)
 			{
 				// Skips empty entries, since a frame with no heroes leaves an empty last section.
@@ -637,21 +637,21 @@ public class MatchReplay : MonoBehaviour
 				// The extra i++ consumes the model entry of the pair; the loop's own ++i skips the
 				// side flag.
 				NanoBotModel.Type model = (NanoBotModel.Type) int.Parse(heroMapJson[i++].Str);
-				string isEnemy = heroMapJson[i].Str;
-				heroModelsUsed.Add(new HeroModelInfo(model, 0, isEnemy == "e"));
+				string side = heroMapJson[i].Str;
+				heroModelsUsed.Add(new HeroModelInfo(model, 0, side == "e"));
 				hasHeroMap = true;
 			}
 		}
 		
-		PlayerDefense d = PlayerDefense.Deserialize(json.GetObject("defense"));
+		PlayerDefense defense = PlayerDefense.Deserialize(json.GetObject("defense"));
 		// update level based on defense heroes
-		for (int i = 0; i < d.heroSetups.Count; ++i)
+		for (int i = 0; i < defense.heroSetups.Count; ++i)
 		{
-			EntitySnapShot e = d.heroSetups[i];
+			EntitySnapShot es = defense.heroSetups[i];
 			if (!hasHeroMap)
-				heroModelsUsed.Add(new HeroModelInfo(e.botModel.btype, e.botLevel, true));
+				heroModelsUsed.Add(new HeroModelInfo(es.botModel.btype, es.botLevel, true));
 			else
-				UpdateLevel(e, true);
+				UpdateLevel(es, true);
 		}
 		
 		JSONObject attackerJson = json.GetObject("attacker");
@@ -681,7 +681,7 @@ public class MatchReplay : MonoBehaviour
 		if (NanoMeta.debugLogging) 
 			Debug.Log("Deserialized replay with " + frames.Count + " frames");
 
-		return d;
+		return defense;
 	}
 
 }
