@@ -103,10 +103,10 @@ public class RangeGrid
 			}
 		}
 
-		byte blockTypeSC = refGrid.blocked [origin.x, origin.y];
+		byte originBlockType = refGrid.blocked [origin.x, origin.y];
 		// A solid origin starts at INITIAL_BLOCK instead of 0, so the rules for leaving the origin
 		// apply to its neighbours.
-		range[origin.x, origin.y] = blockTypeSC == RefGrid.UNBREAKABLE || blockTypeSC == RefGrid.BUILDING ? INITIAL_BLOCK : (float) 0;
+		range[origin.x, origin.y] = originBlockType == RefGrid.UNBREAKABLE || originBlockType == RefGrid.BUILDING ? INITIAL_BLOCK : (float) 0;
 		nonReachable = 0;
 
 		int r;
