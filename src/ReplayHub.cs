@@ -46,8 +46,7 @@ public class ReplayHub : MonoBehaviour {
     }
 
     public bool IsRecording() {
-        bool can = false;
-        return can;
+        return false;
     }
 
     /// <summary>
