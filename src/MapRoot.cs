@@ -204,21 +204,21 @@ public class MapRoot : MonoBehaviour {
 		// Returns the position relative to the nearest ancestor tagged fieldPositionRoot,
 		// searching up to 10 parents. If none is found, the world position is used. The result is
 		// rounded, so (3.4, 5.6) becomes (3,6).
-		Transform lp = t;
-		Vector3 localPosition3 = t.position;
+		Transform ancestor = t;
+		Vector3 localPosition = t.position;
 
 		for(int i=0; i<10; i++) {
-			lp = lp.parent;
+			ancestor = ancestor.parent;
 			
-			if(lp == null) {
+			if(ancestor == null) {
 				if(NanoMeta.scenesLoaded) {
 					Debug.LogWarning("Cannot find fieldPositionRoot from parents for transform " + t.name);
 				}
 				break;
 			}
 
-			if(lp.tag == "fieldPositionRoot") {
-				localPosition3 = t.position - lp.position;
+			if(ancestor.tag == "fieldPositionRoot") {
+				localPosition = t.position - ancestor.position;
 				break;
 			} else {
 				if(i == 9) {
@@ -227,8 +227,8 @@ public class MapRoot : MonoBehaviour {
 			}
 		}
 
-		int x = PUtils.RoundToInt(localPosition3.x);
-		int y = PUtils.RoundToInt(localPosition3.y);
+		int x = PUtils.RoundToInt(localPosition.x);
+		int y = PUtils.RoundToInt(localPosition.y);
 		return new Pos(x, y);
 	}
 
