@@ -216,7 +216,7 @@ public class NanoBotVisual : MonoBehaviour
 		heroContainer.SetActive (isHero);
 
 		if (isHero) {
-			heroVisual = ((HeroVisual)PUtils.CleanInstantiate (heroPrefab, heroContainer.transform, true));
+			heroVisual = PUtils.CleanInstantiate (heroPrefab, heroContainer.transform, true);
 			heroVisual.Init (bot);
 
 			// The drop attack plays only for heroes spawned after the first turn of a game in
@@ -228,9 +228,9 @@ public class NanoBotVisual : MonoBehaviour
 
 			// Stops scale tweens still running on the container before the spawn state is set.
 			iTween.Init (heroVisual.heroContainer); // to kill other scale tweens
-			// Enemy heroes start facing direction 4 and player heroes direction 0, so the two
-			// sides face each other.
-			UpdateHero (HeroState.spawning, (GridDir)(isEnemy ? 4 : 0));
+			// Enemy heroes start facing south and player heroes north, so the two sides face
+			// each other.
+			UpdateHero (HeroState.spawning, isEnemy ? GridDir.south : GridDir.north);
 		} else {
 			flashPlayer.SetActive (!isEnemy);
 			flashEnemy.SetActive (isEnemy);
