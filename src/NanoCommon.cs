@@ -179,9 +179,9 @@ public struct Pos {
 			y + MapRoot.gizmoOffset.y + mapObjectsOffset.y);
 	}
 	
-	private static readonly int val_A = 65;
-	private static readonly int val_a = 97;
-	private static readonly int val_0 = 48;
+	private static readonly int upperA = 65;
+	private static readonly int lowerA = 97;
+	private static readonly int digit0 = 48;
 	/// <summary>
 	/// Maps 0..25 to 'A'..'Z', 26..51 to 'a'..'z' and 52..61 to '0'..'9'. For example, 27 gives 'b'
 	/// and 53 gives '1'. Values of 62 or more, or negative values, give characters that Base64ToVal
@@ -189,12 +189,12 @@ public struct Pos {
 	/// </summary>
 	private static char ValToBase64(int val) {
 		if (val < 26) {
-			return (char)(val + val_A);
+			return (char)(val + upperA);
 		}
 		if (val < 52) {
-			return (char)(val_a + val - 26);
+			return (char)(lowerA + val - 26);
 		}
-		return (char)(val_0 + val - 52);
+		return (char)(digit0 + val - 52);
 	}
 	
 	/// <summary>
@@ -213,16 +213,16 @@ public struct Pos {
 			return -1;
 		}
 		int uc = (int)c;
-		if (uc < val_0) {
+		if (uc < digit0) {
 			return -1;
 		}
-		if (uc >= val_a) {
-			return uc - val_a + 26;
+		if (uc >= lowerA) {
+			return uc - lowerA + 26;
 		}
-		if (uc >= val_A) {
-			return uc - val_A;
+		if (uc >= upperA) {
+			return uc - upperA;
 		}
-		return uc - val_0 + 52;
+		return uc - digit0 + 52;
 	}
 	
 	/// <summary>
