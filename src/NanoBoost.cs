@@ -32,9 +32,9 @@ public class NanoBoost : NanoItem
     public static readonly int beaconBaseAttraction = 200;
     public static readonly float resurrectFrequenceInSeconds = 1.5f;
 
-    private static readonly float SHORT_CL = 8f;
-    private static readonly float MEDIUM_CL = 12f;
-    private static readonly float LONG_CL = 16f;
+    private static readonly float SHORT_COOLDOWN = 8f;
+    private static readonly float MEDIUM_COOLDOWN = 12f;
+    private static readonly float LONG_COOLDOWN = 16f;
 
     /// <summary>
     /// Index 0 (none) and 1 (the nuke) come before FIRST_SUPER. Only entries from FIRST_SUPER on
@@ -44,14 +44,14 @@ public class NanoBoost : NanoItem
     {
         new NanoBoost(Type.none, "?"),
         new NanoBoost(Type.instant_panic_nuke, "Panic Nuke"),
-        new NanoBoost(Type.cluster_bomb, "core.boost.cluster_bomb", 3000, 0f, SHORT_CL, 0f, 2000),
-        new NanoBoost(Type.temporal_extra_damage, "core.boost.boticide", 400, 3.5f, MEDIUM_CL, 3f),
-        new NanoBoost(Type.carpet_bomb, "core.boost.carpet_bomb", 3000, 0f, SHORT_CL, 0f, 1000),
-        new NanoBoost(Type.emp_bomb, "core.boost.emp_ray", 1, 4f, LONG_CL, 3f),
-        new NanoBoost(Type.temporal_double_speed, "core.boost.double_speed", 100, 6f, MEDIUM_CL, 4f),
-        new NanoBoost(Type.beacon, "core.boost.beacon_bomb", 3000, 3f, MEDIUM_CL, 2f, 2000),
-        new NanoBoost(Type.block_rain, "core.boost.block_rain", 1, 0f, SHORT_CL, 0f),
-        new NanoBoost(Type.resurrect_corpses, "core.boost.resurrect", 1, 3f, LONG_CL, 5f)
+        new NanoBoost(Type.cluster_bomb, "core.boost.cluster_bomb", 3000, 0f, SHORT_COOLDOWN, 0f, 2000),
+        new NanoBoost(Type.temporal_extra_damage, "core.boost.boticide", 400, 3.5f, MEDIUM_COOLDOWN, 3f),
+        new NanoBoost(Type.carpet_bomb, "core.boost.carpet_bomb", 3000, 0f, SHORT_COOLDOWN, 0f, 1000),
+        new NanoBoost(Type.emp_bomb, "core.boost.emp_ray", 1, 4f, LONG_COOLDOWN, 3f),
+        new NanoBoost(Type.temporal_double_speed, "core.boost.double_speed", 100, 6f, MEDIUM_COOLDOWN, 4f),
+        new NanoBoost(Type.beacon, "core.boost.beacon_bomb", 3000, 3f, MEDIUM_COOLDOWN, 2f, 2000),
+        new NanoBoost(Type.block_rain, "core.boost.block_rain", 1, 0f, SHORT_COOLDOWN, 0f),
+        new NanoBoost(Type.resurrect_corpses, "core.boost.resurrect", 1, 3f, LONG_COOLDOWN, 5f)
     };
 
     public static readonly int FIRST_SUPER = 2;
