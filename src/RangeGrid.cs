@@ -214,12 +214,12 @@ public class RangeGrid
 		byte blockType = refGrid.blocked [x, y];
 		bool hasBlockedNeighbour = false;
 		float rangeHere = range [x, y];
-		float multiplier = 0;
+		float cellCost = 0;
 
 		if (blockType == RefGrid.UNBREAKABLE || blockType == RefGrid.BUILDING) {
-			multiplier = BLOCK;
+			cellCost = BLOCK;
 		} else if (blockType == RefGrid.FRAGILE) {
-			multiplier = BREAKABLE;
+			cellCost = BREAKABLE;
 		}
 
 		for (int iy = -1; iy <= 1; iy++) {
@@ -244,22 +244,22 @@ public class RangeGrid
 					// A normal cell or a solid path adds step cost plus cell cost. Paths leaving a
 					// solid origin subtract the offset, to fall back to normal cost.
 					if (prevRange >= BLOCK || prevRange < INITIAL_BLOCK) {
-						newRange = prevRange + pathLength + multiplier;
+						newRange = prevRange + pathLength + cellCost;
 					} else if (prevRange >= AFTER_INITIAL) {
 						// node after initial
-						if (multiplier == BLOCK) {
+						if (cellCost == BLOCK) {
 							newRange = prevRange + pathLength + BLOCK - AFTER_INITIAL;
 						} else {
-							newRange = prevRange + pathLength + multiplier - AFTER_INITIAL;
+							newRange = prevRange + pathLength + cellCost - AFTER_INITIAL;
 						}
 					} else {
 						// initial node
-						if (multiplier == RangeGrid.BLOCK) {
+						if (cellCost == RangeGrid.BLOCK) {
 							// From a solid origin into another solid cell the path costs five
 							// steps, and no BLOCK is added.
 							newRange = prevRange + pathLength * 5;
 						} else {
-							newRange = prevRange + pathLength + AFTER_INITIAL - INITIAL_BLOCK + multiplier;
+							newRange = prevRange + pathLength + AFTER_INITIAL - INITIAL_BLOCK + cellCost;
 						}
 					}
 					if (newRange < rangeHere) {
