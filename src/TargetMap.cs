@@ -200,17 +200,17 @@ public class TargetMap {
 
   TargetLevel CheckOkTarget(Square square, Entity type, int turn) {
     if (square.occupier.MatchType(type, bot.isEnemy)) {
-      NanoBot foe = square.botOrCorpse;
+      NanoBot occupant = square.botOrCorpse;
       // A corpse already being dragged is refused; one whose next action is in a later turn is
       // only a fallback.
       if (type == Entity.draggableCorpse) { // okay to be there but not to move to, if it is moving grabbed
-        if (foe.dragLinked != null) {
+        if (occupant.dragLinked != null) {
           return TargetLevel.invalid;
         } else if (square.botOrCorpse.nextActionAt > turn) { // happens sometimes
           return TargetLevel.bad;
         }
       } else if (type == Entity.bigMove) {
-        if (foe != null && foe.IsHero()) {
+        if (occupant != null && occupant.IsHero()) {
           return TargetLevel.invalid;
         }
       }
