@@ -214,11 +214,11 @@ public class MatchReplay : MonoBehaviour
 	
 	void Start()
 	{		
-		NanoBotVisual nbv = map.nanoBotPrefab.GetComponent<NanoBotVisual>();
-		playerBotSprite = nbv.playerSprites.basic[0];
-		enemyBotSprite = nbv.enemySprites.basic[0];
-		corpseSprite = nbv.deadSprite;
-		heroVisualPrefab = nbv.heroPrefab;
+		NanoBotVisual botVisual = map.nanoBotPrefab.GetComponent<NanoBotVisual>();
+		playerBotSprite = botVisual.playerSprites.basic[0];
+		enemyBotSprite = botVisual.enemySprites.basic[0];
+		corpseSprite = botVisual.deadSprite;
+		heroVisualPrefab = botVisual.heroPrefab;
 	}
 	
 	
