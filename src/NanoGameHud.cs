@@ -126,9 +126,9 @@ public class NanoGameHud : MonoBehaviour {
 	}
 	
 	public BuildingIcon AddBuildingIcon(Building building) {
-        Transform go = Instantiate(buildingIconPrefab);
-        go.SetParent(buildingIconsContainer);
-        BuildingIcon buildingIcon = go.GetComponent<BuildingIcon>();
+        Transform iconTransform = Instantiate(buildingIconPrefab);
+        iconTransform.SetParent(buildingIconsContainer);
+        BuildingIcon buildingIcon = iconTransform.GetComponent<BuildingIcon>();
         buildingIcon.Init(building);
         return buildingIcon;
 	}
