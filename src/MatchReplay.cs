@@ -27,7 +27,7 @@ public class MatchReplay : MonoBehaviour
 		/// '/' between fields.
 		/// </summary>
 		private const char SEP = ':';
-		private const char SEP2 = ',';
+		private const char ENTRY_SEP = ',';
 
 		public int Positions()
 		{
@@ -70,7 +70,7 @@ public class MatchReplay : MonoBehaviour
 
 			for (int i = 0; i < buildingsFrame.Count; ++i)
 			{
-				if (i > 0) sb.Append(SEP2);
+				if (i > 0) sb.Append(ENTRY_SEP);
 				BuildingFrame b = buildingsFrame[i];
 				// A building with no health is written as a bare 0, which Deserialize reads back
 				// as destroyed.
@@ -89,7 +89,7 @@ public class MatchReplay : MonoBehaviour
 
 			for (int i = 0; i < heroesFrame.Count; ++i)
 			{
-				if (i > 0) sb.Append(SEP2);
+				if (i > 0) sb.Append(ENTRY_SEP);
 				HeroFrame h = heroesFrame[i];
 				if (h.health >= 0)
 				{
@@ -121,7 +121,7 @@ public class MatchReplay : MonoBehaviour
 			ParsePositionsFromString(f.corpsesPos, sections[2]);
 
 			// Entries must stay in map.buildings order, because DisplayFrame pairs them by index.
-			string[] buildings = sections[3].Split(new char[]{SEP2});
+			string[] buildings = sections[3].Split(new char[]{ENTRY_SEP});
 			for (int i = 0; i < buildings.Length; ++i)
 			{
 				string[] buildingData = buildings[i].Split(new char[]{'/'});
@@ -137,7 +137,7 @@ public class MatchReplay : MonoBehaviour
 				}
 			}
 
-			string[] heroes = sections[4].Split(new char[]{SEP2});
+			string[] heroes = sections[4].Split(new char[]{ENTRY_SEP});
 			for (int i = 0; i < heroes.Length; ++i)
 			{
 				// Skips empty entries, since a frame with no heroes leaves an empty last section.
