@@ -261,10 +261,10 @@ public class NanoBot : FieldEntity
     /// </summary>
     public void SwapHome()
     {
-        int minRange1 = 0;
-        int minRange2 = 0;
-        Building matching1 = null;
-        Building matching2 = null;
+        int liveRange = 0;
+        int destroyedRange = 0;
+        Building nearestLive = null;
+        Building nearestDestroyed = null;
         for (int ind = 0; ind < map.buildings.Length; ind++)
         {
             Building building = map.buildings[ind];
@@ -277,25 +277,25 @@ public class NanoBot : FieldEntity
             {
                 // The null check seeds the minimum, so the first candidate always wins whatever
                 // its range.
-                if (matching1 == null || rangeSquared < minRange1)
+                if (nearestLive == null || rangeSquared < liveRange)
                 {
-                    minRange1 = rangeSquared;
-                    matching1 = building;
+                    liveRange = rangeSquared;
+                    nearestLive = building;
                 }
             }
-            else if (matching2 == null || rangeSquared < minRange2)
+            else if (nearestDestroyed == null || rangeSquared < destroyedRange)
             {
-                minRange2 = rangeSquared;
-                matching2 = building;
+                destroyedRange = rangeSquared;
+                nearestDestroyed = building;
             }
         }
-        if (matching1 != null)
+        if (nearestLive != null)
         {
-            home = matching1;
+            home = nearestLive;
         }
         else
         {
-            home = matching2;
+            home = nearestDestroyed;
         }
     }
 
