@@ -337,7 +337,6 @@ public class AllianceWindow : PanelWindow
 			// refresh.
 			int oldEvTs = Alliance.MyGuildLastEventTs();
 			Alliance a = Alliance.Deserialize(master, result.GetObject("guild"), stub);
-			Alliance s = stub;
 			if (mine)
 			{
 				Alliance.my = a;
@@ -348,7 +347,7 @@ public class AllianceWindow : PanelWindow
 				if (master.popups.IsActive(PopupId.alliance)) myAllianceTab.Show(a);
 				if (newEvTs > oldEvTs) eventsTab.Refresh();
 			}
-			else if (s == allianceToFill)
+			else if (stub == allianceToFill)
 			{
 				allianceToFill = null;
 				otherAlliancePage.PopulateDetails();
