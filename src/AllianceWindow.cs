@@ -441,16 +441,16 @@ public class AllianceWindow : PanelWindow
 			JSONArray arr = obj.GetArray("guilds");
 			if (arr != null)
 			{
-				List<Alliance> A = new List<Alliance>();
+				List<Alliance> alliances = new List<Alliance>();
 				for (int i = 0; i < arr.Length; ++i)
 				{
 					Alliance a = Alliance.Deserialize(master, arr[i].Obj, null);
-					A.Add(a);
+					alliances.Add(a);
 				}
 				// Only cleared when the reply has a guild list; otherwise the request stays
 				// queued.
 				isGettingLeaderboard = false;
-				leaderboard = A.ToArray();
+				leaderboard = alliances.ToArray();
 				leaderboardLoadedAt = master.meta.ServerTimeNow();
 				othersTab.PopulateAllianceList(leaderboard);
 			}
@@ -464,15 +464,15 @@ public class AllianceWindow : PanelWindow
 			JSONArray arr = json.GetArray("guilds");
 			if (arr != null)
 			{
-				List<Alliance> A = new List<Alliance>();
+				List<Alliance> alliances = new List<Alliance>();
 				for (int i = 0; i < arr.Length; ++i)
 				{
 					Alliance a = Alliance.Deserialize(master, arr[i].Obj, null);
-					A.Add(a);
+					alliances.Add(a);
 				}
 				if (string.IsNullOrEmpty(searchString))
 				{
-					recommended = A;
+					recommended = alliances;
 					if (NanoMeta.debugLogging) Debug.Log("-- Got " + recommended.Count + " recommended guilds");
 					recommendedLoadedAt = master.meta.ServerTimeNow();
 					joinTab.PopulateRecommended();
@@ -482,7 +482,7 @@ public class AllianceWindow : PanelWindow
 					// Only named searches clear searchPattern; empty-pattern replies come from
 					// ShouldLoadRecommended.
 					searchPattern = null;
-					othersTab.PopulateAllianceList(A.ToArray());
+					othersTab.PopulateAllianceList(alliances.ToArray());
 				}
 			}
 		}
