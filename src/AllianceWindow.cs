@@ -321,8 +321,8 @@ public class AllianceWindow : PanelWindow
 		arr = obj.GetArray("pvpGuildPoints");
 		for (int i = 0; i < arr.Length; ++i)
 		{
-			JSONArray rArr = arr[i].Array;
-			for (int j = 0; j < rArr.Length; ++j) pvpGuildPoints[i, j] = (int)rArr[j].Number;
+			JSONArray row = arr[i].Array;
+			for (int j = 0; j < row.Length; ++j) pvpGuildPoints[i, j] = (int)row[j].Number;
 		}
 	}
 
