@@ -15,13 +15,13 @@ public class DefenseHistoryWindow : PanelWindow
 
 	private void Refresh()
 	{
-		var H = master.pvp.matchHistory;
+		var history = master.pvp.matchHistory;
 		int count = 0;
-		for (int i=0; i<H.Count;++i) 
+		for (int i=0; i<history.Count;++i) 
 		{
 			// Matches older than hideHistoryUntilTs are skipped; the same filter is used below so
 			// count matches the rows.
-			if (H[i].ts > master.pvp.hideHistoryUntilTs) count++;
+			if (history[i].ts > master.pvp.hideHistoryUntilTs) count++;
 		}
 		noDefenseHistoryContent.SetActive(count == 0);
 		defenseRows.gameObject.SetActive(count > 0);
@@ -31,9 +31,9 @@ public class DefenseHistoryWindow : PanelWindow
 			// Rows are filled in history order, using only the visible entries.
 			var rows = defenseRows.Create<DefenseHistoryRow>(count, false);
 			int j = 0;
-			for (int i=0; i<H.Count; ++i) 
+			for (int i=0; i<history.Count; ++i) 
 			{
-				if (H[i].ts > master.pvp.hideHistoryUntilTs) rows[j++].Init(H[i]);
+				if (history[i].ts > master.pvp.hideHistoryUntilTs) rows[j++].Init(history[i]);
 			}
 		} 
 	}
