@@ -8,8 +8,8 @@ public class DailyRewardPopup : PanelWindow
 	protected override void ExtraShow()
 	{
 		// The chest being claimed is counted, so one is taken off for the chests left.
-		int oldTokens = NanoPart.PartCount(NanoPart.Core.daily_tokens) - 1;
-		if (oldTokens > 0) mainText.text = LS.Format("w.daily.text.mined_x_y_left", Config.MetaBalance.tokensFromDailyTokenChest, oldTokens);
+		int chestsLeft = NanoPart.PartCount(NanoPart.Core.daily_tokens) - 1;
+		if (chestsLeft > 0) mainText.text = LS.Format("w.daily.text.mined_x_y_left", Config.MetaBalance.tokensFromDailyTokenChest, chestsLeft);
 		else mainText.text = LS.Format("w.daily.text.mined_x_last", Config.MetaBalance.tokensFromDailyTokenChest);
 	}
 
