@@ -27,8 +27,8 @@ public class EditAlliancePopup : PanelWindow
 	public void Show(Alliance a)
 	{
 		alliance = a;
-		GuildEmblem e = guildEmblemCollection.GetFirstObject<GuildEmblem>();
-		e.Init(a.guildId, a.level);
+		GuildEmblem emblem = guildEmblemCollection.GetFirstObject<GuildEmblem>();
+		emblem.Init(a.guildId, a.level);
 		nameLabel.text = a.name;
 		descriptionInput.text = a.description;
 		minLevel = a.minLevelToJoin;
