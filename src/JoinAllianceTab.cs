@@ -58,8 +58,8 @@ public class JoinAllianceTab : MonoBehaviour
 		for (int i = 0; i < master.alliances.recommended.Count; i++)
 		{
 			var a = master.alliances.recommended[i];
-			var go = allianceRowsCollection.GetNewObject<AllianceInfoRow>();
-			go.Init(i + 1, a);
+			var row = allianceRowsCollection.GetNewObject<AllianceInfoRow>();
+			row.Init(i + 1, a);
 		}
 	}
 
