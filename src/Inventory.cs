@@ -56,28 +56,28 @@ public class Inventory : PanelWindow {
 	}
 
 	public void Refresh(bool repositionScroller = false) {
-		var selected = RefreshIcons();
+		var selectedIndex = RefreshIcons();
 		if (this.selected != null) {
 			details.Init(this.selected);
 			if (repositionScroller) {
 				// Assumes about five icons are visible: the selected icon sits near the second
 				// slot, e.g. selected 7 of 12 icons gives 5/7.
 				var count = icons.Length - 5;
-				iconScrollRect.horizontalNormalizedPosition = Mathf.Clamp(selected - 2, 0, count) / (float)count;
+				iconScrollRect.horizontalNormalizedPosition = Mathf.Clamp(selectedIndex - 2, 0, count) / (float)count;
 			}
 		}
 	}
 
 	public int RefreshIcons() {
 		// Falls back to 0 when the selected model has no icon.
-		var selected = 0;
+		var selectedIndex = 0;
 		for (var i = 0; i < icons.Length; i++) {
 			icons[i].UpdateIcon();
 			var show = icons[i].item == this.selected;
 			icons[i].SetSelected(show);
-			if (show) selected = i;
+			if (show) selectedIndex = i;
 		}
-		return selected;
+		return selectedIndex;
 	}
 
 	public int FindIndexOfItem(NanoBotModel item) {
