@@ -39,9 +39,9 @@ public class HeroInventory : MonoBehaviour
             spawnMoreBasicBots = false;
             // The extra bots copy the animator a frame after ShowHero, once the new model and
             // controller are in place; the different speeds keep them out of sync.
-            var secondBot = PUtils.CleanInstantiate(this.heroAnimator, this.heroContainer2, true) as Animator;
+            var secondBot = PUtils.CleanInstantiate(this.heroAnimator, this.heroContainer2, true);
             secondBot.speed = 0.9f;
-            var thirdBot = PUtils.CleanInstantiate(this.heroAnimator, this.heroContainer3, true) as Animator;
+            var thirdBot = PUtils.CleanInstantiate(this.heroAnimator, this.heroContainer3, true);
             thirdBot.speed = 0.74f;
         }
     }
