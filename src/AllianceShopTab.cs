@@ -50,8 +50,8 @@ public class AllianceShopTab : MonoBehaviour {
 		// The shop list is built even without an alliance, using level 0.
 		PartIcon[] icons = hacksForSaleCollection.Create<PartIcon>(master.meta.guildHacks.Length);
 		for(int i=0; i<icons.Length; i++) {
-			HackForSale hfs = master.meta.guildHacks[i];
-			icons[i].InitAsHackForSale(hfs, allianceLevel);
+			HackForSale sale = master.meta.guildHacks[i];
+			icons[i].InitAsHackForSale(sale, allianceLevel);
 		}
 	}
 }
