@@ -42,9 +42,9 @@ public class BuyHackPopup : PanelWindow
 		amountLabel.gameObject.PunchGO(1.5f);
 	}
 
-	public static void Activate(HackForSale hs)
+	public static void Activate(HackForSale sale)
 	{
-		instance.sale = hs;
+		instance.sale = sale;
 		instance.Refresh();
 		instance.master.popups.Show(PopupId.buyHackPopup, true);
 	}
