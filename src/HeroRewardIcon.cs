@@ -12,7 +12,7 @@ public class HeroRewardIcon : MonoBehaviour {
 	public Image xpBarFill;
 	public Text xpAmountLabel;
 	public Collection inventoryIconCollection;
-	InventoryIcon bicon;
+	InventoryIcon icon;
 	NanoBotModel model;
 	float targetFill;
 	static readonly float fillPercentPerSecond = 0.5f;
@@ -30,7 +30,7 @@ public class HeroRewardIcon : MonoBehaviour {
 			if (xpBarFill.fillAmount == 1) {
 				levelUpContainer1.SetActive(true);
 				levelUpContainer2.SetActive(true);
-				bicon.UpdateForcedLevel(model.level);
+				icon.UpdateForcedLevel(model.level);
 			}
 		}
 	}
@@ -39,10 +39,10 @@ public class HeroRewardIcon : MonoBehaviour {
 		if (NanoMeta.debugLogging) Debug.Log("Fill " + model.Name() + " xp from " + startFill + " to " + targetFill);
 		// Uses the first icon of the collection, so the collection must hold at least one
 		// InventoryIcon.
-		bicon = inventoryIconCollection.GetCollection<InventoryIcon>()[0];
+		icon = inventoryIconCollection.GetCollection<InventoryIcon>()[0];
 		// The icon starts at the old level and is moved to the model's level only once the bar
 		// fills.
-		bicon.Init(model, isAttack:false, forcedLevel:oldLevel);
+		icon.Init(model, isAttack:false, forcedLevel:oldLevel);
 		levelUpContainer1.SetActive(false);
 		levelUpContainer2.SetActive(false);
 		// A bar that starts full is shown as maxed.
