@@ -109,11 +109,11 @@ public class InventoryItemDetails : MonoBehaviour
 			partIcons[i].gameObject.SetActive(showIt);
 			if (showIt)
 			{
-				var fp = model.fittedParts[i];
+				var fittedPart = model.fittedParts[i];
 				// If the fitted part doesn't fit the slot, or nothing is fitted, the slot's own id
 				// is shown as the placeholder.
-				if (fp > 0 && NanoPart.IsFittable(slotId, fp))
-					partIcons[i].Init(fp, false, 0, false, 1, 1);
+				if (fittedPart > 0 && NanoPart.IsFittable(slotId, fittedPart))
+					partIcons[i].Init(fittedPart, false, 0, false, 1, 1);
 				else
 					partIcons[i].Init(slotId, false, 0, true, 1, 1);
 
