@@ -114,11 +114,11 @@ public class HeroInventory : MonoBehaviour
             Transform placement = PUtils.FindNamedChildObject(heroContainer.transform, promoteLvlAssets.extraEffects[i].parentName);
             if (placement != null)
             {
-                GameObject obj = Instantiate(promoteLvlAssets.extraEffects[i].prefabToAdd);
+                GameObject effect = Instantiate(promoteLvlAssets.extraEffects[i].prefabToAdd);
                 // The effect's own position is kept as an offset from the placement, then it is
                 // parented to it.
-                obj.transform.position += placement.position;
-                obj.transform.parent = placement;
+                effect.transform.position += placement.position;
+                effect.transform.parent = placement;
             }
         }
     }
