@@ -18,8 +18,8 @@ public class EquipChoiceList : MonoBehaviour
     {
         bool needed = true;
         int myGearLevel = NanoPart.GearLevel(partNo);
-        // 10 is the start value for finding the lowest level of any real model.
-        int lowestExpansionLevel = 10;
+        // The max bot level is the start value for finding the lowest level of any real model.
+        int lowestExpansionLevel = Config.MetaBalance.maxBotLevel;
         List<NanoBotModel> liftableModels = new List<NanoBotModel>();
         for (int i = NanoBotModel.FIRST_BASIC; i < NanoBotModel.models.Length; ++i)
         {
