@@ -263,10 +263,10 @@ public class AllianceWindow : PanelWindow
 	private bool ShouldReloadMyAlliance()
 	{
 		int now = master.meta.ServerTimeNow();
-		bool inAlliance = master.popups.IsActive(PopupId.alliance);
+		bool windowOpen = master.popups.IsActive(PopupId.alliance);
 		// Example: with the popup open, data loaded at 1000 is reloaded after 1060; in the
 		// background, after 1900.
-		return Alliance.my != null && now > myAllianceLoadedAt + (inAlliance ? reloadMyAllianceDelay : reloadMyAllianceDelayInBackground);
+		return Alliance.my != null && now > myAllianceLoadedAt + (windowOpen ? reloadMyAllianceDelay : reloadMyAllianceDelayInBackground);
 	}
 
 	private void Joined(Alliance a)
@@ -561,12 +561,12 @@ public class AllianceWindow : PanelWindow
 	public bool InitiateGetleaderboard()
 	{
 		int now = master.meta.ServerTimeNow();
-		bool inAlliance = master.popups.IsActive(PopupId.alliance);
+		bool windowOpen = master.popups.IsActive(PopupId.alliance);
 		if (leaderboard != null)
 		{
 			// A cached leaderboard is kept until its delay passes; without one, a request always
 			// goes out.
-			if (now < (leaderboardLoadedAt + (inAlliance ? reloadLeaderboardDelay : reloadLeaderboardDelayInBackground))) return false;
+			if (now < (leaderboardLoadedAt + (windowOpen ? reloadLeaderboardDelay : reloadLeaderboardDelayInBackground))) return false;
 		}
 		isGettingLeaderboard = true;
 		return true;
