@@ -55,12 +55,12 @@ public class InfoOverlay : MonoBehaviour {
 		SetType(Type.none);
 	}
 	float CenterAndFindColumn(GameObject pointed, RectTransform rect) {
-		var p = PUtils.CenterOfRectInWorld(pointed);
+		var center = PUtils.CenterOfRectInWorld(pointed);
 		// Example: on a 640-pixel-high screen the factor is 1.775, so a point at x 200 lands at
 		// 355 in UI units.
 		float factor = SCREEN_WIDTH / Screen.height;
-		float xInUI = p.x * factor;
-		rect.anchoredPosition = new Vector2(xInUI, p.y * factor);
+		float xInUI = center.x * factor;
+		rect.anchoredPosition = new Vector2(xInUI, center.y * factor);
 		return xInUI;
 	}
 	public void InitForTip(GameObject pointed, string text) {
