@@ -105,18 +105,18 @@ public class FieldEntity : MonoBehaviour {
 			}
 		}
 		// Each row is 10 sort-order units, and lower rows (smaller y) sort higher so they draw in
-		// front. Example: y=3 gives 997-... no, 1000-30 = 970, and y=2 gives 980.
-		int d = 1000 - y * 10;
-		if (d != currentDepth) {
+		// front. Example: y=3 gives 1000-30 = 970, and y=2 gives 980.
+		int depth = 1000 - y * 10;
+		if (depth != currentDepth) {
 			for (int i = 0; i < sprites.Length; i++) {
 				if (sprites[i] != null) {
 					// The last digit of the existing order is kept as the sprite's own layer
-					// within the entity. Example: order 975 with d=980 becomes 5+980 = 985. This
+					// within the entity. Example: order 975 with depth 980 becomes 5+980 = 985. This
 					// relies on orders staying non-negative.
-					sprites[i].sortingOrder = sprites[i].sortingOrder % 10 + d;
+					sprites[i].sortingOrder = sprites[i].sortingOrder % 10 + depth;
 				}
 			}
-			currentDepth = d;
+			currentDepth = depth;
 		}
 	}
 
