@@ -816,7 +816,6 @@ public class Building : FieldEntity
 			shootTarget[i] = null;
 		}
 		NanoBot bot;
-		int r;
 		for (int i=0;i<map.nanoBots.Length;i++) {
 			bot = map.nanoBots[i];
 			if (bot == null) continue;
@@ -825,9 +824,8 @@ public class Building : FieldEntity
 			if (bot.model.IsImmuneToTurrets ()) {
 				continue;
 			}
-			Pos p = pos;
-			int s = p.SquaredRangeTo(bot.pos);
-			if (s >= adata.squaredRangeLimit) {
+			int squaredRange = pos.SquaredRangeTo(bot.pos);
+			if (squaredRange >= adata.squaredRangeLimit) {
 				continue;
 			}
 			int priority = BotPriority (bot);
@@ -837,11 +835,11 @@ public class Building : FieldEntity
 			if (priority > 0 && shootTarget[0] != null) {
 				continue;
 			}
-			if (shootTarget [priority] == null || targetRange[priority] > s) {
+			if (shootTarget [priority] == null || targetRange[priority] > squaredRange) {
 				shootTarget[priority] = bot;
-				targetRange [priority] = s;
+				targetRange [priority] = squaredRange;
 				targetHits [priority] = 1;
-			} else if (targetRange [priority] == s) {
+			} else if (targetRange [priority] == squaredRange) {
 				// Reservoir sampling among equally near bots of one priority: the k-th tie
 				// replaces the current pick with chance 1/k, so each tied bot ends up chosen with
 				// equal odds. The count is raised first, so the second bot at that range takes
