@@ -34,7 +34,7 @@ public class Building : FieldEntity
 			this.btype = btype;
 			this.spawnSpeed = sspeed;
 			this.body = hpByMainType [(int)btype];
-			this.secondsToSpawn = preSpawnSpeed [(int)sspeed];
+			this.secondsToSpawn = secondsToSpawnBySpeed [(int)sspeed];
 			this.turret = IsTurret (btype);
 			if (this.turret) {
 				this.shotsPerSecond = Config.Map.turretAttacksPerSecond;
@@ -69,7 +69,7 @@ public class Building : FieldEntity
 		/// Indexed by (int)SpawnSpeed: seconds for one wave at each speed, 33/1.5=22, 33/2=16.5,
 		/// 33/3=11.
 		/// </summary>
-		private static float[] preSpawnSpeed = new float[] {33, 22f, 16.5f, 11f};
+		private static float[] secondsToSpawnBySpeed = new float[] {33, 22f, 16.5f, 11f};
 
 		public static readonly float corpseProductionImprovement = 0.25f;
 		
@@ -323,8 +323,7 @@ public class Building : FieldEntity
 	private void SetBonusBuildingToArrive ()
 	{
 		mapState = MapState.arriving;
-		int turnsArrive = PUtils.RoundToInt (bonusBuildingArrivalTime * GameMap.TURNS_PER_SECOND);
-		turnsToWait = turnsArrive;
+		turnsToWait = PUtils.RoundToInt (bonusBuildingArrivalTime * GameMap.TURNS_PER_SECOND);
 		maxTurnsToExpire = Config.Map.bonusBuildingStayingTime [bonusBuildingNo - 1];
 		turnsToExpire = maxTurnsToExpire;
 		
@@ -867,9 +866,9 @@ public class Building : FieldEntity
 		}
 	}
 	
-	int BotPriority (NanoBot b)
+	int BotPriority (NanoBot bot)
 	{
-		if (b.model.Elite ()) {
+		if (bot.model.Elite ()) {
 			return 1;
 		}
 		return 0;
@@ -1029,8 +1028,7 @@ public class Building : FieldEntity
 			float ret = counterDamage;
 			if (botReserve > 0) {
 				botReserve--;
-				NanoBotModel equipment = NanoBotModel.basicModel;
-				float botReserveDmg = equipment.FinalAtk (isEnemy) * Config.Map.botReserveAtkMultiplier;
+				float botReserveDmg = NanoBotModel.basicModel.FinalAtk (isEnemy) * Config.Map.botReserveAtkMultiplier;
 				ret += botReserveDmg;
 				// With a large reserve, a second reserve bot joins the counter-attack when one is
 				// not enough to kill the attacker.
