@@ -225,11 +225,11 @@ public class HeroVisual : MonoBehaviour
 		Destroy(gameObject);
 	}
 
-	void PreparePiece(GameObject g)
+	void PreparePiece(GameObject piece)
 	{
-		PUtils.CleanInstantiate(explosionTrailFx, g.transform, false);
-		g.transform.SetParent(heroContainer.transform);
-		var body = g.AddComponent<Rigidbody>();
+		PUtils.CleanInstantiate(explosionTrailFx, piece.transform, false);
+		piece.transform.SetParent(heroContainer.transform);
+		var body = piece.AddComponent<Rigidbody>();
 
 		var direction = UnityEngine.Random.onUnitSphere * 15;
 		body.AddRelativeForce(new Vector3(direction.x, direction.y / 2 + 15, direction.z), ForceMode.Impulse);
@@ -267,21 +267,21 @@ public class HeroVisual : MonoBehaviour
 
 	public void InstantiateFx(FXType fx, int turnToRemove = 0)
 	{
-		GameObject temp;
+		GameObject prefab;
 		switch (fx)
 		{
 			case FXType.overdrive:
-				temp = fxOverdrive;
+				prefab = fxOverdrive;
 				break;
 			case FXType.shield:
-				temp = fxShield;
+				prefab = fxShield;
 				break;
 			default:
-				temp = fxShield;
+				prefab = fxShield;
 				break;
 		}
 
-		var newFx = PUtils.CleanInstantiate(temp, fxContainer, true);
+		var newFx = PUtils.CleanInstantiate(prefab, fxContainer, true);
 
 		// Positive turn counts remove the effect on that turn; otherwise it is removed when its
 		// particle finishes.
