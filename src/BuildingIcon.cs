@@ -108,12 +108,12 @@ public class BuildingIcon : MonoBehaviour {
 		if (building.IsSpawnPoint()) {
 			// Arrow count from spawn speed: 11 seconds gives round(4) - 1 = 3 arrows, clamped to
 			// 0..5. Zero seconds is guarded only after the division.
-			int index = Mathf.Clamp(PUtils.RoundToInt(44f/building.secondsToSpawn) - 1, 0, 5);
-			if (index != oldArrows && building.secondsToSpawn > 0) {
+			int arrows = Mathf.Clamp(PUtils.RoundToInt(44f/building.secondsToSpawn) - 1, 0, 5);
+			if (arrows != oldArrows && building.secondsToSpawn > 0) {
 				for (int i=0; i<spawnSpeedIndicators.Length; i++) {
-					spawnSpeedIndicators[i].gameObject.SetActive(i < index);
+					spawnSpeedIndicators[i].gameObject.SetActive(i < arrows);
 				}
-				oldArrows = index;
+				oldArrows = arrows;
 			}
 		}
 	}
@@ -121,8 +121,8 @@ public class BuildingIcon : MonoBehaviour {
 	private void SetPosition() {
 		int x = building.pos.x;
 		int y = building.pos.y;
-		Vector3 built = building.ingameIconPointer.localPosition;
-		gameObject.GetComponent<RectTransform>().anchoredPosition = master.hud.IconPositionByGridPos(new Pos(x+PUtils.RoundToInt(built.x), y+PUtils.RoundToInt(built.y)));
+		Vector3 iconOffset = building.ingameIconPointer.localPosition;
+		gameObject.GetComponent<RectTransform>().anchoredPosition = master.hud.IconPositionByGridPos(new Pos(x+PUtils.RoundToInt(iconOffset.x), y+PUtils.RoundToInt(iconOffset.y)));
 	}
 
 	public void Init(Building building) {
