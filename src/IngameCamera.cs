@@ -101,15 +101,15 @@ public class IngameCamera : MonoBehaviour
 
 			if (cameraObject.type == newCameraType)
 			{
-				var comp = cameraObject.cameraObject.GetComponentInChildren<Camera>();
+				var camera = cameraObject.cameraObject.GetComponentInChildren<Camera>();
 
-				if (comp == null)
+				if (camera == null)
 				{
 					Debug.LogWarning("No camera " + newCameraType + " in " + cameraObject.cameraObject.name);
 				}
 				else
 				{
-					currentCamera = comp;
+					currentCamera = camera;
 				}
 			}
 		}
