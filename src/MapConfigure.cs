@@ -208,10 +208,10 @@ public class MapConfigure : MonoBehaviour
 			
 			if (movedEntity is EnemyHeroDeploy)
 			{
-				EnemyHeroDeploy enemy = movedEntity as EnemyHeroDeploy;
-				if (!enemy.Moved())
+				EnemyHeroDeploy deploy = movedEntity as EnemyHeroDeploy;
+				if (!deploy.Moved())
 				{
-					PickItemPopup.instance.ActivateForConfigure(enemy);
+					PickItemPopup.instance.ActivateForConfigure(deploy);
 				}
 			}
 
@@ -296,16 +296,16 @@ public class MapConfigure : MonoBehaviour
 	/// <summary>
 	/// A model qualifies only if it has a level and no hero deploy already uses its type.
 	/// </summary>
-	public bool UsableBotModelForDefense(NanoBotModel m)
+	public bool UsableBotModelForDefense(NanoBotModel model)
 	{
-		if (m.level == 0)
+		if (model.level == 0)
 		{
 			return false;
 		}
 		for (int j = 0; j < map.enemyHeroDeploys.Length; ++j)
 		{
-			EnemyHeroDeploy previous = map.enemyHeroDeploys[j];
-			if (previous.botModelType == m.btype)
+			EnemyHeroDeploy deploy = map.enemyHeroDeploys[j];
+			if (deploy.botModelType == model.btype)
 			{
 				return false;
 			}
