@@ -74,9 +74,9 @@ public class CheckForGridOccupier : MonoBehaviour {
 		}
 		Gizmos.color = Color.red;
 		for(int k=0; k<occupiersFound.Count; k++) {
-			GridOccupier go = occupiersFound[k];
-			for(int q=0; q<go.gridPositions.Count; q++) {
-				Pos pos = go.gridPositions[q];
+			GridOccupier occupier = occupiersFound[k];
+			for(int q=0; q<occupier.gridPositions.Count; q++) {
+				Pos pos = occupier.gridPositions[q];
 				Vector3 pos3 = new Vector3(transform.position.x+pos.x, transform.position.y+pos.y);
 
 				if(pos.x-1 >= 0) {
