@@ -12,9 +12,6 @@ public class AreaOfEffect : MonoBehaviour {
 
 	GameMap map;
 
-	public AreaOfEffect() {
-	}
-
 	/// <summary>
 	/// Damage delay starts when the object is shown, not when Init is called, so a pooled inactive
 	/// effect waits until enabled.

@@ -23,9 +23,6 @@ public class BuildingIcon : MonoBehaviour {
 
 	private readonly float BAR_WIDTH = 80;
 
-	public BuildingIcon() {
-	}
-
 	/// <summary>
 	/// Cached before Init, which calls SetHPBar through this reference.
 	/// </summary>

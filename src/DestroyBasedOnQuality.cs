@@ -4,9 +4,6 @@ public class DestroyBasedOnQuality : MonoBehaviour {
 
 	public NanoQuality.NanoQualityLevel qualityWhenToDestroy;
 
-	public DestroyBasedOnQuality() {
-	}
-
 	/// <summary>
 	/// Removed at Awake so the object never appears at the matching quality level.
 	/// </summary>
