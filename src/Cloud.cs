@@ -109,9 +109,9 @@ public class Cloud : FieldEntity {
 		gameObject.SetActive(true);
 	}
 
-	float FastRandomBetweenFloats(float n1, float n2) {
-		// Resolution of 0.001; Next's exclusive upper bound means n2 itself is never returned.
-		return map.rnd.Next ((int)(n1*1000), (int)(n2*1000)) / 1000f;
+	float FastRandomBetweenFloats(float min, float max) {
+		// Resolution of 0.001; Next's exclusive upper bound means max itself is never returned.
+		return map.rnd.Next ((int)(min*1000), (int)(max*1000)) / 1000f;
 	}
 
 	public bool RunTurn(int turn) {
