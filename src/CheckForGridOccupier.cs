@@ -30,8 +30,8 @@ public class CheckForGridOccupier : MonoBehaviour {
 			for(int j=0; j<GameMap.YSIZE; j++) {
 				// The 0.5 offset puts the probe at the cell centre, so cell (3,4) under a root at
 				// the origin is probed at (3.5,4.5).
-				Vector2 sphere2pos = new Vector2(transform.position.x+i+0.5f, transform.position.y+j+0.5f);
-				RaycastHit2D hit2d = Physics2D.Raycast(sphere2pos, Vector2.zero);
+				Vector2 probe2d = new Vector2(transform.position.x+i+0.5f, transform.position.y+j+0.5f);
+				RaycastHit2D hit2d = Physics2D.Raycast(probe2d, Vector2.zero);
 
 				GridOccupier occupier = null;
 				if(hit2d.collider != null) {
@@ -40,8 +40,8 @@ public class CheckForGridOccupier : MonoBehaviour {
 					RaycastHit rayhit;
 					// The ray starts 20 units in front on z and runs 25, so it reaches colliders
 					// up to 5 units behind the root plane.
-					Vector3 sphere3pos = new Vector3(transform.position.x+i+0.5f, transform.position.y+j+0.5f, transform.position.z - 20f);
-					bool hits = Physics.Raycast(sphere3pos, Vector3.forward, out rayhit, 25f);
+					Vector3 probe3d = new Vector3(transform.position.x+i+0.5f, transform.position.y+j+0.5f, transform.position.z - 20f);
+					bool hits = Physics.Raycast(probe3d, Vector3.forward, out rayhit, 25f);
 					if(hits) {
 						occupier = rayhit.collider.gameObject.GetComponent<GridOccupier>();
 					}
