@@ -225,7 +225,7 @@ public class HeroAttack : MonoBehaviour
 				{
 					// must make sure it's not a one shot, because then the particle lifetime is not the effect time
 					e.particle.loop = true; 
-					StartCoroutine(StopParticle((float)GetDuration()/(float)GameMap.TURNS_PER_SECOND, e.particle));
+					StartCoroutine(StopParticle((float)GetDuration()/GameMap.TURNS_PER_SECOND, e.particle));
 				}
 			}
 		}

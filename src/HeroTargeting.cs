@@ -47,7 +47,7 @@ public class HeroTargeting
 		float range = aggroGrid.RangeIn(pos);
 		if (range == RangeGrid.UNKNOWN)
 		{
-			range = Mathf.Sqrt((float)bot.pos.SquaredRangeTo(pos));
+			range = Mathf.Sqrt(bot.pos.SquaredRangeTo(pos));
 		}
 
 		if (range <= Config.Map.heroHuntBasicMaxRange && (!stillValid || range < huntTargetRange))
