@@ -216,7 +216,7 @@ public class NanoBotModel
 		{
 			// Index 0 (the special attack) is reset to level 1 unless types are also cleared;
 			// every other slot, and every slot when types are cleared, goes to 0.
-			int num2 = skillLevel[i] = (enemySkillLevel[i] = ((!alsoTypes && i == 0) ? 1 : 0));
+			skillLevel[i] = enemySkillLevel[i] = (!alsoTypes && i == 0) ? 1 : 0;
 			if (alsoTypes)
 			{
 				skillType[i] = SkillType.none;
@@ -631,8 +631,7 @@ public class NanoBotModel
 		{
 			return Config.Map.basicBotAttackTime;
 		}
-		float num = baseAttackFreq;
-		return num / Config.Stats.BonusPercentAsMultiplier(Config.Stats.HeroAtkSpeedBonus(Level(isEnemy), Equipped(isEnemy, NanoPart.Bonus.atk_spd)));
+		return baseAttackFreq / Config.Stats.BonusPercentAsMultiplier(Config.Stats.HeroAtkSpeedBonus(Level(isEnemy), Equipped(isEnemy, NanoPart.Bonus.atk_spd)));
 	}
 
 	private string BaseKey(int index)
