@@ -228,26 +228,26 @@ public class NanoBotModel
 	{
 		if (Elite())
 		{
-			int num = Level(forEnemy);
+			int points = Level(forEnemy);
 			// Equipped always returns false for enemies, so the skill chip bonus only raises the
 			// player's points.
 			if (Equipped(forEnemy, NanoPart.Bonus.skill))
 			{
-				num++;
+				points++;
 			}
 			if (forEnemy)
 			{
 				// Skill points are spread round-robin over the three slots, the special attack
 				// getting them first: with 5 points the split is (7/3, 6/3, 5/3) = 2, 2, 1.
-				enemySkillLevel[0] = (num + 2) / 3;
-				enemySkillLevel[1] = (num + 1) / 3;
-				enemySkillLevel[2] = num / 3;
+				enemySkillLevel[0] = (points + 2) / 3;
+				enemySkillLevel[1] = (points + 1) / 3;
+				enemySkillLevel[2] = points / 3;
 			}
 			else
 			{
-				skillLevel[0] = (num + 2) / 3;
-				skillLevel[1] = (num + 1) / 3;
-				skillLevel[2] = num / 3;
+				skillLevel[0] = (points + 2) / 3;
+				skillLevel[1] = (points + 1) / 3;
+				skillLevel[2] = points / 3;
 			}
 		}
 	}
@@ -276,13 +276,13 @@ public class NanoBotModel
 
 	public string LongName(bool isEnemy)
 	{
-		string text = LS.Get(screenNameId);
-		int num = (isEnemy ? enemyEvolveLevel : evolveLevel);
-		if (num > 0)
+		string name = LS.Get(screenNameId);
+		int evolution = (isEnemy ? enemyEvolveLevel : evolveLevel);
+		if (evolution > 0)
 		{
-			text = LS.Format("core.bot.evolved", text, PUtils.ToRoman(num + 1));
+			name = LS.Format("core.bot.evolved", name, PUtils.ToRoman(evolution + 1));
 		}
-		return text;
+		return name;
 	}
 
 	public int PiecesStillNeeded()
@@ -365,30 +365,30 @@ public class NanoBotModel
 	{
 		if (level > 0)
 		{
-			int num = level * 5;
+			int power = level * 5;
 			if (Elite())
 			{
 				for (int i = 0; i < PARTS; i++)
 				{
 					if (fittedParts[i] != 0)
 					{
-						num++;
+						power++;
 					}
 				}
 			}
-			return num;
+			return power;
 		}
 		return 0;
 	}
 
 	public int MissionPower(HeroRole bonusRole)
 	{
-		int num = level;
+		int power = level;
 		if (heroRole == bonusRole)
 		{
-			num = Config.MetaBalance.BonusRolePower(level);
+			power = Config.MetaBalance.BonusRolePower(level);
 		}
-		return num;
+		return power;
 	}
 
 	public bool CanTheoreticallyRaiseLevel()
@@ -455,25 +455,25 @@ public class NanoBotModel
 		}
 		// Available points are level, plus one for a fitted chip, plus evolve level; the result
 		// goes negative if more levels were assigned than are available.
-		int num = level + ((fittedParts[NanoPart.CHIP_SLOT] > 0) ? 1 : 0) + evolveLevel;
-		int num2 = 0;
+		int available = level + ((fittedParts[NanoPart.CHIP_SLOT] > 0) ? 1 : 0) + evolveLevel;
+		int assigned = 0;
 		for (int i = 0; i < skillLevel.Length; i++)
 		{
-			num2 += skillLevel[i];
+			assigned += skillLevel[i];
 		}
-		return num - num2;
+		return available - assigned;
 	}
 
 	public int MaxSkillLevel()
 	{
-		int num = Config.Stats.skillMaxLevel;
+		int maxLevel = Config.Stats.skillMaxLevel;
 		for (int i = 0; i < skillLevel.Length; i++)
 		{
 			// Capped at two above the lowest skill level, so with levels 1, 3, 4 no skill can go
 			// past 3.
-			num = Mathf.Min(skillLevel[i] + 2, num);
+			maxLevel = Mathf.Min(skillLevel[i] + 2, maxLevel);
 		}
-		return num;
+		return maxLevel;
 	}
 
 	public bool HasAnyFittedPart()
@@ -490,34 +490,34 @@ public class NanoBotModel
 
 	public int EmptyGearSlots()
 	{
-		int num = 0;
+		int count = 0;
 		for (int i = 0; i < PARTS; i++)
 		{
 			if (fittedParts[i] == 0 && GearToSlot(level, i) > 0)
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	public int RandomNeededGear()
 	{
 		int result = 0;
-		int num = 0;
+		int candidates = 0;
 		for (int i = 0; i < PARTS; i++)
 		{
-			int num2 = GearToSlot(level, i);
-			if (fittedParts[i] == 0 && num2 > 0)
+			int gearNo = GearToSlot(level, i);
+			if (fittedParts[i] == 0 && gearNo > 0)
 			{
-				// num counts the candidates before this one, so the k-th candidate replaces the
+				// candidates counts the ones before this one, so the k-th candidate replaces the
 				// result with chance 1 in k, a uniform reservoir pick; the first candidate always
 				// wins its Rnd(0,0).
-				if (PUtils.Rnd(0, num) == 0)
+				if (PUtils.Rnd(0, candidates) == 0)
 				{
-					result = num2;
+					result = gearNo;
 				}
-				num++;
+				candidates++;
 			}
 		}
 		return result;
@@ -542,34 +542,34 @@ public class NanoBotModel
 		{
 			return 0;
 		}
-		int num = 0;
+		int equipUnits = 0;
 		if (level == 1)
 		{
 			// Level 1 counts only the three open slots, so its equip score is 3 minus the empty
 			// ones.
-			num += 3 - EmptyGearSlots();
+			equipUnits += 3 - EmptyGearSlots();
 		}
 		else
 		{
-			num += 3;
+			equipUnits += 3;
 			if (level < 10 || Elite())
 			{
-				num += 5 - EmptyGearSlots();
+				equipUnits += 5 - EmptyGearSlots();
 			}
 		}
 		// Each level from 3 upward adds five fully equipped levels; e.g. level 4 elite with all
 		// gear is 3 + 5 + 10 = 18 equip units.
 		if (level > 2)
 		{
-			num += 5 * (level - 2);
+			equipUnits += 5 * (level - 2);
 		}
-		int num2 = level;
+		int promotions = level;
 		// The basic bot starts unlocked at level 1, so its first level earns no promotion XP.
 		if (!Elite())
 		{
-			num2--;
+			promotions--;
 		}
-		return num2 * Config.MetaBalance.XpFromPromote() + num * Config.MetaBalance.XpFromEquip();
+		return promotions * Config.MetaBalance.XpFromPromote() + equipUnits * Config.MetaBalance.XpFromEquip();
 	}
 
 	public bool AvoidCloseEnemies()
@@ -594,13 +594,13 @@ public class NanoBotModel
 
 	private float AttackRange(int slvl)
 	{
-		float num = baseAttackRange;
+		float range = baseAttackRange;
 		// Melee bots never gain range from the skill; only ranges above MELEE are scaled.
-		if (slvl > 0 && num > MELEE)
+		if (slvl > 0 && range > MELEE)
 		{
-			num *= 1f + Config.Stats.SpecialPercent(slvl);
+			range *= 1f + Config.Stats.SpecialPercent(slvl);
 		}
-		return num;
+		return range;
 	}
 
 	public float AttackRange(bool isEnemy)
@@ -610,8 +610,8 @@ public class NanoBotModel
 
 	public float HeroAttackRange(bool isEnemy, out float squaredMax)
 	{
-		float num = AttackRange(isEnemy);
-		if (num <= MELEE)
+		float range = AttackRange(isEnemy);
+		if (range <= MELEE)
 		{
 			squaredMax = 0f;
 		}
@@ -619,10 +619,10 @@ public class NanoBotModel
 		{
 			// Half a unit of slack is added before squaring; melee returns 0 so callers can tell
 			// no ranged check applies.
-			squaredMax = (num + 0.5f) * (num + 0.5f);
+			squaredMax = (range + 0.5f) * (range + 0.5f);
 		}
 		// Rounded up to a whole tile count, e.g. range 7.7 becomes 8.
-		return Mathf.CeilToInt(num);
+		return Mathf.CeilToInt(range);
 	}
 
 	public float BasicAttackReloadTime(bool isEnemy)
@@ -713,14 +713,14 @@ public class NanoBotModel
 
 	public int HeroSpecialCooldown(bool isEnemy, bool isInitial = false)
 	{
-		int num = baseCooldown - Config.Stats.HeroCooldownBonus(Level(isEnemy), Equipped(isEnemy, NanoPart.Bonus.cooldown));
+		int cooldown = baseCooldown - Config.Stats.HeroCooldownBonus(Level(isEnemy), Equipped(isEnemy, NanoPart.Bonus.cooldown));
 		// Cooldown is counted in seconds here and converted to map turns.
-		num *= GameMap.TURNS_PER_SECOND;
+		cooldown *= GameMap.TURNS_PER_SECOND;
 		if (isInitial)
 		{
-			num = PUtils.RoundToInt((float)num * Config.Stats.acceleratedMultiplier);
+			cooldown = PUtils.RoundToInt((float)cooldown * Config.Stats.acceleratedMultiplier);
 		}
-		return num;
+		return cooldown;
 	}
 
 	private bool Equipped(bool isEnemy, NanoPart.Bonus bonus)
@@ -848,8 +848,8 @@ public class NanoBotModel
 
 	public int FinalAtk(int lvl, bool equipped = false)
 	{
-		int num = (Elite() ? Config.Stats.HeroAtkBonus(lvl, equipped) : Config.Stats.BasicBotAtkBonus(lvl));
-		return PUtils.RoundToInt((float)atk * Config.Stats.BonusPercentAsMultiplier(num));
+		int bonus = (Elite() ? Config.Stats.HeroAtkBonus(lvl, equipped) : Config.Stats.BasicBotAtkBonus(lvl));
+		return PUtils.RoundToInt((float)atk * Config.Stats.BonusPercentAsMultiplier(bonus));
 	}
 
 	public int FinalBody(bool isEnemy)
@@ -859,8 +859,8 @@ public class NanoBotModel
 
 	public int FinalBody(int lvl, bool equipped = false)
 	{
-		int num = (Elite() ? Config.Stats.HeroDefBonus(lvl, equipped) : Config.Stats.BasicBotDefBonus(lvl));
-		return PUtils.RoundToInt((float)body * Config.Stats.BonusPercentAsMultiplier(num));
+		int bonus = (Elite() ? Config.Stats.HeroDefBonus(lvl, equipped) : Config.Stats.BasicBotDefBonus(lvl));
+		return PUtils.RoundToInt((float)body * Config.Stats.BonusPercentAsMultiplier(bonus));
 	}
 
 	public int FinalSpeed(bool isEnemy)
@@ -886,7 +886,7 @@ public class NanoBotModel
 
 	private void CountEquips()
 	{
-		int num = 0;
+		int equippable = 0;
 		if (level < 1)
 		{
 			return;
@@ -895,19 +895,19 @@ public class NanoBotModel
 		{
 			if (fittedParts[i] == 0)
 			{
-				int num2 = GearToSlot(level, i);
+				int gearNo = GearToSlot(level, i);
 				// The && binds tighter than ||, so a craftable part counts even when the slot
 				// mapping gave 0.
-				if (num2 > 0 && NanoPart.PartCount(num2) > 0 || NanoPart.CanBeCrafted(num2))
+				if (gearNo > 0 && NanoPart.PartCount(gearNo) > 0 || NanoPart.CanBeCrafted(gearNo))
 				{
-					num++;
+					equippable++;
 				}
 			}
 		}
 		// The flag rises only when more equippable slots appear than last counted, and stays
 		// raised only while the count holds.
-		hasNewEquips = num > 0 && (num > metaEquips || (num == metaEquips && hasNewEquips));
-		metaEquips = num;
+		hasNewEquips = equippable > 0 && (equippable > metaEquips || (equippable == metaEquips && hasNewEquips));
+		metaEquips = equippable;
 	}
 
 	public void UpdateFlags()
@@ -997,16 +997,16 @@ public class NanoBotModel
 
 	public static int UnlockedElites()
 	{
-		int num = 0;
+		int count = 0;
 		for (int i = 0; i < models.Length; i++)
 		{
 			NanoBotModel nanoBotModel = models[i];
 			if (nanoBotModel.Elite() && nanoBotModel.level > 0)
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	public static NanoBotModel[] UnlockedElitesArray()
@@ -1038,16 +1038,16 @@ public class NanoBotModel
 
 	public static int TotalMissingPieces()
 	{
-		int num = 0;
+		int missing = 0;
 		for (int i = 0; i < models.Length; i++)
 		{
 			NanoBotModel nanoBotModel = models[i];
 			if (nanoBotModel.Elite() && nanoBotModel.level == 0)
 			{
-				num += nanoBotModel.PiecesStillNeeded();
+				missing += nanoBotModel.PiecesStillNeeded();
 			}
 		}
-		return num;
+		return missing;
 	}
 
 	public static bool HasLockedNonRare()
@@ -1092,17 +1092,17 @@ public class NanoBotModel
 
 	public static int ElitesUsableInWarp()
 	{
-		int num = 0;
+		int count = 0;
 		// Starts past the basic bot, which is not an elite.
 		for (int i = FIRST_BASIC + 1; i < models.Length; i++)
 		{
 			NanoBotModel nanoBotModel = models[i];
 			if (nanoBotModel.Elite() && nanoBotModel.CanBeUsedInWarp())
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	public static bool AnyHeroesSpawned()
@@ -1120,31 +1120,31 @@ public class NanoBotModel
 	public static int LowestLevel()
 	{
 		// 99 stands as a ceiling so any real level replaces it.
-		int num = 99;
+		int lowest = 99;
 		for (int i = FIRST_BASIC; i < models.Length; i++)
 		{
 			NanoBotModel nanoBotModel = models[i];
-			if (nanoBotModel.level < num)
+			if (nanoBotModel.level < lowest)
 			{
-				num = nanoBotModel.level;
+				lowest = nanoBotModel.level;
 			}
 		}
-		return num;
+		return lowest;
 	}
 
 	public static int HighestLevelElite(bool includeBasicBot = false)
 	{
-		int num = 0;
-		int num2 = (includeBasicBot ? 0 : 1);
-		for (int i = FIRST_BASIC + num2; i < models.Length; i++)
+		int highest = 0;
+		int skip = (includeBasicBot ? 0 : 1);
+		for (int i = FIRST_BASIC + skip; i < models.Length; i++)
 		{
 			NanoBotModel nanoBotModel = models[i];
-			if (nanoBotModel.level > num)
+			if (nanoBotModel.level > highest)
 			{
-				num = nanoBotModel.level;
+				highest = nanoBotModel.level;
 			}
 		}
-		return num;
+		return highest;
 	}
 
 	public static bool HasAnyEquippedGear()
@@ -1166,13 +1166,13 @@ public class NanoBotModel
 		{
 			weighted = new float[models.Length];
 		}
-		bool flag = false;
+		bool skipRare = false;
 		// Low-level chests skip rare bots while a common one is still locked.
 		if (chestLevel < 3 && HasLockedNonRare())
 		{
-			flag = true;
+			skipRare = true;
 		}
-		int num = 0;
+		int candidates = 0;
 		for (int i = 0; i < models.Length; i++)
 		{
 			NanoBotModel nanoBotModel = models[i];
@@ -1180,31 +1180,31 @@ public class NanoBotModel
 			// piecesNeeded, e.g. 3 of 4 pieces with pickNo 2 is skipped.
 			if (nanoBotModel.Elite() && nanoBotModel.level < 1 && nanoBotModel.pieces <= nanoBotModel.piecesNeeded - pickNo)
 			{
-				float num2 = 1f;
+				float weight = 1f;
 				if (nanoBotModel.RareUnlock())
 				{
-					if (flag)
+					if (skipRare)
 					{
-						num2 = 0f;
+						weight = 0f;
 					}
 					else
 					{
-						num2 = 0.5f;
+						weight = 0.5f;
 					}
 				}
 				// Bots without any piece yet are halved, favouring ones already started.
 				if (nanoBotModel.pieces == 0)
 				{
-					num2 *= 0.5f;
+					weight *= 0.5f;
 				}
-				if (num2 > 0f)
+				if (weight > 0f)
 				{
-					num++;
+					candidates++;
 				}
 				// Weight is divided by the pieces still missing, so a bot needing 4 more pieces
 				// weighs a quarter of one needing 1; a bot with pieces == piecesNeeded gives a
 				// division by zero here only when pickNo is 0.
-				weighted[i] = num2 / (float)nanoBotModel.PiecesStillNeeded();
+				weighted[i] = weight / (float)nanoBotModel.PiecesStillNeeded();
 			}
 			else
 			{
@@ -1212,31 +1212,31 @@ public class NanoBotModel
 			}
 		}
 		// When every candidate got a zero weight, no pick is made at all.
-		if (num == 0)
+		if (candidates == 0)
 		{
 			return null;
 		}
-		int num3 = PUtils.PickWeightedRandom(weighted);
+		int picked = PUtils.PickWeightedRandom(weighted);
 		// Index FIRST_BASIC and below are the placeholder and basic entries; returning null keeps
 		// them from ever being handed out as a piece.
-		if (num3 <= FIRST_BASIC)
+		if (picked <= FIRST_BASIC)
 		{
 			return null;
 		}
-		return models[num3];
+		return models[picked];
 	}
 
 	public static NanoBotModel GetRandomUnlockedElite(bool canAlsoReturnBasic = false)
 	{
-		int num = 0;
+		int seen = 0;
 		NanoBotModel result = killer;
-		int num2 = (canAlsoReturnBasic ? 0 : 1);
-		for (int i = FIRST_BASIC + num2; i < models.Length; i++)
+		int skip = (canAlsoReturnBasic ? 0 : 1);
+		for (int i = FIRST_BASIC + skip; i < models.Length; i++)
 		{
 			NanoBotModel nanoBotModel = models[i];
 			// Reservoir pick over unlocked bots: the n-th one replaces the result when Rnd(0, n-1)
 			// is 0. With no unlocked bot the killer model is returned.
-			if (nanoBotModel.level > 0 && PUtils.Rnd(0, num++) == 0)
+			if (nanoBotModel.level > 0 && PUtils.Rnd(0, seen++) == 0)
 			{
 				result = nanoBotModel;
 			}
@@ -1259,38 +1259,38 @@ public class NanoBotModel
 
 	public static int MaxMissionPower(int count, HeroRole bonusRole)
 	{
-		int[] array = new int[count];
+		int[] best = new int[count];
 		for (int i = FIRST_BASIC + 1; i < models.Length; i++)
 		{
 			NanoBotModel nanoBotModel = models[i];
-			int num = nanoBotModel.MissionPower(bonusRole);
-			bool flag = false;
-			// Places num into the first array slot holding a value below num, trying lower values
+			int power = nanoBotModel.MissionPower(bonusRole);
+			bool placed = false;
+			// Places power into the first array slot holding a value below power, trying lower values
 			// first (0, then 1, ...), so empty slots fill before weaker entries are replaced. The
 			// result sums the best count powers found.
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < power; j++)
 			{
-				for (int k = 0; k < array.Length; k++)
+				for (int k = 0; k < best.Length; k++)
 				{
-					if (array[k] == j)
+					if (best[k] == j)
 					{
-						array[k] = num;
-						flag = true;
+						best[k] = power;
+						placed = true;
 						break;
 					}
 				}
-				if (flag)
+				if (placed)
 				{
 					break;
 				}
 			}
 		}
-		int num2 = 0;
-		for (int l = 0; l < array.Length; l++)
+		int total = 0;
+		for (int l = 0; l < best.Length; l++)
 		{
-			num2 += array[l];
+			total += best[l];
 		}
-		return num2;
+		return total;
 	}
 
 	public static int FindPlayerLevel(out int extraXp)
