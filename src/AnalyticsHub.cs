@@ -112,8 +112,8 @@ public static class AnalyticsHub {
 		Track("purchase", "product", pd.productId, "tokens", pd.tokens, "price", pd.localPrice, "currency", pd.localCurrencyCode);
 	}
 
-	public static void TrackTraderPurchase(string text, int meta, bool discounted, bool costAsTokens) {
-		Track("trader_purchase", "item", text, "meta", meta, "discounted", discounted, "costAsTokens", costAsTokens);
+	public static void TrackTraderPurchase(string category, int gearLevel, bool discounted, bool costAsTokens) {
+		Track("trader_purchase", "item", category, "meta", gearLevel, "discounted", discounted, "costAsTokens", costAsTokens);
 	}
 
 	public static void TrackBuyHacks(HackForSale sale, HackForSale.Package package, int level) {

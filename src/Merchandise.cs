@@ -30,15 +30,15 @@ public class Merchandise
 		NanoMainLoop instance = NanoMainLoop.instance;
 		// left is reduced without a lower bound; callers must stop offering the item at zero.
 		this.left--;
-		string text = "??";
-		int meta = 0;
+		string category = "??";
+		int gearLevel = 0;
 		if (this.itype == Merchandise.Type.part)
 		{
 			// Part id 1 is metal, granted as cash rather than as a part.
 			if (this.id == 1)
 			{
 				instance.pdata.AwardCash(this.count, AnalyticsHub.GAIN_TRADER);
-				text = AnalyticsHub.SHOP_METAL;
+				category = AnalyticsHub.SHOP_METAL;
 			}
 			else
 			{
@@ -47,13 +47,13 @@ public class Merchandise
 					NanoPart.AddPart(this.id, this.count);
 					// Category order: drops first, then bot gear, else general gear; gear level
 					// goes to analytics.
-					text = ((!NanoPart.IsDrop(this.id)) ? ((!NanoPart.BotGear(this.id)) ? AnalyticsHub.SHOP_GEAR : AnalyticsHub.SHOP_BOT_GEAR) : AnalyticsHub.SHOP_DROP);
-					meta = NanoPart.GearLevel(this.id);
+					category = ((!NanoPart.IsDrop(this.id)) ? ((!NanoPart.BotGear(this.id)) ? AnalyticsHub.SHOP_GEAR : AnalyticsHub.SHOP_BOT_GEAR) : AnalyticsHub.SHOP_DROP);
+					gearLevel = NanoPart.GearLevel(this.id);
 				}
 				else
 				{
 					NanoPart.AddPart(this.id, this.count);
-					text = AnalyticsHub.SHOP_AI;
+					category = AnalyticsHub.SHOP_AI;
 				}
 			}
 			instance.pdata.UpdateBotFlags();
@@ -61,7 +61,7 @@ public class Merchandise
 		else if (this.itype == Merchandise.Type.botPiece)
 		{
 			instance.pdata.AwardHeroPiece(NanoBotModel.Find((NanoBotModel.Type)this.id));
-			text = AnalyticsHub.SHOP_BOT_PIECE;
+			category = AnalyticsHub.SHOP_BOT_PIECE;
 		}
 		else if (this.itype == Merchandise.Type.videoAd)
 		{
@@ -75,42 +75,42 @@ public class Merchandise
 			{
 				NanoPart.AddPart(this.id, this.count);
 			}
-			text = AnalyticsHub.SHOP_VIDEO_AD;
+			category = AnalyticsHub.SHOP_VIDEO_AD;
 		}
-		AnalyticsHub.TrackTraderPurchase(text, meta, this.discountPercent > 0, this.costAsTokens);
+		AnalyticsHub.TrackTraderPurchase(category, gearLevel, this.discountPercent > 0, this.costAsTokens);
 		instance.pdata.MerchantItemBought();
 		instance.metaHud.Refresh(false);
 		instance.meta.InitNotifications();
-		return text;
+		return category;
 	}
 
 	public static Merchandise PartMerchandise(int id, int count, bool giveDiscount, int maxBotLevel, bool onlyCash = false)
 	{
 		// Always priced in cash; maxBotLevel and onlyCash do not change the result.
 		bool tokenCost = false;
-		int num = Config.MetaBalance.DropMerchantCost(id, count);
+		int cost = Config.MetaBalance.DropMerchantCost(id, count);
 		if (giveDiscount)
 		{
 			// 30% discount with integer division, e.g. cost 95 becomes 66.
-			num = num * 7 / 10;
+			cost = cost * 7 / 10;
 		}
-		return new Merchandise(Merchandise.Type.part, id, count, num, tokenCost, (!giveDiscount) ? 0 : 30, 1);
+		return new Merchandise(Merchandise.Type.part, id, count, cost, tokenCost, (!giveDiscount) ? 0 : 30, 1);
 	}
 
 	public static Merchandise GearMerchandise(int id, bool giveDiscount)
 	{
-		int num = Config.MetaBalance.GearMerchantTokenCost(id);
-		int num2 = NanoPart.GearLevel(id);
+		int cost = Config.MetaBalance.GearMerchantTokenCost(id);
+		int gearLevel = NanoPart.GearLevel(id);
 		// Gear below level 4 never gets a discount, whatever the caller asks.
-		if (num2 < 4)
+		if (gearLevel < 4)
 		{
 			giveDiscount = false;
 		}
 		if (giveDiscount)
 		{
-			num = num * 8 / 10;
+			cost = cost * 8 / 10;
 		}
-		return new Merchandise(Merchandise.Type.part, id, 1, num, true, (!giveDiscount) ? 0 : 20, 1);
+		return new Merchandise(Merchandise.Type.part, id, 1, cost, true, (!giveDiscount) ? 0 : 20, 1);
 	}
 
 	public static Merchandise MetalMerchandise(int cnt, int maxBotLevel, bool giveDiscount)
@@ -139,18 +139,18 @@ public class Merchandise
 
 	public static Merchandise BotPieceMerchandise(NanoBotModel nb, bool giveDiscount, bool tokenCost = false)
 	{
-		int num = Config.MetaBalance.BotPieceCost(nb.piecesNeeded);
+		int cashCost = Config.MetaBalance.BotPieceCost(nb.piecesNeeded);
 		if (giveDiscount)
 		{
 			// Discount is applied before converting to tokens, so token prices are reduced too.
-			num = num * 8 / 10;
+			cashCost = cashCost * 8 / 10;
 		}
 		if (tokenCost)
 		{
-			int cost = Config.MetaBalance.BotPieceTokenCost(num);
+			int cost = Config.MetaBalance.BotPieceTokenCost(cashCost);
 			return new Merchandise(Merchandise.Type.botPiece, (int)nb.btype, 1, cost, true, (!giveDiscount) ? 0 : 20, 1);
 		}
-		return new Merchandise(Merchandise.Type.botPiece, (int)nb.btype, 1, num, false, (!giveDiscount) ? 0 : 20, 1);
+		return new Merchandise(Merchandise.Type.botPiece, (int)nb.btype, 1, cashCost, false, (!giveDiscount) ? 0 : 20, 1);
 	}
 
 	public static Merchandise VideoAdMerchandise(int playerLevel)
