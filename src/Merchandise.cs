@@ -19,7 +19,7 @@ public class Merchandise
 	public bool IsTickets()
 	{
 		// Part id 20 is the ticket item, matching TicketMerchandise.
-		return this.itype == Merchandise.Type.part && this.id == 20;
+		return this.itype == Merchandise.Type.part && this.id == (int)NanoPart.Core.farm_ticket;
 	}
 
 	/// <summary>
@@ -42,7 +42,7 @@ public class Merchandise
 			}
 			else
 			{
-				if (this.id != 20)
+				if (this.id != (int)NanoPart.Core.farm_ticket)
 				{
 					NanoPart.AddPart(this.id, this.count);
 					// Category order: drops first, then bot gear, else general gear; gear level
@@ -134,7 +134,7 @@ public class Merchandise
 	public static Merchandise TicketMerchandise(int count)
 	{
 		int cost = Config.MetaBalance.TicketMerchantCost() * count;
-		return new Merchandise(Merchandise.Type.part, 20, count, cost, false, 0, 1);
+		return new Merchandise(Merchandise.Type.part, (int)NanoPart.Core.farm_ticket, count, cost, false, 0, 1);
 	}
 
 	public static Merchandise BotPieceMerchandise(NanoBotModel nb, bool giveDiscount, bool tokenCost = false)
