@@ -22,11 +22,11 @@ public static class Config {
         public int power;
         public int duration;
         public int cost;
-        public MissionStub(int p, int d, int c)
+        public MissionStub(int power, int duration, int cost)
         {
-            power=p;
-            duration=d;
-            cost=c;
+            this.power=power;
+            this.duration=duration;
+            this.cost=cost;
         }
     }
 
@@ -295,8 +295,8 @@ public static class Config {
         public static int maxXpLevel = 30;
         public static readonly int maxBotLevel = 10;
 
-        // ur
-        private static readonly int[] ur = {0,500,600,700,800,900,1000,1250,1500};
+        // world unlock
+        private static readonly int[] worldUnlockCash = {0,500,600,700,800,900,1000,1250,1500};
 
         // merchants
         private static int[] gearTokenCost ={0,2,5,10,15,30,50,70,90,120,150};
@@ -416,7 +416,7 @@ public static class Config {
         public static int CashFromWorldUnlock(int worldNo){
             // Clamping keeps any world number inside the table, so worlds past the last entry all
             // pay the last value.
-            return ur[Mathf.Clamp(worldNo, 0,ur.Length-1)];
+            return worldUnlockCash[Mathf.Clamp(worldNo, 0,worldUnlockCash.Length-1)];
         }
 
         public static int CashFromMapPlay(int rewardTier, int stars, bool farmed){
@@ -448,8 +448,8 @@ public static class Config {
             return (LimitedPlayerLevel(playerLevel) + 14) / 5;
         }
 
-        public static int DropMerchantCost(int pid, int count){
-            var level= NanoPart.GearLevel(pid);
+        public static int DropMerchantCost(int partNo, int count){
+            var level= NanoPart.GearLevel(partNo);
             if(level>5)
                 return 5000*count;
             if(level==5)
