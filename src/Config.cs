@@ -921,7 +921,7 @@ public class ItemsInUse {
             bots.Add((int)heroes[xx].btype);
         }
         obj.Add("selectedBots", bots);
-        obj.Add("selectedHack", (int)hack);
+        obj.Add("selectedHack", hack);
     }
 
     public void DeserializeFrom(Boomlagoon.JSON.JSONObject itemObj, int maxBots){
