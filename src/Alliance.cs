@@ -267,14 +267,14 @@ public class Alliance {
 	public static int HacksToClaim(int seasonStart) {
 		if (my == null || my.donations == null)
 			return 0;
-		int count = 0;
+		int i = 0;
 		// Removes donations older than seasonStart in place; the index only moves forward when
 		// nothing was removed.
-		while (count < my.donations.Count) {
-			if (my.donations[count].ts < seasonStart) {
-				my.donations.RemoveAt(count);
+		while (i < my.donations.Count) {
+			if (my.donations[i].ts < seasonStart) {
+				my.donations.RemoveAt(i);
 			} else {
-				count++;
+				i++;
 			}
 		}
 		return my.donations.Count;
@@ -313,9 +313,9 @@ public struct AllianceEvent {
 	public void ParseDonation(out int partNo, out int amount) {
 		partNo = amount = 0;
 		if (IsDonateEvent() && message.Length>2) {
-			string[] p = message.Split(new char[]{':'});
-			partNo = int.Parse(p[0]);
-			amount = int.Parse(p[1]);
+			string[] parts = message.Split(new char[]{':'});
+			partNo = int.Parse(parts[0]);
+			amount = int.Parse(parts[1]);
 		}
 	}
 
