@@ -342,10 +342,7 @@ public struct HackDonation {
 		donationId = ae.aid;
 		donator = ae.actor;
 		donatorName = ae.actorName;
-		int p, v;
-		ae.ParseDonation(out p, out v);
-		hackPartNo = p;
-		amount = v;
+		ae.ParseDonation(out hackPartNo, out amount);
 		ts = ae.ts;
 	}
 }
