@@ -1,5 +1,5 @@
 // Stand-in for the Google Play Games plug-in: empty declarations of the types that src's plug-in fragments
-// (src/GooglePlayGames/IClientImpl.cs, src/Com/Google/Android/Gms/Common/Api/GoogleGames.cs) name.
+// (src/GooglePlayGames/IClientImpl.cs and GoogleGames.cs, src/Com/Google/Android/Gms/Common/Api/Result.cs) name.
 namespace GooglePlayGames.Native.PInvoke
 {
 	public class PlatformConfiguration
