@@ -395,9 +395,9 @@ public class LootChest {
 		public ChestItem item;
 		public bool picked;
 
-		public SpecialItem(ChestItem ci, bool p) {
-			item = ci;
-			picked = p;
+		public SpecialItem(ChestItem item, bool picked) {
+			this.item = item;
+			this.picked = picked;
 		}
 	}
 
