@@ -477,8 +477,7 @@ public class LootChest {
 		opened.maxPicks = (int)chest[idx++].Number;
 
 		for (int i = 0; i < opened.contents.Length; i++) {
-			ChestItem c = ChestItem.SerializeFrom(chest, ref idx);
-			opened.contents[i] = c;
+			opened.contents[i] = ChestItem.SerializeFrom(chest, ref idx);
 		}
 		opened.SetSpecialIndexes(false);
 
