@@ -13,13 +13,13 @@ public class MissionProgress {
 	public State state;
 	public int progress;
 
-	public MissionProgress(MetaMission m) {
-		this.mission = m;
+	public MissionProgress(MetaMission mission) {
+		this.mission = mission;
 		this.state = State.fresh;
 	}
 
-	public MissionProgress(MetaMission m, State state, int progress) {
-		this.mission = m;
+	public MissionProgress(MetaMission mission, State state, int progress) {
+		this.mission = mission;
 		this.state = state;
 		this.progress = progress;
 	}
