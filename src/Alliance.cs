@@ -48,22 +48,22 @@ public class Alliance {
 		return null;
 	}
 	
-	public bool CanKick(NanoOtherPlayer p) {
+	public bool CanKick(NanoOtherPlayer player) {
 		// Ranks are 0 member, 1 officer, 2 leader by these checks; you can only kick players
 		// ranked below you.
-		return IsMineButNotMe(p) && myRank > p.allianceRank;
+		return IsMineButNotMe(player) && myRank > player.allianceRank;
 	}
 
-	public bool CanPromote(NanoOtherPlayer p) {
-		return IsMineButNotMe(p) && myRank == 2 && p.allianceRank == 0;
+	public bool CanPromote(NanoOtherPlayer player) {
+		return IsMineButNotMe(player) && myRank == 2 && player.allianceRank == 0;
 	}
 	
-	public bool CanMakeLeader(NanoOtherPlayer p) {
-		return IsMineButNotMe(p) && myRank == 2 && p.allianceRank == 1;
+	public bool CanMakeLeader(NanoOtherPlayer player) {
+		return IsMineButNotMe(player) && myRank == 2 && player.allianceRank == 1;
 	}
 
-	public bool CanDemote(NanoOtherPlayer p) {
-		return IsMineButNotMe(p) && myRank == 2 && p.allianceRank > 0;
+	public bool CanDemote(NanoOtherPlayer player) {
+		return IsMineButNotMe(player) && myRank == 2 && player.allianceRank > 0;
 	}
 	
 	public bool CanEdit() {
@@ -74,8 +74,8 @@ public class Alliance {
 		return this == my;
 	}
 
-	public bool IsMineButNotMe(NanoOtherPlayer p) {
-		return IsMine() && p.pid != NanoMeta.instance.playerId;
+	public bool IsMineButNotMe(NanoOtherPlayer player) {
+		return IsMine() && player.pid != NanoMeta.instance.playerId;
 	}
 	
 	public bool CanJoin(NanoPlayerData pdata) {
@@ -218,9 +218,9 @@ public class Alliance {
 						&& ae.ts >= myJoinTs
 						&& ae.actorName != master.meta.playerAlias)
 					{
-						HackDonation d = new HackDonation(ae);
-						if (!master.pdata.AlreadyClaimed(d)) {
-							a.donations.Add(d);
+						HackDonation donation = new HackDonation(ae);
+						if (!master.pdata.AlreadyClaimed(donation)) {
+							a.donations.Add(donation);
 						}
 					}
 					a.events.Add(ae);
