@@ -27,7 +27,7 @@ public class Merchandise
 	/// </summary>
 	public string Bought()
 	{
-		NanoMainLoop instance = NanoMainLoop.instance;
+		NanoMainLoop master = NanoMainLoop.instance;
 		// left is reduced without a lower bound; callers must stop offering the item at zero.
 		this.left--;
 		string category = "??";
@@ -37,7 +37,7 @@ public class Merchandise
 			// Part id 1 is metal, granted as cash rather than as a part.
 			if (this.id == 1)
 			{
-				instance.pdata.AwardCash(this.count, AnalyticsHub.GAIN_TRADER);
+				master.pdata.AwardCash(this.count, AnalyticsHub.GAIN_TRADER);
 				category = AnalyticsHub.SHOP_METAL;
 			}
 			else
@@ -56,11 +56,11 @@ public class Merchandise
 					category = AnalyticsHub.SHOP_AI;
 				}
 			}
-			instance.pdata.UpdateBotFlags();
+			master.pdata.UpdateBotFlags();
 		}
 		else if (this.itype == Merchandise.Type.botPiece)
 		{
-			instance.pdata.AwardHeroPiece(NanoBotModel.Find((NanoBotModel.Type)this.id));
+			master.pdata.AwardHeroPiece(NanoBotModel.Find((NanoBotModel.Type)this.id));
 			category = AnalyticsHub.SHOP_BOT_PIECE;
 		}
 		else if (this.itype == Merchandise.Type.videoAd)
@@ -69,7 +69,7 @@ public class Merchandise
 			// part.
 			if (this.id == 1)
 			{
-				instance.pdata.AwardCash(this.count, AnalyticsHub.GAIN_AD);
+				master.pdata.AwardCash(this.count, AnalyticsHub.GAIN_AD);
 			}
 			else
 			{
@@ -78,9 +78,9 @@ public class Merchandise
 			category = AnalyticsHub.SHOP_VIDEO_AD;
 		}
 		AnalyticsHub.TrackTraderPurchase(category, gearLevel, this.discountPercent > 0, this.costAsTokens);
-		instance.pdata.MerchantItemBought();
-		instance.metaHud.Refresh(false);
-		instance.meta.InitNotifications();
+		master.pdata.MerchantItemBought();
+		master.metaHud.Refresh(false);
+		master.meta.InitNotifications();
 		return category;
 	}
 
