@@ -165,15 +165,15 @@ public class NanoHack : NanoItem {
 	// debug only
 	public static void DoReset(int toLevel = 0, bool unlockAll = false) {
 		for (int i = 0; i < hacks.Length; i++) {
-			NanoHack nit = hacks[i];
-			if (nit.PlayerUsable()) {
+			NanoHack hack = hacks[i];
+			if (hack.PlayerUsable()) {
 				// Raising the level touches only hacks the player already owns, unless unlockAll
 				// is set; a target level below 1 resets every player hack.
-				if (toLevel < 1 || nit.level > 0 || unlockAll) {
-					nit.level = toLevel;
+				if (toLevel < 1 || hack.level > 0 || unlockAll) {
+					hack.level = toLevel;
 				}
 			} else {
-				nit.level = 0; // shouldn't be used but avoid negatives
+				hack.level = 0; // shouldn't be used but avoid negatives
 			}
 		}
 	}
