@@ -806,24 +806,24 @@ public class NanoPlayerData
         // Drops keep separate counters for low and high gear levels. Slots 0 and 1 hold counted
         // drops and rare drops given for levels up to 4; slots 2 and 3 do the same above level 4.
         int dix = NanoPart.GearLevel(rareDrop) > 4 ? 2 : 0;
-        int count = this.dropCounters[dix];
-        int count2 = this.dropCounters[dix+1];
+        int dropsCounted = this.dropCounters[dix];
+        int rareDropsGiven = this.dropCounters[dix+1];
         // This corrects bad luck streaks. If rare drops given fall below 50% or 80% of the
         // expected number (chance times drops counted), the chance is tripled or doubled. If they
         // run above 150% or 120%, it is cut to 30% or 50%.
-        if (count2 < chance * count * 0.5f)
+        if (rareDropsGiven < chance * dropsCounted * 0.5f)
         {
             chance *= 3f;
         }
-        else if (count2 < chance * count * 0.8f)
+        else if (rareDropsGiven < chance * dropsCounted * 0.8f)
         {
             chance *= 2f;
         }
-        else if (count2 > chance * count * 1.5f)
+        else if (rareDropsGiven > chance * dropsCounted * 1.5f)
         {
             chance *= 0.3f;
         }
-        else if (count2 > chance * count * 1.2f)
+        else if (rareDropsGiven > chance * dropsCounted * 1.2f)
         {
             chance *= 0.5f;
         }
