@@ -618,13 +618,13 @@ public class NanoPlayerData
         }
     }
 
-    private void AddPartMerchandise(int itemIdx, int dix, int maxHero)
+    private void AddPartMerchandise(int itemIdx, int discountIdx, int maxHero)
     {
         if (itemIdx == 0) // metal crate
         {
             this.merchandise.Add(Merchandise.MetalMerchandise(
                 ((LimitedPlayerLevel() / 2) + PUtils.Rnd(2, 10)) * 500,
-                MaxBotLevel(), dix == this.merchandise.Count));
+                MaxBotLevel(), discountIdx == this.merchandise.Count));
             return;
         }
         int numItems;
@@ -658,7 +658,7 @@ public class NanoPlayerData
             }
             else
             {
-                this.merchandise.Add(Merchandise.GearMerchandise(npart, dix == this.merchandise.Count));
+                this.merchandise.Add(Merchandise.GearMerchandise(npart, discountIdx == this.merchandise.Count));
                 return;
             }
         }
@@ -673,7 +673,7 @@ public class NanoPlayerData
         numItems = 1;
         npart = NanoPart.RandomDropPart(itype);
         this.merchandise.Add(Merchandise.PartMerchandise(npart, numItems,
-            dix == this.merchandise.Count, MaxBotLevel(), false));
+            discountIdx == this.merchandise.Count, MaxBotLevel(), false));
     }
 
     private bool HasGearInMerchandise(int gno)
@@ -706,10 +706,10 @@ public class NanoPlayerData
         for (int i = 0; i < 10; i++)
         {
             model = NanoBotModel.GetRandomUnlockedElite(true);
-            int gno2 = model.RandomNeededGear();
-            if (!this.HasGearInMerchandise(gno2))
+            int gno = model.RandomNeededGear();
+            if (!this.HasGearInMerchandise(gno))
             {
-                return gno2;
+                return gno;
             }
         }
         return 0;
