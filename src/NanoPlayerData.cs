@@ -1564,9 +1564,9 @@ public class NanoPlayerData
         return power;
     }
 
-    public bool AlreadyClaimed(HackDonation he)
+    public bool AlreadyClaimed(HackDonation donation)
     {
-        return this.claimedHacks.Contains(he.donationId);
+        return this.claimedHacks.Contains(donation.donationId);
     }
 
     public void UpdateToNewBundle()
@@ -2371,8 +2371,7 @@ public class NanoPlayerData
         int count = (int)array[idx++].Number;
         int cost = (int)array[idx++].Number;
         bool costAsTokens = array[idx++].Number > 0;
-        int extra = 0;
-        extra = (int)array[idx++].Number;
+        int discount = (int)array[idx++].Number;
         int left = (int)array[idx++].Number;
         // Before version 76 this field was stored inverted as a sold-out flag, so it is converted
         // to the number left.
@@ -2380,7 +2379,7 @@ public class NanoPlayerData
         {
             left = left > 0 ? 0 : 1;
         }
-        this.merchandise[slot] = new Merchandise(itype, id, count, cost, costAsTokens, extra, left);
+        this.merchandise[slot] = new Merchandise(itype, id, count, cost, costAsTokens, discount, left);
     }
 
     private void ParseAchievementItem(string mid, JSONValue val, int version)
