@@ -2356,11 +2356,11 @@ public class NanoPlayerData
         this.openDailyMissions.Add(new MissionProgress(metaMission, state, progress));
     }
 
-    private void ParseMerchandiseItem(string mid, JSONValue val, int version)
+    private void ParseMerchandiseItem(string key, JSONValue val, int version)
     {
         JSONArray array = val.Array;
         int idx = 0;
-        int slot = int.Parse(mid);
+        int slot = int.Parse(key);
         // Slots outside 0 to 5 are skipped; the list holds six slots.
         if (slot < 0 || slot >= 6)
         {
@@ -2382,14 +2382,14 @@ public class NanoPlayerData
         this.merchandise[slot] = new Merchandise(itype, id, count, cost, costAsTokens, discount, left);
     }
 
-    private void ParseAchievementItem(string mid, JSONValue val, int version)
+    private void ParseAchievementItem(string key, JSONValue val, int version)
     {
-        Achievement.SetProgress(int.Parse(mid), (int)val.Number);
+        Achievement.SetProgress(int.Parse(key), (int)val.Number);
     }
 
-    private void ParseBotItem(string mid, JSONValue val, int version)
+    private void ParseBotItem(string key, JSONValue val, int version)
     {
-        NanoBotModel model = NanoBotModel.Find((NanoBotModel.Type)int.Parse(mid));
+        NanoBotModel model = NanoBotModel.Find((NanoBotModel.Type)int.Parse(key));
         if (model != null)
         {
             int idx = 0;
@@ -2480,9 +2480,9 @@ public class NanoPlayerData
         }
     }
 
-    private void ParsePartItem(string mid, JSONValue val, int version)
+    private void ParsePartItem(string key, JSONValue val, int version)
     {
-        int pid = int.Parse(mid);
+        int pid = int.Parse(key);
         if (pid == 5) // old basic crate -> convert to cash
         {
             this.AwardCash((int)val.Number * 50, AnalyticsHub.GAIN_MIGRATE);
