@@ -796,7 +796,7 @@ public class NanoPlayerData
     public bool TicketsToGet(int now, bool ignoreLimit)
     {
         return (ignoreLimit || this.CanBuyMoreTickets())
-            && this.PartSoldByMerchant(now, 20);
+            && this.PartSoldByMerchant(now, (int)NanoPart.Core.farm_ticket);
     }
 
     public int GetNextDrop(int mapNo)
@@ -1271,7 +1271,7 @@ public class NanoPlayerData
         if (now > 0)
         {
             int dayStart = this.StartOfDay(now);
-            if (this.lastHandledDailyTs < dayStart && NanoPart.PartCount(30) > 0)
+            if (this.lastHandledDailyTs < dayStart && NanoPart.PartCount(NanoPart.Core.daily_tokens) > 0)
             {
                 result = true;
             }
@@ -1283,7 +1283,7 @@ public class NanoPlayerData
     {
         if (this.HasDailyTokensToClaim(now))
         {
-            NanoPart.UsePart(30, 1);
+            NanoPart.UsePart(NanoPart.Core.daily_tokens, 1);
             // tnl is a running checksum of token value. A daily chest counts 8, so using one takes
             // 8 off here before the tokens it yields add 3 each.
             this.tnl -= 8;
