@@ -435,31 +435,31 @@ public class TitanMission {
 	/// Returns the earliest end timestamp of running missions, not a duration; 0 when none run.
 	/// </summary>
 	public static int NextMissionFinish() {
-		int timeLeft = 0;
+		int earliestEnd = 0;
 		TitanMission mis;
 		for (int i=0; i<missions.Count; i++) {
 			mis = missions [i];
 			if (mis.state == State.progress) {
-				if (timeLeft == 0 || mis.endTime < timeLeft) {
-					timeLeft = mis.endTime;
+				if (earliestEnd == 0 || mis.endTime < earliestEnd) {
+					earliestEnd = mis.endTime;
 				}
 			}
 		}
-		return timeLeft;
+		return earliestEnd;
 	}
 
 	public static int LastMissionFinish() {
-		int timeLeft = 0;
+		int latestEnd = 0;
 		TitanMission mis;
 		for (int i=0; i<missions.Count; i++) {
 			mis = missions [i];
 			if (mis.state == State.progress) {
-				if (timeLeft == 0 || mis.endTime > timeLeft) {
-					timeLeft = mis.endTime;
+				if (latestEnd == 0 || mis.endTime > latestEnd) {
+					latestEnd = mis.endTime;
 				}
 			}
 		}
-		return timeLeft;
+		return latestEnd;
 	}
 
 	public static void UpdateCouldStartNewMission(int cash) {
