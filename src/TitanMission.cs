@@ -500,8 +500,7 @@ public class TitanMission {
 	}
 
 	public static JSONArray SerializeMissions() {
-		JSONArray jarr = new JSONArray();
-		return jarr;
+		return new JSONArray();
 	}
 
 
@@ -509,11 +508,11 @@ public class TitanMission {
 	private static TitanMission Deserialize(JSONArray arr, int version) {
 		TitanMission res = new TitanMission(false);
 		int i = 0;
-		int propValue = (int)arr [i++].Number;
+		int storedLevel = (int)arr [i++].Number;
 		// Strict > 100 means a blueprint mission stored as level 0 (100) reads back as
 		// non-blueprint.
-		res.blueprint = propValue > 100;
-		res.level = propValue % 100;
+		res.blueprint = storedLevel > 100;
+		res.level = storedLevel % 100;
 		res.powerRequirement = (int)arr [i++].Number;
 		res.bonusRole = (NanoBotModel.HeroRole)(int)arr [i++].Number;
 		res.duration = (int)arr [i++].Number;
