@@ -99,12 +99,12 @@ public class NanoMeta : MonoBehaviour {
 
 	void Update () {
 		if (answer != null) {
-			Request r = queue[0];
+			Request request = queue[0];
 			queue.RemoveAt(0);
 			JSONObject reply = answer;
 			answer = null;
-			if (r.done != null) {
-				r.done(reply);
+			if (request.done != null) {
+				request.done(reply);
 			}
 		}
 		if (queue.Count > 0) {
@@ -172,10 +172,10 @@ public class NanoMeta : MonoBehaviour {
 		}
 	}
 
-	void Ask(Request r) {
-		JSONObject reply = Handle(r.name, r.name == "save" ? SaveArgs() : r.args);
+	void Ask(Request request) {
+		JSONObject reply = Handle(request.name, request.name == "save" ? SaveArgs() : request.args);
 		if (reply == null || reply.ContainsKey("error")) {
-			Failed(r, reply);
+			Failed(request, reply);
 			return;
 		}
 		serverTime = reply.GetInt("time");
@@ -185,10 +185,10 @@ public class NanoMeta : MonoBehaviour {
 	}
 
 	// The request stays first and is tried again; after a few tries the player is asked to reconnect.
-	void Failed(Request r, JSONObject reply) {
+	void Failed(Request request, JSONObject reply) {
 		failures++;
 		retryAt = Time.unscaledTime + RETRY_DELAY;
-		if (debugLogging) Debug.Log("Request " + r.name + " got no answer (" + failures + "): " + reply);
+		if (debugLogging) Debug.Log("Request " + request.name + " got no answer (" + failures + "): " + reply);
 		NanoMainLoop loop = NanoMainLoop.instance;
 		if (loop == null) {
 			return;
@@ -406,9 +406,9 @@ public class NanoMeta : MonoBehaviour {
 	}
 
 	// Reported with the next save: true for a token mismatch, false for a lesser one.
-	public static void MarkOddity(bool flag) {
-		oddity = Math.Max(oddity, flag ? 2 : 1);
-		if (debugLogging) Debug.LogWarning("Oddity marked, tokens: " + flag);
+	public static void MarkOddity(bool tokenMismatch) {
+		oddity = Math.Max(oddity, tokenMismatch ? 2 : 1);
+		if (debugLogging) Debug.LogWarning("Oddity marked, tokens: " + tokenMismatch);
 	}
 	#endregion
 
