@@ -254,19 +254,19 @@ public static class NanoPart {
 	/// Campaign maps after the training ones drop parts: the drop level rises from 1 to DROP_LEVELS
 	/// over the campaign and the bonus goes round from map to map. 0 for other maps.
 	/// </summary>
-	public static int CommonDrop(int i) {
+	public static int CommonDrop(int mapNo) {
 		int campaign = NanoWorld.lastMapNo - NanoWorld.lastTrainingMapNo;
-		int k = i - NanoWorld.lastTrainingMapNo - 1;
-		if (k < 0 || k >= campaign)
+		int campaignIndex = mapNo - NanoWorld.lastTrainingMapNo - 1;
+		if (campaignIndex < 0 || campaignIndex >= campaign)
 			return 0;
-		return GearNo(1 + k * DROP_LEVELS / campaign, FIRST_DROP_SLOT + k % SLOTS_IN_GROUP);
+		return GearNo(1 + campaignIndex * DROP_LEVELS / campaign, FIRST_DROP_SLOT + campaignIndex % SLOTS_IN_GROUP);
 	}
 
 	/// <summary>
 	/// The drop of the next level with the common drop's bonus; none on maps of the last drop level.
 	/// </summary>
-	public static int RareDrop(int i) {
-		int common = CommonDrop(i);
+	public static int RareDrop(int mapNo) {
+		int common = CommonDrop(mapNo);
 		if (common == 0 || GearLevel(common) >= DROP_LEVELS)
 			return 0;
 		return GearNo(GearLevel(common) + 1, BonusNo(common));
