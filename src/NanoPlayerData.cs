@@ -342,11 +342,11 @@ public class NanoPlayerData
         this.pvpEnergy = this.UpdateAnyEnergy(serverTs, this.pvpEnergy, ref this.pvpEnergyReplenishStartedAt, Config.Multiplayer.secondsToReplenishPvpEnergy, Config.Multiplayer.maxPvpEnergy);
     }
 
-    private int UpdateAnyEnergy(int serverTs, int e, ref int replenishStart, int refreshFreq, int max)
+    private int UpdateAnyEnergy(int serverTs, int energy, ref int replenishStart, int refreshFreq, int max)
     {
         // A zero server time means no valid clock, so energy never regenerates from it. Values
         // already at or above max are returned unchanged, so energy awarded above the cap is kept.
-        if (e < max && serverTs > 0)
+        if (energy < max && serverTs > 0)
         {
             if (replenishStart == 0)
             {
@@ -360,16 +360,16 @@ public class NanoPlayerData
                 // Reaching the cap clears the timer so the next spend starts a fresh period. If
                 // the cap is reached exactly as the loop condition fails, the timer is left
                 // running; SecondsToNext* ignores it and the next spend from full restarts it.
-                if (e == max)
+                if (energy == max)
                 {
                     replenishStart = 0;
                     break;
                 }
                 replenishStart += refreshFreq;
-                e++;
+                energy++;
             }
         }
-        return e;
+        return energy;
     }
 
     public int SecondsToNextEnergyPoint(int serverTs)
