@@ -209,8 +209,7 @@ public class NanoPlayerData
         this.timeAtStart = Time.unscaledTime;
         this.timePlayed = 0;
         this.gameVersionWhenCreated = NanoMeta.instance.fullVersionString;
-        int now = NanoMeta.instance.ServerTimeNow();
-        this.serverTsWhenCreated = now;
+        this.serverTsWhenCreated = NanoMeta.instance.ServerTimeNow();
         this.longestActivityGap = 0;
         // A new game starts at level 1 with the last level equal, so no level-up reward is
         // pending.
@@ -1779,7 +1778,7 @@ public class NanoPlayerData
 
     private JSONObject SerializePlayerRecords()
     {
-        JSONObject records = new JSONObject
+        return new JSONObject
         {
             {
                 "playedSince",
@@ -1910,7 +1909,6 @@ public class NanoPlayerData
                 this.winsAtStartOfBundle
             }
         };
-        return records;
     }
 
     private JSONObject SerializePlayerData()
