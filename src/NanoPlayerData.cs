@@ -173,8 +173,8 @@ public class NanoPlayerData
         public JSONObject Serialize()
         {
             JSONObject jsonObject = new JSONObject();
-            jsonObject.Add("amount", (double)this.mod);
-            jsonObject.Add("total", (double)this.total);
+            jsonObject.Add("amount", this.mod);
+            jsonObject.Add("total", this.total);
             jsonObject.Add("reason", this.reason);
             // Serializing marks the record as sent, so it must run only when actually reporting.
             this.sent = true;
@@ -1474,7 +1474,7 @@ public class NanoPlayerData
     public float PlayerCurrentXpPercent()
     {
         // The bar is capped below 1 so it never looks full before the level-up is applied.
-        return Mathf.Clamp((float)this.playerXp / (float)Config.MetaBalance.XpToNextLevel(this.playerLevel), 0f, 0.995f);
+        return Mathf.Clamp((float)this.playerXp / Config.MetaBalance.XpToNextLevel(this.playerLevel), 0f, 0.995f);
     }
 
     public bool AddXp(int xp)
@@ -1773,7 +1773,7 @@ public class NanoPlayerData
     public int GetTimePlayed()
     {
         // Play time is the saved total plus the unscaled time since this load.
-        return PUtils.RoundToInt(Time.unscaledTime - this.timeAtStart + (float)this.timePlayed);
+        return PUtils.RoundToInt(Time.unscaledTime - this.timeAtStart + this.timePlayed);
     }
 
     private JSONObject SerializePlayerRecords()
@@ -1935,10 +1935,10 @@ public class NanoPlayerData
         }
         data.Add("cash", this.cash);
         data.Add("tokens", this.tokens);
-        data.Add("energy", (double)this.energy);
-        data.Add("replenishStart", (double)this.energyReplenishStartedAt);
-        data.Add("pvpEnergy", (double)this.pvpEnergy);
-        data.Add("pvpReplenishStart", (double)this.pvpEnergyReplenishStartedAt);
+        data.Add("energy", this.energy);
+        data.Add("replenishStart", this.energyReplenishStartedAt);
+        data.Add("pvpEnergy", this.pvpEnergy);
+        data.Add("pvpReplenishStart", this.pvpEnergyReplenishStartedAt);
         data.Add("pvpRank", this.pvpRank);
         data.Add("pvpTrophies", this.pvpTrophies);
         data.Add("lastPvpMapIdsUsed", this.lastPvpMapIdsUsed);
@@ -1952,13 +1952,13 @@ public class NanoPlayerData
             if (merchandise != null)
             {
                 JSONArray item = new JSONArray();
-                item.Add((double)(int)merchandise.itype);
-                item.Add((double)merchandise.id);
-                item.Add((double)merchandise.count);
-                item.Add((double)merchandise.cost);
-                item.Add((double)((!merchandise.costAsTokens) ? 0 : 1));
-                item.Add((double)merchandise.discountPercent);
-                item.Add((double)merchandise.left);
+                item.Add((int)merchandise.itype);
+                item.Add(merchandise.id);
+                item.Add(merchandise.count);
+                item.Add(merchandise.cost);
+                item.Add((!merchandise.costAsTokens) ? 0 : 1);
+                item.Add(merchandise.discountPercent);
+                item.Add(merchandise.left);
                 merchJson.Add(i.ToString(), item);
             }
         }
@@ -1994,17 +1994,17 @@ public class NanoPlayerData
             if (missionProgress.state != MissionProgress.State.claimed)
             {
                 JSONArray missionArr = new JSONArray();
-                missionArr.Add((double)(int)missionProgress.state);
-                missionArr.Add((double)missionProgress.progress);
+                missionArr.Add((int)missionProgress.state);
+                missionArr.Add(missionProgress.progress);
                 if (missionProgress.mission.mtype == MetaMission.Type.winWithHero)
                 {
-                    missionArr.Add((double)(int)missionProgress.mission.botModel.btype);
+                    missionArr.Add((int)missionProgress.mission.botModel.btype);
                 }
                 missionsJson.Add(missionProgress.mission.mid.ToString(), missionArr);
             }
         }
         data.Add("dailyMissions", missionsJson);
-        data.Add("lastDailyCreatedAt", (double)this.lastDailyCreatedAt);
+        data.Add("lastDailyCreatedAt", this.lastDailyCreatedAt);
         data.Add("titanMissions", TitanMission.SerializeMissions());
         JSONObject achievementsJson = new JSONObject();
         for (int i = 0; i < Achievement.achievements.Length; i++)
@@ -2012,7 +2012,7 @@ public class NanoPlayerData
             Achievement achievement = Achievement.achievements[i];
             if (achievement.progress != 0)
             {
-                achievementsJson.Add(achievement.id.ToString(), (double)achievement.progress);
+                achievementsJson.Add(achievement.id.ToString(), achievement.progress);
             }
         }
         data.Add("achievements", achievementsJson);
@@ -2026,20 +2026,20 @@ public class NanoPlayerData
             if (model.level > 0)
             {
                 JSONArray botArr = new JSONArray();
-                botArr.Add((double)model.level);
-                botArr.Add((double)model.evolveLevel);
+                botArr.Add(model.level);
+                botArr.Add(model.evolveLevel);
                 if (model.Elite())
                 {
-                    botArr.Add((double)model.warpDamage);
-                    botArr.Add((double)model.timesUsed);
+                    botArr.Add(model.warpDamage);
+                    botArr.Add(model.timesUsed);
                     for (int j = 0; j < NanoBotModel.SKILLS; j++)
                     {
-                        botArr.Add((double)model.skillLevel[j]);
+                        botArr.Add(model.skillLevel[j]);
                     }
                 }
                 for (int k = 0; k < NanoBotModel.PARTS; k++)
                 {
-                    botArr.Add((double)model.fittedParts[k]);
+                    botArr.Add(model.fittedParts[k]);
                 }
                 botsJson.Add(((int)model.btype).ToString(), botArr);
             }
@@ -2047,7 +2047,7 @@ public class NanoPlayerData
             {
                 JSONArray piecesArr = new JSONArray();
                 piecesArr.Add(0);
-                piecesArr.Add((double)model.pieces);
+                piecesArr.Add(model.pieces);
                 botsJson.Add(((int)model.btype).ToString(), piecesArr);
             }
         }
@@ -2062,15 +2062,15 @@ public class NanoPlayerData
             }
         }
         data.Add("parts", partsJson);
-        data.Add("hacksExpireAt", (double)this.hacksExpireAt);
+        data.Add("hacksExpireAt", this.hacksExpireAt);
         JSONArray hacksArr = new JSONArray();
         for (int i = 0; i < this.claimedHacks.Count; i++)
         {
             hacksArr.Add(this.claimedHacks[i]);
         }
         data.Add("claimedHacks", hacksArr);
-        data.Add("lastKnownGuildLevel", (double)this.lastKnownGuildLevel);
-        data.Add("lastHandledDailyTs", (double)this.lastHandledDailyTs);
+        data.Add("lastKnownGuildLevel", this.lastKnownGuildLevel);
+        data.Add("lastHandledDailyTs", this.lastHandledDailyTs);
         data.Add("chestHistory", LootChest.SerializeKarma());
         StoreHub.instance.SerializeConsumed(data, "consumed");
         StoreHub.instance.SerializeUsed(data, "used");
