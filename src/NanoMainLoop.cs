@@ -138,8 +138,8 @@ public class NanoMainLoop : MonoBehaviour {
 		return true;
 	}
 	
-	public void GameMapLoaded(GameMap instance) {
-		map = instance;
+	public void GameMapLoaded(GameMap gameMap) {
+		map = gameMap;
 		NanoMeta.scenesLoaded = true;
 		pdata.DoReset();
 		SmallItemImage.Prewarm();
