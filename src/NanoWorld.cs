@@ -105,10 +105,10 @@ public class NanoWorld {
         for (int i = 0; i < rawMaps.Length; i++) {
             // The scene part is split at the colon. The world name is the text after the first '_'
             // found from index 6 on, so scene names shorter than that would throw.
-            string s = rawMaps[i].worldAndMapSceneName; // hub_day:hot_sands_galley
-            int colon = s.IndexOf(':');
-            string sceneName = s.Substring(0, colon);
-            string mapName = s.Substring(colon + 1);
+            string sceneAndMap = rawMaps[i].worldAndMapSceneName; // hub_day:hot_sands_galley
+            int colon = sceneAndMap.IndexOf(':');
+            string sceneName = sceneAndMap.Substring(0, colon);
+            string mapName = sceneAndMap.Substring(colon + 1);
             // For "hub_day" and similar names, the search starts past the prefix, so only a later
             // underscore marks the world name.
             string worldName = sceneName.Substring(sceneName.IndexOf('_', 6) + 1);
