@@ -213,7 +213,7 @@ public class NanoPlayerData
         this.longestActivityGap = 0;
         // A new game starts at level 1 with the last level equal, so no level-up reward is
         // pending.
-        this.playerLevel = (this.playerLastLevel = 1);
+        this.playerLevel = this.playerLastLevel = 1;
         this.playerXp = 0;
         this.cashSpent = 0;
         this.SetCash(Config.MetaBalance.initialCash);
@@ -1709,10 +1709,10 @@ public class NanoPlayerData
         this.DoReset();
         this.SetCash(5000);
         this.tokens = 10;
-        this.tokensAcquiredIngame = (600 + this.tokens);
+        this.tokensAcquiredIngame = 600 + this.tokens;
         // Spent tokens are set so that acquired minus spent equals the tokens held.
         this.tokensSpent = this.tokensAcquiredIngame - this.tokens;
-        this.playerLevel = (this.playerLastLevel = 6);
+        this.playerLevel = this.playerLastLevel = 6;
         this.playerXp = 100;
         this.DebugSetAllToLevel(5, false);
         this.lastOpenMapNo = NanoWorld.lastMapNo;
@@ -1734,7 +1734,7 @@ public class NanoPlayerData
         this.tokens = 600;
         this.tokensAcquiredIngame = 1600;
         this.tokensSpent = 1000;
-        this.playerLevel = (this.playerLastLevel = 11);
+        this.playerLevel = this.playerLastLevel = 11;
         this.playerXp = 200;
         this.pvpAttacksWon = 1;
         this.pvpDefensesWon = 1;
@@ -1755,7 +1755,7 @@ public class NanoPlayerData
     {
         if (this.playerLevel < level || (!noLowering && level < this.playerLevel))
         {
-            this.playerLevel = (this.playerLastLevel = level);
+            this.playerLevel = this.playerLastLevel = level;
             this.playerXp = 0;
         }
         NanoBotModel.SetAllToLevel(level, noLowering);
@@ -2153,7 +2153,7 @@ public class NanoPlayerData
         {
             this.playerLevel = PUtils.GetInt(obj, "playerLevel");
             this.playerXp = PUtils.GetInt(obj, "playerXp");
-            this.playerLastLevel = ((!obj.ContainsKey("playerLastLevel")) ? this.playerLevel : PUtils.GetInt(obj, "playerLastLevel"));
+            this.playerLastLevel = !obj.ContainsKey("playerLastLevel") ? this.playerLevel : PUtils.GetInt(obj, "playerLastLevel");
         }
         this.cash = (int)obj.GetNumber("cash");
         this.tokens = (int)obj.GetNumber("tokens");
@@ -2452,7 +2452,7 @@ public class NanoPlayerData
                 {
                     if (model.btype == NanoBotModel.Type.basic) // old skill -> new player level and old basic lvl
                     {
-                        this.playerLevel = (this.playerLastLevel = level);
+                        this.playerLevel = this.playerLastLevel = level;
                         // Old basic bot data is mapped to player level, with XP halved and capped
                         // at three quarters of the next level.
                         this.playerXp = Mathf.Min(evolveOrXp / 2, Config.MetaBalance.XpToNextLevel(level) * 3 / 4);
