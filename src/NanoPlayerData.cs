@@ -602,7 +602,7 @@ public class NanoPlayerData
                 this.randomMerchandise = new int[6];
                 for (int i = 0; i < 6; i++) this.randomMerchandise[i] = i;
             }
-            PUtils.Shuffle<int>(this.randomMerchandise);
+            PUtils.Shuffle(this.randomMerchandise);
             // add to fill up
             int idx = 0;
             int maxHero = NanoBotModel.HighestLevelElite(false);
@@ -907,7 +907,7 @@ public class NanoPlayerData
             this.lastDailyCreatedAt = serverTs;
         }
         AnalyticsHub.TrackMetaEvent(AnalyticsHub.EVENT_DISCARD_MISSION, mp.mission.mtype.ToString());
-        PUtils.PopAny<MissionProgress>(this.openDailyMissions, mp);
+        PUtils.PopAny(this.openDailyMissions, mp);
         if (NanoMeta.debugLogging)
         {
             Debug.Log("Discarded mission");
@@ -1172,7 +1172,7 @@ public class NanoPlayerData
 
     public bool WarpZoneAvailableAtAll()
     {
-        return this.warpsOpened > 0 || PUtils.Last<NanoLevelMap>(NanoWorld.worlds[1].maps).stars > 0;
+        return this.warpsOpened > 0 || PUtils.Last(NanoWorld.worlds[1].maps).stars > 0;
     }
 
     public bool WarpOpen()
@@ -1235,7 +1235,7 @@ public class NanoPlayerData
         for (int i = NanoBotModel.FIRST_BASIC + 1; i < NanoBotModel.models.Length; i++)
         {
             NanoBotModel model = NanoBotModel.models[i];
-            if (PUtils.Contains<NanoBotModel>(heroes, model))
+            if (PUtils.Contains(heroes, model))
             {
                 if (!model.CanBeUsedInWarp())
                 {
