@@ -292,11 +292,11 @@ public class NanoWorld {
     /// Expects mapId mapped to [oneStarLimit, threeStarLimit]. Unknown maps and arrays shorter than
     /// two entries are ignored.
     /// </summary>
-    public static void ParseThresholds(JSONObject mobj) {
-        if (mobj == null)
+    public static void ParseThresholds(JSONObject thresholds) {
+        if (thresholds == null)
             return;
 
-        IEnumerator<KeyValuePair<string, JSONValue>> enumerator = mobj.GetEnumerator();
+        IEnumerator<KeyValuePair<string, JSONValue>> enumerator = thresholds.GetEnumerator();
         while (enumerator.MoveNext()) {
             string mapId = enumerator.Current.Key;
             JSONArray arr = enumerator.Current.Value.Array;
