@@ -298,9 +298,9 @@ public class LootChest {
 		if (forceGear) { //insert it everywhere first
 			ForceStuffToFirstThree(true);
 		} else if (chestsCreated >= 2) { //normal, but start after 2 created chests
-			int expeced = (int)((chestsCreated - 2) * 0.6f + 2.4f);
-			if (NanoMeta.debugLogging) Debug.Log(" ------- created: " + chestsCreated + ", gearGotInTop3: " + gearOrBlueprintsInFirstThree + ", while expected " + expeced);
-			if (gearOrBlueprintsInFirstThree < expeced) {
+			int expected = (int)((chestsCreated - 2) * 0.6f + 2.4f);
+			if (NanoMeta.debugLogging) Debug.Log(" ------- created: " + chestsCreated + ", gearGotInTop3: " + gearOrBlueprintsInFirstThree + ", while expected " + expected);
+			if (gearOrBlueprintsInFirstThree < expected) {
 				ForceStuffToFirstThree(false);
 			}
 		}
